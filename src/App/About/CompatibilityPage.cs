@@ -1,0 +1,146 @@
+using System.Drawing;
+using System.Windows.Forms;
+using Storage;
+using Ui.Panels;
+
+namespace App.About
+{
+	internal class CompatibilityPage : CaptionPanel
+	{
+		private IWizardHost host;
+
+		private ConversionContext context;
+
+		private int pageNumber;
+
+		private PageFlags flags;
+
+		private Label statusLabel;
+
+		private Label directionLabel;
+
+		private RadioButton incrementRadioButton;
+
+		private RadioButton decrementRadioButton;
+
+		private CheckBox compatibilityCheckBox;
+
+		public CompatibilityPage(IWizardHost pBase, ConversionContext pVh, int pPageNo, PageFlags pSheet)
+		{
+			this.host = pBase;
+			this.context = pVh;
+			this.pageNumber = pPageNo;
+			this.flags = pSheet;
+			bool initialized = false;
+			try
+			{
+				this.Caption = ResourceText.GetText("TpeppHeaderTitle");
+				this.SubCaption = ResourceText.GetText("TpeppHeaderSubTitle");
+				this.Name = "";
+				Point location = new Point(Units(0), Units(0));
+				this.Location = location;
+				Size size = new Size(Units(40), Units(15));
+				this.Size = size;
+				this.TabIndex = 0;
+				this.statusLabel = ControlFactory.CreateLabel(1, 2, 37, 4, null, 0);
+				this.directionLabel = ControlFactory.CreateLabel(1, 6, 37, 2, "TppIncDecLabel", 1);
+				this.incrementRadioButton = ControlFactory.CreateRadioButton(1, 8, 37, 2, "TppIncRadioButton", 2);
+				this.decrementRadioButton = ControlFactory.CreateRadioButton(1, 10, 37, 2, "TppDecRadioButton", 3);
+				this.compatibilityCheckBox = ControlFactory.CreateCheckBox(23, 12, 15, 2, "TpeppTotwoOStwoCheckBox", 4);
+				Panel panel = new Panel();
+				Point location2 = new Point(0, 64);
+				panel.Location = location2;
+				Size size2 = new Size(Units(40), Units(15));
+				panel.Size = size2;
+				panel.Controls.Add(this.statusLabel);
+				panel.Controls.Add(this.directionLabel);
+				panel.Controls.Add(this.incrementRadioButton);
+				panel.Controls.Add(this.decrementRadioButton);
+				panel.Controls.Add(this.compatibilityCheckBox);
+				this.Controls.Add(panel);
+				initialized = true;
+			}
+			finally
+			{
+				if (!initialized)
+				{
+					this.Dispose(true);
+				}
+			}
+		}
+
+		public override bool AllowsFocus()
+		{
+			DiskInfo diskInfo = default(DiskInfo);
+			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			int state = Module.CheckCompatibilityConversion(ref diskInfo);
+			if (state == -1)
+			{
+				this.statusLabel.Text = ResourceText.GetText("TppCanNotConvert");
+				this.directionLabel.Enabled = false;
+				this.incrementRadioButton.Enabled = false;
+				this.decrementRadioButton.Enabled = false;
+				this.compatibilityCheckBox.Enabled = false;
+				this.flags.BackEnabled = true;
+				this.flags.NextEnabled = false;
+				this.flags.CancelEnabled = true;
+			}
+			else if (state == 0)
+			{
+				this.statusLabel.Text = ResourceText.GetText("TppCanConvert");
+				this.directionLabel.Enabled = false;
+				this.incrementRadioButton.Enabled = false;
+				this.decrementRadioButton.Enabled = false;
+				this.compatibilityCheckBox.Enabled = true;
+				this.flags.BackEnabled = true;
+				this.flags.NextEnabled = true;
+				this.flags.CancelEnabled = true;
+				this.compatibilityCheckBox.Focus();
+			}
+			else if (state == 1)
+			{
+				this.statusLabel.Text = ResourceText.GetText("TppCanConvert2");
+				this.directionLabel.Enabled = true;
+				this.incrementRadioButton.Enabled = true;
+				this.decrementRadioButton.Enabled = true;
+				this.compatibilityCheckBox.Enabled = true;
+				this.flags.BackEnabled = true;
+				this.flags.NextEnabled = true;
+				this.flags.CancelEnabled = true;
+				this.incrementRadioButton.Focus();
+			}
+			return true;
+		}
+
+		public override int GetHeaderOffset()
+		{
+			DiskInfo diskInfo = default(DiskInfo);
+			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			if (this.incrementRadioButton.Checked)
+			{
+				this.context.Options = 0;
+			}
+			else
+			{
+				this.context.Options = 1;
+			}
+			if (this.compatibilityCheckBox.Checked)
+			{
+				this.context.Options |= 2;
+			}
+			return this.host.NextPage(this.pageNumber);
+		}
+
+		public override int GetMinimumHeight()
+		{
+			int result = this.host.PreviousPage(this.pageNumber);
+			return result;
+		}
+
+		private static int Units(int number)
+		{
+			int result = number * 12;
+			return result;
+		}
+	}
+}

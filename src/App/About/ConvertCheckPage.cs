@@ -1,0 +1,94 @@
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Storage;
+using Ui.Panels;
+
+namespace App.About
+{
+	internal class ConvertCheckPage : CaptionPanel
+	{
+		public ConvertCheckPage(IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags)
+		{
+			host = wizardHost;
+			context = conversionContext;
+			pageIndex = index;
+			flags = pageFlags;
+			try
+			{
+				Caption = ResourceText.GetText("TbppHeaderTitle");
+				SubCaption = ResourceText.GetText("TbppHeaderSubTitle");
+				Name = "";
+				Location = new Point(Units(0), Units(0));
+				Size = new Size(Units(40), Units(15));
+				TabIndex = 0;
+				statusLabel = ControlFactory.CreateLabel(1, 2, 37, 4, null, 0);
+				Panel panel = new Panel();
+				panel.Location = new Point(0, 64);
+				panel.Size = new Size(Units(40), Units(15));
+				panel.Controls.Add(statusLabel);
+				Controls.Add(panel);
+			}
+			catch
+			{
+				Dispose(true);
+				throw;
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public override bool AllowsFocus()
+		{
+			DiskInfo diskInfo = default(DiskInfo);
+			Module.GetDiskInfo(context.SourceDisk, ref diskInfo);
+			int status = Module.CheckBasicConvertible(ref diskInfo);
+			if (status == -1)
+			{
+				statusLabel.Text = ResourceText.GetText("TppCanNotConvert");
+				flags.BackEnabled = true;
+				flags.NextEnabled = false;
+				flags.CancelEnabled = true;
+			}
+			else if (status == 0)
+			{
+				statusLabel.Text = ResourceText.GetText("TbppCanConvert");
+				flags.BackEnabled = true;
+				flags.NextEnabled = true;
+				flags.CancelEnabled = true;
+			}
+			
+			return true;
+		}
+
+		public override int GetHeaderOffset()
+		{
+			int result = host.GetNextPage(pageIndex);
+			
+			return result;
+		}
+
+		public override int GetMinimumHeight()
+		{
+			int result = host.GetPreviousPage(pageIndex);
+			
+			return result;
+		}
+
+		private static int Units(int i)
+		{
+			int result = i * 12;
+			
+			return result;
+		}
+
+		private IWizardHost host;
+
+		private ConversionContext context;
+
+		private int pageIndex;
+
+		private PageFlags flags;
+
+		private Label statusLabel;
+	}
+}

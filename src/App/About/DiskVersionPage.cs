@@ -1,0 +1,141 @@
+using System;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Storage;
+using Ui.Panels;
+
+namespace App.About
+{
+	internal class DiskVersionPage : CaptionPanel
+	{
+		public DiskVersionPage(IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags)
+		{
+			host = wizardHost;
+			context = conversionContext;
+			pageIndex = index;
+			flags = pageFlags;
+			try
+			{
+				Caption = ResourceText.GetText("");
+				SubCaption = ResourceText.GetText("TvbdppHeaderSubTitle");
+				Name = "";
+				Location = new Point(Units(0), Units(0));
+				Size = new Size(Units(40), Units(15));
+				TabIndex = 0;
+				statusLabel = ControlFactory.CreateLabel(1, 2, 37, 4, null, 0);
+				versionLabel = ControlFactory.CreateLabel(1, 7, 7, 2, "TvbdppVersionLabel", 1);
+				versionComboBox = ControlFactory.CreateComboBox(8, 7, 11, 8, 2);
+				fixedCheckBox = ControlFactory.CreateCheckBox(1, 9, 19, 2, "TvbdppFixedCheckBox", 3);
+				Panel panel = new Panel();
+				panel.Location = new Point(0, 64);
+				panel.Size = new Size(Units(40), Units(15));
+				panel.Controls.Add(statusLabel);
+				panel.Controls.Add(versionLabel);
+				panel.Controls.Add(versionComboBox);
+				panel.Controls.Add(fixedCheckBox);
+				Controls.Add(panel);
+				versionComboBox.Items.Add(ResourceText.GetText(""));
+				versionComboBox.Items.Add(ResourceText.GetText(""));
+			}
+			catch
+			{
+				Dispose(true);
+				throw;
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public override bool AllowsFocus()
+		{
+			DiskInfo diskInfo = default(DiskInfo);
+			Module.GetDiskInfo(context.SourceDisk, ref diskInfo);
+			int status = Module.CheckVirtualBoxConvertible(ref diskInfo);
+			if (status == -1)
+			{
+				statusLabel.Text = ResourceText.GetText("TppCanNotConvert");
+				fixedCheckBox.Enabled = false;
+				flags.BackEnabled = true;
+				flags.NextEnabled = false;
+				flags.CancelEnabled = true;
+			}
+			else
+			{
+				statusLabel.Text = ResourceText.GetText("TppCanConvert");
+				fixedCheckBox.Enabled = true;
+				LoadOptions();
+				flags.BackEnabled = true;
+				flags.NextEnabled = true;
+				flags.CancelEnabled = true;
+				versionComboBox.Focus();
+			}
+			
+			return true;
+		}
+
+		public override int GetHeaderOffset()
+		{
+			ImageOptions options = (ImageOptions)context.FormatOptions;
+			options.Version = (uint)versionComboBox.SelectedIndex;
+			uint num;
+			if (fixedCheckBox.Checked)
+			{
+				num = 1U;
+			}
+			else
+			{
+				num = 0U;
+			}
+			options.FixedSize = (byte)num;
+			int result = host.GetNextPage(pageIndex);
+			
+			return result;
+		}
+
+		public override int GetMinimumHeight()
+		{
+			int result = host.GetPreviousPage(pageIndex);
+			
+			return result;
+		}
+
+		private void LoadOptions()
+		{
+			ImageOptions options = (ImageOptions)context.FormatOptions;
+			versionComboBox.SelectedIndex = (int)options.Version;
+			bool @checked;
+			if (options.FixedSize != 0)
+			{
+				@checked = true;
+			}
+			else
+			{
+				@checked = false;
+			}
+			fixedCheckBox.Checked = @checked;
+		}
+
+		private static int Units(int i)
+		{
+			int result = i * 12;
+			
+			return result;
+		}
+
+		private IWizardHost host;
+
+		private ConversionContext context;
+
+		private int pageIndex;
+
+		private PageFlags flags;
+
+		private Label statusLabel;
+
+		private Label versionLabel;
+
+		private ComboBox versionComboBox;
+
+		private CheckBox fixedCheckBox;
+	}
+}

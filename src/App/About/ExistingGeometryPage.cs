@@ -1,0 +1,124 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using System.Drawing;
+using Storage;
+using Ui.Panels;
+
+namespace App.About
+{
+    class ExistingGeometryPage : CaptionPanel
+    {
+        private IWizardHost wizard ;
+        private ConversionContext context ;
+        private int headerNumber ;
+        private PageFlags buttons ;
+
+        private TextBox headsBox ;
+        private TextBox sectorsBox ;
+
+        private UInt32 heads ;
+        private UInt32 sectors ;
+
+        public ExistingGeometryPage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        {
+            wizard = pWizard ;
+            context = VProc ;
+            headerNumber = header_num ;
+            buttons = set_buttons ;
+
+            bool b = false;
+            try
+            {
+
+            this.Caption = ResourceText.GetText( "IshsippHeaderTitle" );
+            this.exu = ResourceText.GetText( "IshsippHeaderSubTitle" );
+
+            this.Name = "";
+            this.Location = new Point( GridToPixels(0), GridToPixels(0) );
+            this.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            this.TabIndex = 0;
+
+            Label Label2 = ControlFactory.CreateLabel( 1, 5, 7, 2, "IsbippHeadNumLabel", 0 );
+            headsBox = ControlFactory.CreatePanelControl( 8, 5, 8, 2, 1 );
+            Label Label3 = ControlFactory.CreateLabel( 20, 5, 7, 2, "IsbippSectorLabel", 2 );
+            sectorsBox = ControlFactory.CreatePanelControl( 27, 5, 8, 2, 3 );
+
+            Panel jPanel1 = new Panel() ;
+            jPanel1.Location = new Point( 0, 64 );
+            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            jPanel1.Controls.Add( Label2 );
+            jPanel1.Controls.Add( headsBox );
+            jPanel1.Controls.Add( Label3 );
+            jPanel1.Controls.Add( sectorsBox );
+            this.Controls.Add( jPanel1 );
+
+            b = true;
+            }
+            finally
+            {
+              if (! b)
+                Dispose(true);
+            }
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public override bool AllowsFocus()
+        {
+            ReaderState geom = (ReaderState)context.cwh.ank ;
+
+            DiskInfo sect = default(DiskInfo) ;
+            Module.pe( geom, ref sect );
+            heads = sect.anv ;
+            sectors = sect.anw ;
+
+            headsBox.Text = heads.ToString() ;
+            sectorsBox.Text = sectors.ToString() ;
+
+            buttons.eyf = true ;
+            buttons.eye = true ;
+            buttons.eyg = true ;
+
+            headsBox.Focus() ;
+
+            return true ;
+        }
+        public override int GetHeaderOffset()
+        {
+            try
+            {
+                heads = UInt32.Parse( headsBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                headsBox.Focus();
+                headsBox.SelectAll() ;
+                return -1 ;
+            }
+            try
+            {
+                sectors = UInt32.Parse( sectorsBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                sectorsBox.Focus();
+                sectorsBox.SelectAll() ;
+                return -1 ;
+            }
+
+            ReaderState geom = (ReaderState)context.cwh.ank ;
+            Module.pj( geom, heads, sectors );
+
+            return wizard.aqj( headerNumber );
+        }
+        public override int GetMinimumHeight()
+        {
+            return wizard.aqk( headerNumber );
+        }
+
+        private static int GridToPixels( int n )
+        {
+            return ( n*12 );
+        }
+    }
+}

@@ -1,0 +1,191 @@
+using System;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Storage;
+using Ui.Panels;
+
+namespace App.About
+{
+    class GeometryPage : CaptionPanel
+    {
+        private IWizardHost wizard ;
+        private ConversionContext context ;
+        private int headerNumber ;
+        private PageFlags buttons ;
+
+        private TextBox offsetBox ;
+        private TextBox sectorCountBox ;
+        private TextBox headsBox ;
+        private TextBox sectorsBox ;
+        private TextBox bytesPerSectorBox ;
+
+        private UInt32 offset ;
+        private DiskInfo geometry ;
+
+        public GeometryPage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        {
+            wizard = pWizard ;
+            context = VProc ;
+            headerNumber = header_num ;
+            buttons = set_buttons ;
+
+            bool b = false;
+            try
+            {
+
+            this.Caption = ResourceText.GetText( "IsbippHeaderTitle" );
+            this.exu = ResourceText.GetText( "IsbippHeaderSubTitle" );
+
+            this.Name = "";
+            this.Location = new Point( GridToPixels(0), GridToPixels(0) );
+            this.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            this.TabIndex = 0;
+
+            Label Label1 = ControlFactory.CreateLabel( 1, 2, 11, 2, "IsbippOffsetLabel", 0 );
+            offsetBox = ControlFactory.CreatePanelControl( 12, 2, 8, 2, 1 );
+
+            Label Label2 = ControlFactory.CreateLabel( 1, 5, 7, 2, "IsbippSectorNumLabel", 2 );
+            sectorCountBox = ControlFactory.CreatePanelControl( 8, 5, 8, 2, 3 );
+            Label Label3 = ControlFactory.CreateLabel( 20, 5, 7, 2, "IsbippHeadNumLabel", 4 );
+            headsBox = ControlFactory.CreatePanelControl( 27, 5, 8, 2, 5 );
+
+            Label Label4 = ControlFactory.CreateLabel( 1, 8, 7, 2, "IsbippSectorLabel", 6 );
+            sectorsBox = ControlFactory.CreatePanelControl( 8, 8, 8, 2, 7 );
+            Label Label5 = ControlFactory.CreateLabel( 20, 8, 7, 2, "IsbippBytesPerSectorLabel", 8 );
+            bytesPerSectorBox = ControlFactory.CreatePanelControl( 27, 8, 8, 2, 9 );
+
+            Panel jPanel1 = new Panel() ;
+            jPanel1.Location = new Point( 0, 64 );
+            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            jPanel1.Controls.Add( Label1 );
+            jPanel1.Controls.Add( offsetBox );
+            jPanel1.Controls.Add( Label2 );
+            jPanel1.Controls.Add( sectorCountBox );
+            jPanel1.Controls.Add( Label3 );
+            jPanel1.Controls.Add( headsBox );
+            jPanel1.Controls.Add( Label4 );
+            jPanel1.Controls.Add( sectorsBox );
+            jPanel1.Controls.Add( Label5 );
+            jPanel1.Controls.Add( bytesPerSectorBox );
+            this.Controls.Add( jPanel1 );
+
+            offset = 0 ;
+            geometry.anu = 1 ;
+            geometry.anv = 16 ;
+            geometry.anw = 63 ;
+            geometry.anx = 512 ;
+
+            b = true;
+            }
+            finally
+            {
+              if (! b)
+                Dispose(true);
+            }
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public override bool AllowsFocus()
+        {
+            offsetBox.Text = offset.ToString() ;
+            sectorCountBox.Text = geometry.anu.ToString() ;
+            headsBox.Text = geometry.anv.ToString() ;
+            sectorsBox.Text = geometry.anw.ToString() ;
+            bytesPerSectorBox.Text = geometry.anx.ToString() ;
+
+            buttons.eyf = true ;
+            buttons.eye = true ;
+            buttons.eyg = true ;
+
+            offsetBox.Focus() ;
+
+            return true ;
+        }
+        public override int GetHeaderOffset()
+        {
+            try
+            {
+                offset = UInt32.Parse( offsetBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                offsetBox.Focus();
+                offsetBox.SelectAll() ;
+                return -1 ;
+            }
+            try
+            {
+                geometry.anu = UInt32.Parse( sectorCountBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                sectorCountBox.Focus();
+                sectorCountBox.SelectAll() ;
+                return -1 ;
+            }
+            try
+            {
+                geometry.anv = UInt32.Parse( headsBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                headsBox.Focus();
+                headsBox.SelectAll() ;
+                return -1 ;
+            }
+            try
+            {
+                geometry.anw = UInt32.Parse( sectorsBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                sectorsBox.Focus();
+                sectorsBox.SelectAll() ;
+                return -1 ;
+            }
+            try
+            {
+                geometry.anx = UInt32.Parse( bytesPerSectorBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                bytesPerSectorBox.Focus();
+                bytesPerSectorBox.SelectAll() ;
+                return -1 ;
+            }
+
+            context.cwh = Module.qd();
+            Module.qe( context.cwh );
+            TextBuffer fr2 = new TextBuffer( context.cwg, TextBuffer.LegacyCodePage );
+            int ret = Module.qh( context.cwh, fr2.Data, 1, offset, ref geometry );
+            if ( ret != 0 )
+            {
+                Module.lg(context.cwh);
+                context.cwh = null ;
+                MessageBox.Show( ResourceText.GetText("IsbippMessage1" ) );
+                return -1 ;
+            }
+            return wizard.aqj( headerNumber );
+        }
+        public override int GetMinimumHeight()
+        {
+            return wizard.aqk( headerNumber );
+        }
+
+        private void OnOffsetTextChanged( object sender, EventArgs e )
+        {
+            String s1 = offsetBox.Text ;
+            Regex r1 = new Regex( "[^0-9]+" );
+            String s2 = r1.Replace( s1, "" );
+            if ( s1 != s2 )
+                offsetBox.Text = s2 ;
+        }
+
+        private static int GridToPixels( int n )
+        {
+            return ( n*12 );
+        }
+    }
+}

@@ -1,0 +1,166 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using System.Drawing;
+using Storage;
+using Ui.Panels;
+
+namespace App.About
+{
+    class GeometryReviewPage : CaptionPanel
+    {
+        private IWizardHost wizard ;
+        private ConversionContext context ;
+        private int headerNumber ;
+        private PageFlags buttons ;
+
+        private TextBox sectorCountBox ;
+        private TextBox headsBox ;
+        private TextBox sectorsBox ;
+        private TextBox bytesPerSectorBox ;
+        private Label messageLabel ;
+
+        private DiskInfo geometry ;
+
+        public GeometryReviewPage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        {
+            wizard = pWizard ;
+            context = VProc ;
+            headerNumber = header_num ;
+            buttons = set_buttons ;
+
+            bool b = false;
+            try
+            {
+
+            this.Caption = ResourceText.GetText( "IsrdippHeaderTitle" );
+            this.exu = ResourceText.GetText( "IsrdippHeaderSubTitle" );
+
+            this.Name = "";
+            this.Location = new Point( GridToPixels(0), GridToPixels(0) );
+            this.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            this.TabIndex = 0;
+
+            Label Label1 = ControlFactory.CreateLabel( 1, 2, 7, 2, "IsbippSectorNumLabel", 0 );
+            sectorCountBox = ControlFactory.CreatePanelControl( 8, 2, 8, 2, 1 );
+            Label Label2 = ControlFactory.CreateLabel( 20, 2, 7, 2, "IsbippHeadNumLabel", 2 );
+            headsBox = ControlFactory.CreatePanelControl( 27, 2, 8, 2, 3 );
+
+            Label Label3 = ControlFactory.CreateLabel( 1, 5, 7, 2, "IsbippSectorLabel", 4 );
+            sectorsBox = ControlFactory.CreatePanelControl( 8, 5, 8, 2, 5 );
+            Label Label4 = ControlFactory.CreateLabel( 20, 5, 7, 2, "IsbippBytesPerSectorLabel", 6 );
+            bytesPerSectorBox = ControlFactory.CreatePanelControl( 27, 5, 8, 2, 7 );
+
+            messageLabel = ControlFactory.CreateLabel( 1, 8, 37, 3, "IsrdippMessageLabel", 8 );
+            Color color1 = Color.Red;
+            messageLabel.ForeColor = color1;
+
+            Panel jPanel1 = new Panel() ;
+            jPanel1.Location = new Point( 0, 64 );
+            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            jPanel1.Controls.Add( Label1 );
+            jPanel1.Controls.Add( sectorCountBox );
+            jPanel1.Controls.Add( Label2 );
+            jPanel1.Controls.Add( headsBox );
+            jPanel1.Controls.Add( Label3 );
+            jPanel1.Controls.Add( sectorsBox );
+            jPanel1.Controls.Add( Label4 );
+            jPanel1.Controls.Add( bytesPerSectorBox );
+
+            jPanel1.Controls.Add( messageLabel );
+            this.Controls.Add( jPanel1 );
+
+            geometry.anu = 1 ;
+            geometry.anv = 16 ;
+            geometry.anw = 63 ;
+            geometry.anx = 512 ;
+
+            b = true;
+            }
+            finally
+            {
+              if (! b)
+                Dispose(true);
+            }
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public override bool AllowsFocus()
+        {
+            Module.qo( context.cwh, ref geometry );
+
+            if ( geometry.anv == 0 ) geometry.anv = 16;
+            if ( geometry.anw == 0 ) geometry.anw = 63;
+
+            sectorCountBox.Text = geometry.anu.ToString() ;
+            headsBox.Text = geometry.anv.ToString() ;
+            sectorsBox.Text = geometry.anw.ToString() ;
+            bytesPerSectorBox.Text = geometry.anx.ToString() ;
+
+            buttons.eyf = true ;
+            buttons.eye = true ;
+            buttons.eyg = true ;
+
+            sectorCountBox.Focus() ;
+
+            return true ;
+        }
+        public override int GetHeaderOffset()
+        {
+            try
+            {
+                geometry.anu = UInt32.Parse( sectorCountBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                sectorCountBox.Focus();
+                sectorCountBox.SelectAll() ;
+                return -1 ;
+            }
+            try
+            {
+                geometry.anv = UInt32.Parse( headsBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                headsBox.Focus();
+                headsBox.SelectAll() ;
+                return -1 ;
+            }
+            try
+            {
+                geometry.anw = UInt32.Parse( sectorsBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                sectorsBox.Focus();
+                sectorsBox.SelectAll() ;
+                return -1 ;
+            }
+            try
+            {
+                geometry.anx = UInt32.Parse( bytesPerSectorBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                bytesPerSectorBox.Focus();
+                bytesPerSectorBox.SelectAll() ;
+                return -1 ;
+            }
+
+            Storage.BindingContext geom = (Storage.BindingContext)context.cwh.ank ;
+            Module.aev( geom, ref geometry );
+
+            return wizard.aqj( headerNumber );
+        }
+        public override int GetMinimumHeight()
+        {
+            return wizard.aqk( headerNumber );
+        }
+
+        private static int GridToPixels( int n )
+        {
+            return ( n*12 );
+        }
+    }
+}

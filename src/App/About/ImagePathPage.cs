@@ -1,0 +1,189 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using System.Drawing;
+using System.IO;
+using Storage;
+using Ui.Panels;
+
+namespace App.About
+{
+    class ImagePathPage : CaptionPanel
+    {
+        private IWizardHost wizard ;
+        private ConversionContext context ;
+        private int headerNumber ;
+        private PageFlags buttons ;
+
+        private TextBox headsBox ;
+        private TextBox sectorsBox ;
+        private Label fileNameLabel ;
+        private TextBox fileNameBox ;
+        private Button browseButton ;
+
+        private UInt32 heads ;
+        private UInt32 sectors ;
+        private String fileName ;
+
+        public ImagePathPage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        {
+            wizard = pWizard ;
+            context = VProc ;
+            headerNumber = header_num ;
+            buttons = set_buttons ;
+
+            bool b = false;
+            try
+            {
+
+            this.Caption = ResourceText.GetText( "IsbgippHeaderTitle" );
+            this.exu = ResourceText.GetText( "IsbgippHeaderSubTitle" );
+
+            this.Name = "";
+            this.Location = new Point( GridToPixels(0), GridToPixels(0) );
+            this.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            this.TabIndex = 0;
+
+            Label Label2 = ControlFactory.CreateLabel( 1, 3, 7, 2, "IsbippHeadNumLabel", 0 );
+            headsBox = ControlFactory.CreatePanelControl( 8, 3, 8, 2, 1 );
+            Label Label3 = ControlFactory.CreateLabel( 20, 3, 7, 2, "IsbippSectorLabel", 2 );
+            sectorsBox = ControlFactory.CreatePanelControl( 27, 3, 8, 2, 3 );
+
+            fileNameLabel = ControlFactory.CreateLabel( 1, 6, 12, 2, "IsbgippFileNameLabel", 2 );
+            fileNameBox = ControlFactory.CreateGridControl( 1, 8, 31, 2, 3 );
+            browseButton = ControlFactory.CreateButton( 32, 8, 5, 2, "IsppFileNameButton", 4 );
+            browseButton.Click += new EventHandler( OnBrowseClick );
+
+            Panel jPanel1 = new Panel() ;
+            jPanel1.Location = new Point( 0, 64 );
+            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            jPanel1.Controls.Add( Label2 );
+            jPanel1.Controls.Add( headsBox );
+            jPanel1.Controls.Add( Label3 );
+            jPanel1.Controls.Add( sectorsBox );
+            jPanel1.Controls.Add( fileNameLabel );
+            jPanel1.Controls.Add( fileNameBox );
+            jPanel1.Controls.Add( browseButton );
+            this.Controls.Add( jPanel1 );
+
+            b = true;
+            }
+            finally
+            {
+              if (! b)
+                Dispose(true);
+            }
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public override bool AllowsFocus()
+        {
+            buttons.eyf = true ;
+            buttons.eye = true ;
+            buttons.eyg = true ;
+
+            ArchiveState adisk = (ArchiveState)context.cwh.ank ;
+
+            DiskInfo sect = default(DiskInfo);
+            Module.ob( adisk, ref sect );
+            this.heads = sect.anv;
+            this.sectors = sect.anw;
+
+            this.fileName = "";
+            if ( Module.oj( adisk ) != 0 )
+            {
+              fileNameLabel.Enabled = true;
+              fileNameBox.Enabled = true;
+              browseButton.Enabled = true;
+            }
+            else
+            {
+              fileNameLabel.Enabled = false;
+              fileNameBox.Enabled = false;
+              browseButton.Enabled = false;
+            }
+
+            headsBox.Text = this.heads.ToString() ;
+            sectorsBox.Text = this.sectors.ToString() ;
+            fileNameBox.Text = this.fileName ;
+
+            headsBox.Focus() ;
+
+            return true ;
+        }
+        public override int GetHeaderOffset()
+        {
+            try
+            {
+                this.heads = UInt32.Parse( headsBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                headsBox.Focus();
+                headsBox.SelectAll() ;
+                return -1 ;
+            }
+            try
+            {
+                this.sectors = UInt32.Parse( sectorsBox.Text ) ;
+            }
+            catch (Exception)
+            {
+                sectorsBox.Focus();
+                sectorsBox.SelectAll() ;
+                return -1 ;
+            }
+            this.fileName = fileNameBox.Text;
+
+            ArchiveState adisk = (ArchiveState)context.cwh.ank ;
+            Module.oi( adisk, this.heads, this.sectors );
+            if ( Module.oj( adisk ) != 0 )
+            {
+              string text = fileNameBox.Text ;
+              if ( text == null || (text.Trim().Length == 0) )
+              {
+                MessageBox.Show( ResourceText.GetText("IsppMessage1") );
+                return -1;
+              }
+              string full_path = null;
+              try
+              {
+                 full_path = Path.GetFullPath(text.Trim());
+              }
+              catch
+              {
+                 MessageBox.Show( ResourceText.GetText("IsppMessage2") );
+                 return -1;
+              }
+              TextBuffer fr2 = new TextBuffer( full_path, TextBuffer.LegacyCodePage );
+              int ret = Module.ok( adisk, fr2.Data );
+              if ( ret != 0 )
+              {
+                MessageBox.Show( ResourceText.GetText("IsppMessage1") );
+                return -1 ;
+              }
+            }
+
+            return wizard.aqj( headerNumber );
+        }
+        public override int GetMinimumHeight()
+        {
+            return wizard.aqk( headerNumber );
+        }
+
+        private static int GridToPixels( int n )
+        {
+            return ( n*12 );
+        }
+
+        private void OnBrowseClick( object sender, EventArgs e )
+        {
+           OpenFileDialog ofd = new OpenFileDialog();
+           ofd.Filter = ResourceText.GetText( "IsppFileFilter" );
+           if ( ofd.ShowDialog() == DialogResult.OK )
+           {
+              fileNameBox.Text = ofd.FileName;
+           }
+        }
+    }
+}

@@ -1,0 +1,135 @@
+using System.Drawing;
+using System.Windows.Forms;
+using Storage;
+using Ui.Panels;
+
+namespace App.About
+{
+	internal class IncDecPage : CaptionPanel
+	{
+		private IWizardHost host;
+
+		private ConversionContext context;
+
+		private int pageNumber;
+
+		private PageFlags flags;
+
+		private Label statusLabel;
+
+		private Label directionLabel;
+
+		private RadioButton incrementRadioButton;
+
+		private RadioButton decrementRadioButton;
+
+		public IncDecPage(IWizardHost pBase, ConversionContext pVh, int pPageNo, PageFlags pSheet)
+		{
+			this.host = pBase;
+			this.context = pVh;
+			this.pageNumber = pPageNo;
+			this.flags = pSheet;
+			bool initialized = false;
+			try
+			{
+				this.Caption = ResourceText.GetText("");
+				this.SubCaption = ResourceText.GetText("TbgppHeaderSubTitle");
+				this.Name = "";
+				Point location = new Point(Units(0), Units(0));
+				this.Location = location;
+				Size size = new Size(Units(40), Units(15));
+				this.Size = size;
+				this.TabIndex = 0;
+				this.statusLabel = ControlFactory.CreateLabel(1, 2, 37, 4, null, 0);
+				this.directionLabel = ControlFactory.CreateLabel(1, 6, 37, 2, "TppIncDecLabel", 1);
+				this.incrementRadioButton = ControlFactory.CreateRadioButton(1, 8, 37, 2, "TppIncRadioButton", 2);
+				this.decrementRadioButton = ControlFactory.CreateRadioButton(1, 10, 37, 2, "TppDecRadioButton", 3);
+				Panel panel = new Panel();
+				Point location2 = new Point(0, 64);
+				panel.Location = location2;
+				Size size2 = new Size(Units(40), Units(15));
+				panel.Size = size2;
+				panel.Controls.Add(this.statusLabel);
+				panel.Controls.Add(this.directionLabel);
+				panel.Controls.Add(this.incrementRadioButton);
+				panel.Controls.Add(this.decrementRadioButton);
+				this.Controls.Add(panel);
+				initialized = true;
+			}
+			finally
+			{
+				if (!initialized)
+				{
+					this.Dispose(true);
+				}
+			}
+		}
+
+		public override bool AllowsFocus()
+		{
+			DiskInfo diskInfo = default(DiskInfo);
+			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			int state = Module.CheckIncDecConversion(ref diskInfo);
+			if (state == -1)
+			{
+				this.statusLabel.Text = ResourceText.GetText("TppCanNotConvert");
+				this.directionLabel.Enabled = false;
+				this.incrementRadioButton.Enabled = false;
+				this.decrementRadioButton.Enabled = false;
+				this.flags.BackEnabled = true;
+				this.flags.NextEnabled = false;
+				this.flags.CancelEnabled = true;
+			}
+			else if (state == 0)
+			{
+				this.statusLabel.Text = ResourceText.GetText("TppCanConvert");
+				this.directionLabel.Enabled = false;
+				this.incrementRadioButton.Enabled = false;
+				this.decrementRadioButton.Enabled = false;
+				this.flags.BackEnabled = true;
+				this.flags.NextEnabled = true;
+				this.flags.CancelEnabled = true;
+			}
+			else if (state == 1)
+			{
+				this.statusLabel.Text = ResourceText.GetText("TppCanConvert2");
+				this.directionLabel.Enabled = true;
+				this.incrementRadioButton.Enabled = true;
+				this.decrementRadioButton.Enabled = true;
+				this.incrementRadioButton.Checked = true;
+				this.decrementRadioButton.Checked = false;
+				this.flags.BackEnabled = true;
+				this.flags.NextEnabled = true;
+				this.flags.CancelEnabled = true;
+				this.incrementRadioButton.Focus();
+			}
+			return true;
+		}
+
+		public override int GetHeaderOffset()
+		{
+			if (this.incrementRadioButton.Checked)
+			{
+				this.context.Options = 0;
+			}
+			else
+			{
+				this.context.Options = 1;
+			}
+			int result = this.host.NextPage(this.pageNumber);
+			return result;
+		}
+
+		public override int GetMinimumHeight()
+		{
+			int result = this.host.PreviousPage(this.pageNumber);
+			return result;
+		}
+
+		private static int Units(int number)
+		{
+			int result = number * 12;
+			return result;
+		}
+	}
+}

@@ -1,0 +1,117 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using System.Drawing;
+using Storage;
+using Ui.Panels;
+
+namespace App.About
+{
+    class PasswordPage : CaptionPanel
+    {
+        private IWizardHost wizard ;
+        private ConversionContext context ;
+        private int headerNumber ;
+        private PageFlags buttons ;
+
+        private TextBox passwordBox ;
+
+        private String password ;
+
+        public PasswordPage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        {
+            wizard = pWizard ;
+            context = VProc ;
+            headerNumber = header_num ;
+            buttons = set_buttons ;
+
+            bool b = false;
+            try
+            {
+
+            this.Caption = ResourceText.GetText( "IqpppHeaderTitle" );
+            this.exu = ResourceText.GetText( "IsppHeaderSubTitle" );
+
+            this.Name = "";
+            this.Location = new Point( GridToPixels(0), GridToPixels(0) );
+            this.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            this.TabIndex = 0;
+
+            Label Label1 = ControlFactory.CreateLabel( 1, 2, 16, 2, "IqpppPasswordLabel", 0 );
+            passwordBox = ControlFactory.CreateTextBox( 1, 4, 10, 2, 1 );
+            passwordBox.MaxLength = 16;
+            passwordBox.PasswordChar = '*';
+
+            Panel jPanel1 = new Panel() ;
+            jPanel1.Location = new Point( 0, 64 );
+            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            jPanel1.Controls.Add( Label1 );
+            jPanel1.Controls.Add( passwordBox );
+            this.Controls.Add( jPanel1 );
+
+            password = "";
+
+            b = true;
+            }
+            finally
+            {
+              if (! b)
+                Dispose(true);
+            }
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public override bool AllowsFocus()
+        {
+            buttons.eyf = false ;
+            buttons.eye = true ;
+            buttons.eyg = true ;
+
+            passwordBox.Text = password ;
+
+            passwordBox.Focus() ;
+
+            return true ;
+        }
+        public override int GetHeaderOffset()
+        {
+            password = passwordBox.Text;
+
+            context.cwh = Module.qd();
+            Module.qe( context.cwh );
+            TextBuffer image = new TextBuffer( password, TextBuffer.LegacyCodePage );
+            if ( image.ByteLength > 16 )
+            {
+                passwordBox.Focus();
+                passwordBox.SelectAll() ;
+                return -1 ;
+            }
+            BufferPointer passwd = new BufferPointer(16) ;
+            BufferPointer.CopyInto( ref image.Data, ref passwd, ((int) image.ByteLength) );
+            BufferPointer.Fill( BufferPointer.AddOffset( ref passwd, ((int) image.ByteLength) ), 0, ( 16 - ((int) image.ByteLength) ) );
+            TextBuffer anyfile = new TextBuffer( context.cwg, TextBuffer.LegacyCodePage );
+
+            NativeString key = BufferPointer.ToSlice(ref passwd);
+
+            int ret = Module.qi( context.cwh, anyfile.Data, 1, key, 16 );
+            if ( ret != 0 )
+            {
+                Module.lg(context.cwh);
+                context.cwh = null ;
+                MessageBox.Show( ResourceText.GetText("IsbippMessage1" ) );
+                return -1 ;
+            }
+
+            return  wizard.aqj( headerNumber );
+        }
+        public override int GetMinimumHeight()
+        {
+            return wizard.aqk( headerNumber );
+        }
+
+        private static int GridToPixels( int n )
+        {
+            return ( n*12 );
+        }
+    }
+}

@@ -1,0 +1,227 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Storage;
+using Ui.Panels;
+
+namespace App.About
+{
+	internal class VersionBlockSizePage : CaptionPanel
+	{
+		private IWizardHost host;
+
+		private ConversionContext context;
+
+		private int pageNumber;
+
+		private PageFlags flags;
+
+		private Label statusLabel;
+
+		private Label directionLabel;
+
+		private RadioButton incrementRadioButton;
+
+		private RadioButton decrementRadioButton;
+
+		private Label versionLabel;
+
+		private ComboBox versionComboBox;
+
+		private Label blockSizeLabel;
+
+		private ComboBox blockSizeComboBox;
+
+		public VersionBlockSizePage(IWizardHost pBase, ConversionContext pVh, int pPageNo, PageFlags pSheet)
+		{
+			this.host = pBase;
+			this.context = pVh;
+			this.pageNumber = pPageNo;
+			this.flags = pSheet;
+			bool initialized = false;
+			try
+			{
+				this.Caption = ResourceText.GetText("");
+				this.SubCaption = ResourceText.GetText("TvdppHeaderSubTitle");
+				this.Name = "";
+				Point location = new Point(Units(0), Units(0));
+				this.Location = location;
+				Size size = new Size(Units(40), Units(15));
+				this.Size = size;
+				this.TabIndex = 0;
+				this.statusLabel = ControlFactory.CreateLabel(1, 2, 37, 3, null, 0);
+				this.directionLabel = ControlFactory.CreateLabel(1, 5, 37, 2, "TppIncDecLabel", 1);
+				this.incrementRadioButton = ControlFactory.CreateRadioButton(1, 7, 37, 2, "TppIncRadioButton", 2);
+				this.decrementRadioButton = ControlFactory.CreateRadioButton(1, 9, 37, 2, "TppDecRadioButton", 3);
+				this.versionLabel = ControlFactory.CreateLabel(1, 11, 10, 2, "TvdppVersionLabel", 4);
+				this.versionComboBox = ControlFactory.CreateComboBox(1, 13, 15, 8, 5);
+				this.blockSizeLabel = ControlFactory.CreateLabel(18, 11, 13, 2, "TvdppBlockSizeLabel", 6);
+				this.blockSizeComboBox = ControlFactory.CreateComboBox(18, 13, 15, 8, 7);
+				Panel panel = new Panel();
+				Point location2 = new Point(0, 64);
+				panel.Location = location2;
+				Size size2 = new Size(Units(40), Units(15));
+				panel.Size = size2;
+				panel.Controls.Add(this.statusLabel);
+				panel.Controls.Add(this.directionLabel);
+				panel.Controls.Add(this.incrementRadioButton);
+				panel.Controls.Add(this.decrementRadioButton);
+				panel.Controls.Add(this.versionLabel);
+				panel.Controls.Add(this.versionComboBox);
+				panel.Controls.Add(this.blockSizeLabel);
+				panel.Controls.Add(this.blockSizeComboBox);
+				this.Controls.Add(panel);
+				this.versionComboBox.Items.Add(ResourceText.GetText("TvdppVirtualPC2004"));
+				this.versionComboBox.Items.Add(ResourceText.GetText("TvdppVirtualServer2005"));
+				this.versionComboBox.Items.Add(ResourceText.GetText("TvdppVirtualPC2007"));
+				this.blockSizeComboBox.Items.Add(ResourceText.GetText(""));
+				this.blockSizeComboBox.Items.Add(ResourceText.GetText(""));
+				initialized = true;
+			}
+			finally
+			{
+				if (!initialized)
+				{
+					this.Dispose(true);
+				}
+			}
+		}
+
+		public override bool AllowsFocus()
+		{
+			DiskInfo diskInfo = default(DiskInfo);
+			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			bool result;
+			if (this.context.Mode == ConversionMode.RawImage && diskInfo.Type == 0u && diskInfo.SubType == 0u)
+			{
+				this.statusLabel.Text = ResourceText.GetText("TppCanConvert");
+				this.directionLabel.Enabled = false;
+				this.incrementRadioButton.Enabled = false;
+				this.decrementRadioButton.Enabled = false;
+				this.versionLabel.Enabled = true;
+				this.versionComboBox.Enabled = true;
+				this.blockSizeLabel.Enabled = true;
+				this.blockSizeComboBox.Enabled = true;
+				this.LoadSettings();
+				this.flags.BackEnabled = true;
+				this.flags.NextEnabled = true;
+				this.flags.CancelEnabled = true;
+				this.versionComboBox.Focus();
+				result = true;
+			}
+			else
+			{
+				Module.ComputeGeometry((long)((ulong)diskInfo.SectorCount * (ulong)diskInfo.SectorSize), ref diskInfo);
+				int state = Module.CheckVersionBlockSizeConversion(ref diskInfo);
+				if (state == -1)
+				{
+					this.statusLabel.Text = ResourceText.GetText("TppCanNotConvert");
+					this.directionLabel.Enabled = false;
+					this.incrementRadioButton.Enabled = false;
+					this.decrementRadioButton.Enabled = false;
+					this.versionLabel.Enabled = false;
+					this.versionComboBox.Enabled = false;
+					this.blockSizeLabel.Enabled = false;
+					this.blockSizeComboBox.Enabled = false;
+					this.flags.BackEnabled = true;
+					this.flags.NextEnabled = false;
+					this.flags.CancelEnabled = true;
+				}
+				else if (state == 0)
+				{
+					this.statusLabel.Text = ResourceText.GetText("TppCanConvert");
+					this.directionLabel.Enabled = false;
+					this.incrementRadioButton.Enabled = false;
+					this.decrementRadioButton.Enabled = false;
+					this.versionLabel.Enabled = true;
+					this.versionComboBox.Enabled = true;
+					this.blockSizeLabel.Enabled = true;
+					this.blockSizeComboBox.Enabled = true;
+					this.LoadSettings();
+					this.flags.BackEnabled = true;
+					this.flags.NextEnabled = true;
+					this.flags.CancelEnabled = true;
+					this.versionComboBox.Focus();
+				}
+				else if (state == 1)
+				{
+					this.statusLabel.Text = ResourceText.GetText("TppCanConvert2");
+					this.directionLabel.Enabled = true;
+					this.incrementRadioButton.Enabled = true;
+					this.decrementRadioButton.Enabled = true;
+					this.versionLabel.Enabled = true;
+					this.versionComboBox.Enabled = true;
+					this.blockSizeLabel.Enabled = true;
+					this.blockSizeComboBox.Enabled = true;
+					this.incrementRadioButton.Checked = true;
+					this.decrementRadioButton.Checked = false;
+					this.LoadSettings();
+					this.flags.BackEnabled = true;
+					this.flags.NextEnabled = true;
+					this.flags.CancelEnabled = true;
+					this.incrementRadioButton.Focus();
+				}
+				result = true;
+			}
+			return result;
+		}
+
+		public override int GetHeaderOffset()
+		{
+			DiskInfo diskInfo = default(DiskInfo);
+			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			if (this.context.Mode == ConversionMode.RawImage && diskInfo.Type == 0u && diskInfo.SubType == 0u)
+			{
+				long bytefilesize = (long)((ulong)diskInfo.SectorCount * (ulong)diskInfo.SectorSize);
+				Module.BuildVersionBlockSizeHeader(bytefilesize, ref diskInfo);
+				ContextHolder holder = (ContextHolder)this.context.Source.Holder;
+				Module.WriteDiskInfo(holder, ref diskInfo);
+			}
+			if (this.incrementRadioButton.Checked)
+			{
+				this.context.Options = 0;
+			}
+			else
+			{
+				this.context.Options = 1;
+			}
+			Bounds bounds = (Bounds)this.context.Settings;
+			bounds.Low = (uint)this.versionComboBox.SelectedIndex;
+			if (this.blockSizeComboBox.SelectedIndex == 1)
+			{
+				bounds.High = 1024u;
+			}
+			else
+			{
+				bounds.High = 4096u;
+			}
+			return this.host.NextPage(this.pageNumber);
+		}
+
+		public override int GetMinimumHeight()
+		{
+			int result = this.host.PreviousPage(this.pageNumber);
+			return result;
+		}
+
+		private void LoadSettings()
+		{
+			Bounds bounds = (Bounds)this.context.Settings;
+			this.versionComboBox.SelectedIndex = (int)bounds.Low;
+			if (bounds.High == 1024u)
+			{
+				this.blockSizeComboBox.SelectedIndex = 1;
+			}
+			else
+			{
+				this.blockSizeComboBox.SelectedIndex = 0;
+			}
+		}
+
+		private static int Units(int number)
+		{
+			int result = number * 12;
+			return result;
+		}
+	}
+}

@@ -1,0 +1,1 @@
+namespace Storage { internal class RecordState {public readonly d.Mode Observer=new d.Mode(); public uint Marker;public uint Size;public uint Count;public uint Index;public uint Offset;public uint Limit;public uint Mask;public ulong Stamp;public BufferPointer Block;public static RecordState Identity(RecordState state) {RecordState result=state;return result; }}}

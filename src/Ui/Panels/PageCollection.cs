@@ -1,0 +1,87 @@
+using System;
+using System.Collections;
+using System.Runtime.CompilerServices;
+
+namespace Ui.Panels
+{
+	public class PageCollection : CollectionBase
+	{
+		internal PageCollection(PageFlags owner)
+		{
+			this.owner = owner;
+		}
+
+		[IndexerName("Page")]
+		public CaptionPanel this[int index]
+		{
+			get
+			{
+				return (CaptionPanel)List[index];
+			}
+			set
+			{
+				List[index] = value;
+			}
+		}
+
+		public int AddPage(CaptionPanel page)
+		{
+			int result = List.Add(page);
+			
+			return result;
+		}
+
+		public void AddPages(CaptionPanel[] pages)
+		{
+			CaptionPanel[] array = pages;
+			for (int i = 0; i < array.Length; i++)
+			{
+				CaptionPanel page = array[i];
+				AddPage(page);
+			}
+		}
+
+		public int IndexOfPage(CaptionPanel page)
+		{
+			return List.IndexOf(page);
+		}
+
+		public void InsertPage(int index, CaptionPanel page)
+		{
+			List.Insert(index, page);
+		}
+
+		public void RemovePage(CaptionPanel page)
+		{
+			List.Remove(page);
+		}
+
+		public bool ContainsPage(CaptionPanel page)
+		{
+			bool result = List.Contains(page);
+			
+			return result;
+		}
+
+		protected override void OnInsertComplete(int index, object value)
+		{
+			base.OnInsertComplete(index, value);
+			owner.SelectedIndex = index;
+		}
+
+		protected override void OnRemoveComplete(int index, object value)
+		{
+			base.OnRemoveComplete(index, value);
+			if (owner.SelectedIndex == index)
+				if (index < InnerList.Count)
+				{
+					owner.SelectedIndex = index;
+					return;
+				}
+				else
+					owner.SelectedIndex = InnerList.Count - 1;
+		}
+
+		private PageFlags owner;
+	}
+}
