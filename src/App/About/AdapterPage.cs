@@ -55,7 +55,7 @@ namespace App.About
 			bool initialized = false;
 			try
 			{
-				this.Caption = ResourceText.GetText("");
+				this.Caption = ResourceText.GetText("TvvppHeaderTitle");
 				this.SubCaption = ResourceText.GetText("TvvppHeaderSubTitle");
 				this.Name = "";
 				Point location = new Point(Units(0), Units(0));
@@ -104,11 +104,11 @@ namespace App.About
 				panel.Controls.Add(this.blockTypeLabel);
 				panel.Controls.Add(this.blockTypePanel);
 				this.Controls.Add(panel);
-				this.hardwareVersionComboBox.Items.Add(ResourceText.GetText(""));
-				this.hardwareVersionComboBox.Items.Add(ResourceText.GetText(""));
-				this.hardwareVersionComboBox.Items.Add(ResourceText.GetText(""));
-				this.hardwareVersionComboBox.Items.Add(ResourceText.GetText(""));
-				this.hardwareVersionComboBox.Items.Add(ResourceText.GetText(""));
+				this.hardwareVersionComboBox.Items.Add(ResourceText.GetText("TvvppVHWVersion3"));
+				this.hardwareVersionComboBox.Items.Add(ResourceText.GetText("TvvppVHWVersion4"));
+				this.hardwareVersionComboBox.Items.Add(ResourceText.GetText("TvvppVHWVersion5"));
+				this.hardwareVersionComboBox.Items.Add(ResourceText.GetText("TvvppVHWVersion6"));
+				this.hardwareVersionComboBox.Items.Add(ResourceText.GetText("TvvppVHWVersion7"));
 				initialized = true;
 			}
 			finally
@@ -123,9 +123,9 @@ namespace App.About
 		public override bool AllowsFocus()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
 			bool result;
-			if (this.context.Mode == ConversionMode.RawImage && diskInfo.Type == 0u && diskInfo.SubType == 0u)
+			if (this.context.Mode == ConversionMode.NewImage && diskInfo.Heads == 0u && diskInfo.SectorsPerTrack == 0u)
 			{
 				this.statusLabel.Text = ResourceText.GetText("TppCanConvert");
 				this.adapterLabel.Enabled = true;
@@ -147,7 +147,7 @@ namespace App.About
 				this.LoadSettings();
 				this.flags.BackEnabled = true;
 				this.flags.NextEnabled = true;
-				this.flags.CancelEnabled = true;
+				this.flags.FinishEnabled = true;
 				this.ideRadioButton.Focus();
 				result = true;
 			}
@@ -175,7 +175,7 @@ namespace App.About
 					this.compressRadioButton.Enabled = false;
 					this.flags.BackEnabled = true;
 					this.flags.NextEnabled = false;
-					this.flags.CancelEnabled = true;
+					this.flags.FinishEnabled = true;
 				}
 				else if (state == 0)
 				{
@@ -199,7 +199,7 @@ namespace App.About
 					this.LoadSettings();
 					this.flags.BackEnabled = true;
 					this.flags.NextEnabled = true;
-					this.flags.CancelEnabled = true;
+					this.flags.FinishEnabled = true;
 					this.ideRadioButton.Focus();
 				}
 				result = true;
@@ -210,7 +210,7 @@ namespace App.About
 		public override int GetHeaderOffset()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
 			Table table;
 			if (this.splitSizeTextBox.Text.Length == 0)
 			{
@@ -282,25 +282,25 @@ namespace App.About
 				table.Revision = 2u;
 			}
 			table.Padding = (uint)this.hardwareVersionComboBox.SelectedIndex;
-			if (this.context.Settings != null)
+			if (this.context.FormatOptions != null)
 			{
-				Module.FreeSettings(this.context.Settings);
-				this.context.Settings = null;
+				Module.FreeSettings(this.context.FormatOptions);
+				this.context.FormatOptions = null;
 			}
-			this.context.Settings = table;
-			if (this.context.Mode == ConversionMode.RawImage && diskInfo.Type == 0u && diskInfo.SubType == 0u)
+			this.context.FormatOptions = table;
+			if (this.context.Mode == ConversionMode.NewImage && diskInfo.Heads == 0u && diskInfo.SectorsPerTrack == 0u)
 			{
 				long bytefilesize = (long)((ulong)diskInfo.SectorCount * (ulong)diskInfo.SectorSize);
 				Module.BuildAdapterHeader(bytefilesize, table.Revision, ref diskInfo);
-				ContextHolder holder = (ContextHolder)this.context.Source.Holder;
+				DecodeState holder = (DecodeState)this.context.SourceDisk.Context;
 				Module.WriteDiskInfo(holder, ref diskInfo);
 			}
-			return this.host.NextPage(this.pageNumber);
+			return this.host.GetNextPage(this.pageNumber);
 		}
 
 		public override int GetMinimumHeight()
 		{
-			int result = this.host.PreviousPage(this.pageNumber);
+			int result = this.host.GetPreviousPage(this.pageNumber);
 			return result;
 		}
 
@@ -311,7 +311,7 @@ namespace App.About
 
 		private void LoadSettings()
 		{
-			Table table = (Table)this.context.Settings;
+			Table table = (Table)this.context.FormatOptions;
 			if (table.Major == 0u)
 			{
 				this.splitSizeTextBox.Text = "";

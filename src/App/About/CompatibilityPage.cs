@@ -72,7 +72,7 @@ namespace App.About
 		public override bool AllowsFocus()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
 			int state = Module.CheckCompatibilityConversion(ref diskInfo);
 			if (state == -1)
 			{
@@ -83,7 +83,7 @@ namespace App.About
 				this.compatibilityCheckBox.Enabled = false;
 				this.flags.BackEnabled = true;
 				this.flags.NextEnabled = false;
-				this.flags.CancelEnabled = true;
+				this.flags.FinishEnabled = true;
 			}
 			else if (state == 0)
 			{
@@ -94,7 +94,7 @@ namespace App.About
 				this.compatibilityCheckBox.Enabled = true;
 				this.flags.BackEnabled = true;
 				this.flags.NextEnabled = true;
-				this.flags.CancelEnabled = true;
+				this.flags.FinishEnabled = true;
 				this.compatibilityCheckBox.Focus();
 			}
 			else if (state == 1)
@@ -106,7 +106,7 @@ namespace App.About
 				this.compatibilityCheckBox.Enabled = true;
 				this.flags.BackEnabled = true;
 				this.flags.NextEnabled = true;
-				this.flags.CancelEnabled = true;
+				this.flags.FinishEnabled = true;
 				this.incrementRadioButton.Focus();
 			}
 			return true;
@@ -115,25 +115,25 @@ namespace App.About
 		public override int GetHeaderOffset()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
 			if (this.incrementRadioButton.Checked)
 			{
-				this.context.Options = 0;
+				this.context.Option = 0;
 			}
 			else
 			{
-				this.context.Options = 1;
+				this.context.Option = 1;
 			}
 			if (this.compatibilityCheckBox.Checked)
 			{
-				this.context.Options |= 2;
+				this.context.Option |= 2;
 			}
-			return this.host.NextPage(this.pageNumber);
+			return this.host.GetNextPage(this.pageNumber);
 		}
 
 		public override int GetMinimumHeight()
 		{
-			int result = this.host.PreviousPage(this.pageNumber);
+			int result = this.host.GetPreviousPage(this.pageNumber);
 			return result;
 		}
 

@@ -17,7 +17,7 @@ namespace App.About
 			flags = pageFlags;
 			try
 			{
-				Caption = ResourceText.GetText("");
+				Caption = ResourceText.GetText("TqqppHeaderTitle");
 				SubCaption = ResourceText.GetText("TqqppHeaderSubTitle");
 				Name = "";
 				Location = new Point(Units(0), Units(0));
@@ -60,8 +60,8 @@ namespace App.About
 		public override bool AllowsFocus()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.GetDiskInfo(context.SourceDisk, ref diskInfo);
-			if (context.Mode == ConversionMode.NewDisk && diskInfo.Cylinders == 0U && diskInfo.Heads == 0U)
+			Module.ReadDiskInfo(context.SourceDisk, ref diskInfo);
+			if (context.Mode == ConversionMode.NewImage && diskInfo.Heads == 0U && diskInfo.SectorsPerTrack == 0U)
 			{
 				statusLabel.Text = ResourceText.GetText("TppCanConvert");
 				noCompressRadioButton.Enabled = true;
@@ -76,7 +76,7 @@ namespace App.About
 				encryptRadioButton.Checked = false;
 				flags.BackEnabled = true;
 				flags.NextEnabled = true;
-				flags.CancelEnabled = true;
+				flags.FinishEnabled = true;
 				noCompressRadioButton.Focus();
 				
 				return true;
@@ -97,7 +97,7 @@ namespace App.About
 				encryptRadioButton.Checked = false;
 				flags.BackEnabled = true;
 				flags.NextEnabled = false;
-				flags.CancelEnabled = true;
+				flags.FinishEnabled = true;
 			}
 			else if (status == 0)
 			{
@@ -121,7 +121,7 @@ namespace App.About
 				encryptRadioButton.Checked = false;
 				flags.BackEnabled = true;
 				flags.NextEnabled = true;
-				flags.CancelEnabled = true;
+				flags.FinishEnabled = true;
 				noCompressRadioButton.Focus();
 			}
 			passwordTextBox.Text = password;
@@ -158,13 +158,13 @@ namespace App.About
 				context.Option = 3;
 			}
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.GetDiskInfo(context.SourceDisk, ref diskInfo);
-			if (context.Mode == ConversionMode.NewDisk && diskInfo.Cylinders == 0U && diskInfo.Heads == 0U)
+			Module.ReadDiskInfo(context.SourceDisk, ref diskInfo);
+			if (context.Mode == ConversionMode.NewImage && diskInfo.Heads == 0U && diskInfo.SectorsPerTrack == 0U)
 			{
 				long num = (long)diskInfo.SectorCount * (long)diskInfo.SectorSize;
 				Module.InitDiskGeometry(num, ref diskInfo);
-				ContextHolder holder = (ContextHolder)context.SourceDisk.Context;
-				Module.ApplyDiskInfo(holder, ref diskInfo);
+				DecodeState holder = (DecodeState)context.SourceDisk.Context;
+				Module.WriteDiskInfo(holder, ref diskInfo);
 			}
 			int result = host.GetNextPage(pageIndex);
 			

@@ -3,7 +3,6 @@
  */
 using System;
 using System.Windows.Forms;
-using ConvEncoding;
 
 namespace App.About {
 	internal class ConfirmDialog : Form {

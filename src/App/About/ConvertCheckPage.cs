@@ -40,21 +40,21 @@ namespace App.About
 		public override bool AllowsFocus()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.GetDiskInfo(context.SourceDisk, ref diskInfo);
+			Module.ReadDiskInfo(context.SourceDisk, ref diskInfo);
 			int status = Module.CheckBasicConvertible(ref diskInfo);
 			if (status == -1)
 			{
 				statusLabel.Text = ResourceText.GetText("TppCanNotConvert");
 				flags.BackEnabled = true;
 				flags.NextEnabled = false;
-				flags.CancelEnabled = true;
+				flags.FinishEnabled = true;
 			}
 			else if (status == 0)
 			{
 				statusLabel.Text = ResourceText.GetText("TbppCanConvert");
 				flags.BackEnabled = true;
 				flags.NextEnabled = true;
-				flags.CancelEnabled = true;
+				flags.FinishEnabled = true;
 			}
 			
 			return true;

@@ -16,7 +16,7 @@ namespace App.About
 			flags = pageFlags;
 			try
 			{
-				Caption = ResourceText.GetText("");
+				Caption = ResourceText.GetText("TbsppHeaderTitle");
 				SubCaption = ResourceText.GetText("TbsppHeaderSubTitle");
 				Name = "";
 				Location = new Point(Units(0), Units(0));
@@ -46,7 +46,7 @@ namespace App.About
 		public override bool AllowsFocus()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.GetDiskInfo(context.SourceDisk, ref diskInfo);
+			Module.ReadDiskInfo(context.SourceDisk, ref diskInfo);
 			int status = Module.CheckResizable(ref diskInfo);
 			if (status == -1)
 			{
@@ -56,7 +56,7 @@ namespace App.About
 				decRadioButton.Enabled = false;
 				flags.BackEnabled = true;
 				flags.NextEnabled = false;
-				flags.CancelEnabled = true;
+				flags.FinishEnabled = true;
 			}
 			else if (status == 0)
 			{
@@ -66,7 +66,7 @@ namespace App.About
 				decRadioButton.Enabled = false;
 				flags.BackEnabled = true;
 				flags.NextEnabled = true;
-				flags.CancelEnabled = true;
+				flags.FinishEnabled = true;
 			}
 			else if (status == 1)
 			{
@@ -78,7 +78,7 @@ namespace App.About
 				decRadioButton.Checked = false;
 				flags.BackEnabled = true;
 				flags.NextEnabled = true;
-				flags.CancelEnabled = true;
+				flags.FinishEnabled = true;
 				incRadioButton.Focus();
 			}
 			

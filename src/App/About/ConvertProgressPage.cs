@@ -52,11 +52,11 @@ namespace App.About
 			progressBar.Value = 0;
 			flags.BackEnabled = false;
 			flags.NextEnabled = false;
-			flags.CancelEnabled = true;
+			flags.FinishEnabled = true;
 			flags.FinishEnabled = false;
 			isRunning = true;
 			isConfirming = false;
-			if (context.ReverseMode)
+			if (context.Trim)
 			{
 				convertAction = RunRestore;
 			}
@@ -306,7 +306,7 @@ namespace App.About
 			Module.CloseReader(hnCPP.context.SourceReader);
 			Module.Release(hnCPP.context.SourceReader);
 			hnCPP.context.SourceReader = null;
-			Module.CloseDisk(hnCPP.context.SourceDisk);
+			Module.CloseImage(hnCPP.context.SourceDisk);
 			Module.Release(hnCPP.context.SourceDisk);
 			hnCPP.context.SourceDisk = null;
 		}

@@ -29,32 +29,32 @@ namespace App.About
             try
             {
 
-            this.Caption = ResourceText.GetText( "" );
-            this.exu = ResourceText.GetText( "SdtppHeaderSubTitle" );
+            this.Caption = ResourceText.GetText( "SdtppHeaderTitle" );
+            this.SubCaption = ResourceText.GetText( "SdtppHeaderSubTitle" );
 
             this.Name = "";
-            this.Location = new Point( czv(0), czv(0) );
-            this.Size = new Size( czv(40), czv(15) );
+            this.Location = new Point( GridToPixels(0), GridToPixels(0) );
+            this.Size = new Size( GridToPixels(40), GridToPixels(15) );
             this.TabIndex = 0;
 
             destTypeLabel = ControlFactory.CreateLabel( 1, 2, 13, 2, "SdtppDestTypeLabel", 0 );
             destTypeBox = ControlFactory.CreateComboBox( 1, 4, 23, 17, 1 );
-            destTypeBox.Items.Add(ResourceText.GetText(""));
+            destTypeBox.Items.Add(ResourceText.GetText("SdtppVMwareVmdk"));
             destTypeBox.Items.Add(ResourceText.GetText("SdtppVirtualPCDynamic"));
             destTypeBox.Items.Add(ResourceText.GetText("SdtppVirtualPCFixed"));
             destTypeBox.Items.Add(ResourceText.GetText("SdtppParallelsExtensible"));
             destTypeBox.Items.Add(ResourceText.GetText("SdtppBochsGrowing"));
-            destTypeBox.Items.Add(ResourceText.GetText(""));
+            destTypeBox.Items.Add(ResourceText.GetText("SdtppBochsSparse"));
             destTypeBox.Items.Add(ResourceText.GetText("SdtppQemuQcow"));
             destTypeBox.Items.Add(ResourceText.GetText("SdtppVirtualBoxDynamic"));
-            destTypeBox.Items.Add(ResourceText.GetText(""));
+            destTypeBox.Items.Add(ResourceText.GetText("SdtppBeta"));
             destTypeBox.SelectedIndex = 0;
 
             inheritCheckBox = ControlFactory.CreateCheckBox( 1, 7, 37, 4, "SdtppFileSystemCheckBox", 2 );
 
             Panel jPanel1 = new Panel() ;
             jPanel1.Location = new Point( 0, 64 );
-            jPanel1.Size = new Size( czv(40), czv(15) );
+            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
             jPanel1.Controls.Add( destTypeLabel );
             jPanel1.Controls.Add( destTypeBox );
             jPanel1.Controls.Add( inheritCheckBox );
@@ -72,21 +72,21 @@ namespace App.About
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool AllowsFocus()
         {
-            buttons.eyf = true ;
-            buttons.eye = true ;
-            buttons.eyg = true ;
+            buttons.BackEnabled = true ;
+            buttons.NextEnabled = true ;
+            buttons.FinishEnabled = true ;
 
             destTypeBox.SelectedIndex = 0 ;
 
-            if (context.cwh.anj == 0xFFFFFFFBu)
+            if (context.SourceDisk.ImageType == 0xFFFFFFFBu)
             {
                LoadContext adisk1;
-               adisk1 = (LoadContext)context.cwh.ank ;
-               Module.lg(context.cwh);
-               context.cwh = Module.se(adisk1);
-               Module.lg(adisk1);
+               adisk1 = (LoadContext)context.SourceDisk.Context ;
+               Module.Release(context.SourceDisk);
+               context.SourceDisk = Module.ExtractImage(adisk1);
+               Module.Release(adisk1);
             }
-            if (context._ == ConversionMode.GhostExtract)
+            if (context.Mode == ConversionMode.GhostExtract)
             {
                inheritCheckBox.Enabled = false;
                inheritCheckBox.Checked = false;
@@ -94,7 +94,7 @@ namespace App.About
             else
             {
                inheritCheckBox.Enabled = true;
-               if (context.cwi == null)
+               if (context.TrimSegment == null)
                {
                   inheritCheckBox.Checked = false;
                }
@@ -110,15 +110,15 @@ namespace App.About
         }
         public override int GetHeaderOffset()
         {
-            if ( context._ == ConversionMode.GhostExtract )
+            if ( context.Mode == ConversionMode.GhostExtract )
             {
                DiskFormat dest;
                dest = (DiskFormat) destTypeBox.SelectedIndex;
                switch (dest)
                {
-               case DiskFormat.Standard:
-               case DiskFormat.VirtualPcDynamic:
-               case DiskFormat.VirtualPcFixed:
+               case DiskFormat.Vmware:
+               case DiskFormat.VirtualPc:
+               case DiskFormat.VirtualServer:
                case DiskFormat.QemuQcow:
                   break;
                default:
@@ -127,26 +127,26 @@ namespace App.About
                }
             }
 
-            if ( inheritCheckBox.Checked && context.cwi == null )
+            if ( inheritCheckBox.Checked && context.TrimSegment == null )
             {
-                  Segment hh = Module.rc();
+                  Segment hh = Module.GarvetraDB_Alloc();
                   if ( hh == null )
                   {
                     MessageBox.Show( ResourceText.GetText("SdtppMessage1") );
                     return -1 ;
                   }
-                  Module.rd( hh );
-                  int ret = Module.rf( hh, context.cwh );
+                  Module.nkip_ct_ClearContents( hh );
+                  int ret = Module.nkip_jt_MakeSearchStrForm( hh, context.SourceDisk );
                   if ( ret != 0 )
                   {
                      MessageBox.Show( ResourceText.GetText("SdtppMessage1") );
-                     Module.lg( hh );
+                     Module.Release( hh );
                      return -1 ;
                   }
                   UInt32 hits = 0;
                   for ( UInt32 i=0; i<hh.Offset; i++ )
                   {
-                      if (hh.arr[ (int) i ].aou != 0xffffffffU)
+                      if (hh.Entries[ (int) i ].Position != 0xffffffffU)
                          hits++;
                   }
                   if ( hits == 0 )
@@ -157,27 +157,32 @@ namespace App.About
                   {
                     MessageBox.Show( String.Format(ResourceText.GetText("SdtppMessage3"), hits) );
                   }
-                  context.cwi = hh;
+                  context.TrimSegment = hh;
             }
-            else if ( (!inheritCheckBox.Checked) && context.cwi != null )
+            else if ( (!inheritCheckBox.Checked) && context.TrimSegment != null )
             {
-                  Module.re( context.cwi );
-                  Module.lg( context.cwi );
-                  context.cwi = null;
+                  Module.ReleaseSegment( context.TrimSegment );
+                  Module.Release( context.TrimSegment );
+                  context.TrimSegment = null;
             }
 
-            context.cwk = (DiskFormat) destTypeBox.SelectedIndex ;
-            return wizard.aqj( headerNumber );
+            context.TargetFormat = (DiskFormat) destTypeBox.SelectedIndex ;
+            return wizard.GetNextPage( headerNumber );
         }
         public override int GetMinimumHeight()
         {
-           if (context.cwi != null)
+           if (context.TrimSegment != null)
            {
-              Module.re(context.cwi);
-              Module.lg( context.cwi );
-              context.cwi = null;
+              Module.ReleaseSegment(context.TrimSegment);
+              Module.Release( context.TrimSegment );
+              context.TrimSegment = null;
            }
-           return wizard.aqk( headerNumber );
+           return wizard.GetPreviousPage( headerNumber );
+        }
+
+        private static int GridToPixels( int n )
+        {
+            return ( n*12 );
         }
     }
 }

@@ -14,10 +14,10 @@ namespace App.About
 		public static bool TryLoadDisks(NativeString pDImage, List<DiskEntry> lpVDIQueue) {
 			try {
 				long i64Length = 0;
-				if (NativeMethods.GetFileLength(pDImage, ref i64Length) == 0) return false;
+				if (Module.GetFileLength(pDImage, ref i64Length) == 0) return false;
 				if (i64Length > uRegisterLinearLength) return false;
 				TextBuffer path = default(TextBuffer);
-				NativeMethods.LoadText(ref path, pDImage);
+				Module.LoadText(ref path, pDImage);
 				string pszRegisterPath = path.GetString();
 				XmlDocument doc = new XmlDocument();
 				doc.XmlResolver = null;
@@ -47,14 +47,15 @@ namespace App.About
 				
 				uint iEntryIndex = (uint)lpVDIQueue.Count;
 				DiskEntry vm = new DiskEntry();
+				vm.medium = new BufferPointer(260u);
 				lpVDIQueue.Add(vm);
 				
 				TextBuffer ccp_path = new TextBuffer(pszVDIPath, TextBuffer.LegacyCodePage);
 				StringBuffer strBuf = new StringBuffer(260u);
 				StringBuffer vStrBuf = default(StringBuffer);
-				NativeMethods.InitStringBuffer(ref vStrBuf, vm.medium, 0u, 260u);
-				if (NativeMethods.ResolvePath(ref ccp_path, ref path, ref strBuf, ref vStrBuf) == 0) return false;
-				if (NativeMethods.CheckPath(ref vStrBuf) == 0) return false;
+				Module.InitStringBuffer(ref vStrBuf, vm.medium, 0u, 260u);
+				if (Module.ResolvePath(ref ccp_path, ref path, ref strBuf, ref vStrBuf) == 0) return false;
+				if (Module.CheckPath(ref vStrBuf) == 0) return false;
 				vm.parentIndex = Parent;
 				
 				XmlElement ddi = n.SelectSingleNode("vb:DiffHardDisk", ns) as XmlElement;

@@ -63,7 +63,7 @@ namespace App.About
 				AcceptButton = CloseButton;
 				
 				TextBuffer diskName = default(TextBuffer);
-				NativeMethods.LoadText(ref diskName, disk);
+				Module.LoadText(ref diskName, disk);
 				infoLabel.Text = diskName.GetString();
 				
 				ReviseButtons();
@@ -77,7 +77,7 @@ namespace App.About
 		void HandleButtonClick(object sender, EventArgs e) {
 			if (MessageBox.Show(ResourceText.GetText("ComBeginProcessMessage"), "", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != System.Windows.Forms.DialogResult.Yes) return;
 			if (trimCheckBox.Checked) {
-				tempFile = TempFilePicker.Pick(session);
+				tempFile = ImageValidator.Validate(session);
 				if (tempFile == null) return;
 			}
 			if (sender == compressButton) selectedMode = 1;
@@ -99,8 +99,8 @@ namespace App.About
 			}
 			
 			if (tempFile != null) {
-				NativeMethods.ReleaseSegment(tempFile);
-				NativeMethods.Release(tempFile);
+				Module.ReleaseSegment(tempFile);
+				Module.Release(tempFile);
 				tempFile = null;
 			}
 			
@@ -116,7 +116,7 @@ namespace App.About
 			if (d.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
 			
 			TextBuffer p = new TextBuffer(d.FileName, TextBuffer.LegacyCodePage);
-			int iRet = NativeMethods.CreateDifference((DecodeState)session.ErrorContext, disk, p.Data);
+			int iRet = Module.CreateDifference((DecodeState)session.Context, disk, p.Data);
 			
 			if (iRet == 0) {
 				MessageBox.Show(ResourceText.GetText("ComProcessSuccessMessage"));
@@ -134,10 +134,10 @@ namespace App.About
 		}
 		
 		int ReviseButtons() {
-			DecodeState pImage = (DecodeState)session.ErrorContext;
-			uint uImageFlags = NativeMethods.GetImageFlags(pImage);
+			DecodeState pImage = (DecodeState)session.Context;
+			uint uImageFlags = Module.GetImageFlags(pImage);
 			bool bQueryInformationEnabled = (uImageFlags == 0) ? true : false;
-			bool b = (NativeMethods.HasParentImage(pImage) != 0) ? true : false;
+			bool b = (Module.HasParentImage(pImage) != 0) ? true : false;
 			
 			compressButton.Enabled = bQueryInformationEnabled;
 			decompressButton.Enabled = bQueryInformationEnabled;
@@ -150,17 +150,17 @@ namespace App.About
 			DiskToolDialog m = (DiskToolDialog)f;
 			OperationStatus cb;
 			cb = default(OperationStatus);
-			NativeMethods.InitStatus(ref cb);
+			Module.InitStatus(ref cb);
 			
-			int iRet = NativeMethods.CompactImage(m.disk, m.session, null, ref cb, 1, p, p_param);
+			int iRet = Module.CompactImage(m.disk, m.session, m.tempFile, ref cb, m.selectedMode, p, p_param);
 			if (iRet != 0) {
-				NativeMethods.FreeStatus(ref cb);
+				Module.FreeStatus(ref cb);
 				return iRet;
 			}
 			else {
-				NativeMethods.CloseImage(m.session);
-				NativeMethods.CommitStatus(ref cb, ref NativeMethods.DefaultStatus());
-				iRet = NativeMethods.OpenImage(m.session, m.disk, 1);
+				Module.CloseImage(m.session);
+				Module.CommitStatus(ref cb, ref Module.DefaultStatus());
+				iRet = Module.OpenImage(m.session, m.disk, 1);
 				if (iRet != 0) {
 					m.session = null;
 					return iRet;

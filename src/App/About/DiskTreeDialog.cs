@@ -44,9 +44,10 @@ namespace App.About
 					DiskChainLoader.DiskEntry n = lpVDIQueue[i];
 					TextBuffer pszVDIPathString = default(TextBuffer);
 					NativeString pszVDIPath = BufferPointer.ToSlice(ref n.medium);
-					NativeMethods.LoadText(ref pszVDIPathString, pszVDIPath);
+					Module.LoadText(ref pszVDIPathString, pszVDIPath);
 					TreeNode tn = new TreeNode();
 					tn.Text = pszVDIPathString.GetString();
+					tn.Tag = (uint)i;
 					if (n.parentIndex == uint.MaxValue) {
 						VdiTree.Nodes.Add(tn);
 					}
@@ -65,8 +66,12 @@ namespace App.About
 		}
 		
 		void HandleOkButtonClick(object sender, EventArgs e) {
-			SelectedDisk = 0u;
+			SelectedDisk = VdiTree.SelectedNode == null ? 0u : (uint)VdiTree.SelectedNode.Tag;
 			DialogResult = System.Windows.Forms.DialogResult.OK;
+		}
+		
+		void HandleCloseButtonClick(object sender, EventArgs e) {
+			DialogResult = System.Windows.Forms.DialogResult.Cancel;
 		}
 		
 		static int ScaleUnits(int units) {

@@ -17,7 +17,7 @@ namespace App.About
 			flags = pageFlags;
 			try
 			{
-				Caption = ResourceText.GetText("");
+				Caption = ResourceText.GetText("TvbdppHeaderTitle");
 				SubCaption = ResourceText.GetText("TvbdppHeaderSubTitle");
 				Name = "";
 				Location = new Point(Units(0), Units(0));
@@ -35,8 +35,8 @@ namespace App.About
 				panel.Controls.Add(versionComboBox);
 				panel.Controls.Add(fixedCheckBox);
 				Controls.Add(panel);
-				versionComboBox.Items.Add(ResourceText.GetText(""));
-				versionComboBox.Items.Add(ResourceText.GetText(""));
+				versionComboBox.Items.Add(ResourceText.GetText("TvbdppVersion11"));
+				versionComboBox.Items.Add(ResourceText.GetText("TvbdppVersion10"));
 			}
 			catch
 			{
@@ -49,7 +49,7 @@ namespace App.About
 		public override bool AllowsFocus()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.GetDiskInfo(context.SourceDisk, ref diskInfo);
+			Module.ReadDiskInfo(context.SourceDisk, ref diskInfo);
 			int status = Module.CheckVirtualBoxConvertible(ref diskInfo);
 			if (status == -1)
 			{
@@ -57,7 +57,7 @@ namespace App.About
 				fixedCheckBox.Enabled = false;
 				flags.BackEnabled = true;
 				flags.NextEnabled = false;
-				flags.CancelEnabled = true;
+				flags.FinishEnabled = true;
 			}
 			else
 			{
@@ -66,7 +66,7 @@ namespace App.About
 				LoadOptions();
 				flags.BackEnabled = true;
 				flags.NextEnabled = true;
-				flags.CancelEnabled = true;
+				flags.FinishEnabled = true;
 				versionComboBox.Focus();
 			}
 			

@@ -32,7 +32,7 @@ namespace App.About
             {
 
             this.Caption = ResourceText.GetText( "IshsippHeaderTitle" );
-            this.exu = ResourceText.GetText( "IshsippHeaderSubTitle" );
+            this.SubCaption = ResourceText.GetText( "IshsippHeaderSubTitle" );
 
             this.Name = "";
             this.Location = new Point( GridToPixels(0), GridToPixels(0) );
@@ -65,19 +65,19 @@ namespace App.About
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool AllowsFocus()
         {
-            ReaderState geom = (ReaderState)context.cwh.ank ;
+            DecodeState geom = (DecodeState)context.SourceDisk.Context ;
 
             DiskInfo sect = default(DiskInfo) ;
-            Module.pe( geom, ref sect );
-            heads = sect.anv ;
-            sectors = sect.anw ;
+            Module.GuessGeometry( geom, ref sect );
+            heads = sect.Heads ;
+            sectors = sect.SectorsPerTrack ;
 
             headsBox.Text = heads.ToString() ;
             sectorsBox.Text = sectors.ToString() ;
 
-            buttons.eyf = true ;
-            buttons.eye = true ;
-            buttons.eyg = true ;
+            buttons.BackEnabled = true ;
+            buttons.NextEnabled = true ;
+            buttons.FinishEnabled = true ;
 
             headsBox.Focus() ;
 
@@ -106,14 +106,14 @@ namespace App.About
                 return -1 ;
             }
 
-            ReaderState geom = (ReaderState)context.cwh.ank ;
-            Module.pj( geom, heads, sectors );
+            DecodeState geom = (DecodeState)context.SourceDisk.Context ;
+            Module.SetGeometry( geom, heads, sectors );
 
-            return wizard.aqj( headerNumber );
+            return wizard.GetNextPage( headerNumber );
         }
         public override int GetMinimumHeight()
         {
-            return wizard.aqk( headerNumber );
+            return wizard.GetPreviousPage( headerNumber );
         }
 
         private static int GridToPixels( int n )

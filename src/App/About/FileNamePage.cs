@@ -51,7 +51,7 @@ namespace App.About
 			messageLabel.Visible = false;
 			flags.BackEnabled = true;
 			flags.NextEnabled = true;
-			flags.CancelEnabled = true;
+			flags.FinishEnabled = true;
 			fileNameTextBox.Focus();
 			return true;
 		}

@@ -36,7 +36,7 @@ namespace App.About
             {
 
             this.Caption = ResourceText.GetText( "IsbippHeaderTitle" );
-            this.exu = ResourceText.GetText( "IsbippHeaderSubTitle" );
+            this.SubCaption = ResourceText.GetText( "IsbippHeaderSubTitle" );
 
             this.Name = "";
             this.Location = new Point( GridToPixels(0), GridToPixels(0) );
@@ -45,6 +45,7 @@ namespace App.About
 
             Label Label1 = ControlFactory.CreateLabel( 1, 2, 11, 2, "IsbippOffsetLabel", 0 );
             offsetBox = ControlFactory.CreatePanelControl( 12, 2, 8, 2, 1 );
+            offsetBox.TextChanged += new EventHandler( OnOffsetTextChanged );
 
             Label Label2 = ControlFactory.CreateLabel( 1, 5, 7, 2, "IsbippSectorNumLabel", 2 );
             sectorCountBox = ControlFactory.CreatePanelControl( 8, 5, 8, 2, 3 );
@@ -72,10 +73,10 @@ namespace App.About
             this.Controls.Add( jPanel1 );
 
             offset = 0 ;
-            geometry.anu = 1 ;
-            geometry.anv = 16 ;
-            geometry.anw = 63 ;
-            geometry.anx = 512 ;
+            geometry.SectorCount = 1 ;
+            geometry.Heads = 16 ;
+            geometry.SectorsPerTrack = 63 ;
+            geometry.SectorSize = 512 ;
 
             b = true;
             }
@@ -90,14 +91,14 @@ namespace App.About
         public override bool AllowsFocus()
         {
             offsetBox.Text = offset.ToString() ;
-            sectorCountBox.Text = geometry.anu.ToString() ;
-            headsBox.Text = geometry.anv.ToString() ;
-            sectorsBox.Text = geometry.anw.ToString() ;
-            bytesPerSectorBox.Text = geometry.anx.ToString() ;
+            sectorCountBox.Text = geometry.SectorCount.ToString() ;
+            headsBox.Text = geometry.Heads.ToString() ;
+            sectorsBox.Text = geometry.SectorsPerTrack.ToString() ;
+            bytesPerSectorBox.Text = geometry.SectorSize.ToString() ;
 
-            buttons.eyf = true ;
-            buttons.eye = true ;
-            buttons.eyg = true ;
+            buttons.BackEnabled = true ;
+            buttons.NextEnabled = true ;
+            buttons.FinishEnabled = true ;
 
             offsetBox.Focus() ;
 
@@ -117,7 +118,7 @@ namespace App.About
             }
             try
             {
-                geometry.anu = UInt32.Parse( sectorCountBox.Text ) ;
+                geometry.SectorCount = UInt32.Parse( sectorCountBox.Text ) ;
             }
             catch (Exception)
             {
@@ -127,7 +128,7 @@ namespace App.About
             }
             try
             {
-                geometry.anv = UInt32.Parse( headsBox.Text ) ;
+                geometry.Heads = UInt32.Parse( headsBox.Text ) ;
             }
             catch (Exception)
             {
@@ -137,7 +138,7 @@ namespace App.About
             }
             try
             {
-                geometry.anw = UInt32.Parse( sectorsBox.Text ) ;
+                geometry.SectorsPerTrack = UInt32.Parse( sectorsBox.Text ) ;
             }
             catch (Exception)
             {
@@ -147,7 +148,7 @@ namespace App.About
             }
             try
             {
-                geometry.anx = UInt32.Parse( bytesPerSectorBox.Text ) ;
+                geometry.SectorSize = UInt32.Parse( bytesPerSectorBox.Text ) ;
             }
             catch (Exception)
             {
@@ -156,22 +157,22 @@ namespace App.About
                 return -1 ;
             }
 
-            context.cwh = Module.qd();
-            Module.qe( context.cwh );
-            TextBuffer fr2 = new TextBuffer( context.cwg, TextBuffer.LegacyCodePage );
-            int ret = Module.qh( context.cwh, fr2.Data, 1, offset, ref geometry );
+            context.SourceDisk = Module.CreateImage();
+            Module.InitializeImage( context.SourceDisk );
+            TextBuffer fr2 = new TextBuffer( context.SourcePath, TextBuffer.LegacyCodePage );
+            int ret = Module.OpenRawImage( context.SourceDisk, fr2.Data, 1, offset, ref geometry );
             if ( ret != 0 )
             {
-                Module.lg(context.cwh);
-                context.cwh = null ;
+                Module.Release(context.SourceDisk);
+                context.SourceDisk = null ;
                 MessageBox.Show( ResourceText.GetText("IsbippMessage1" ) );
                 return -1 ;
             }
-            return wizard.aqj( headerNumber );
+            return wizard.GetNextPage( headerNumber );
         }
         public override int GetMinimumHeight()
         {
-            return wizard.aqk( headerNumber );
+            return wizard.GetPreviousPage( headerNumber );
         }
 
         private void OnOffsetTextChanged( object sender, EventArgs e )

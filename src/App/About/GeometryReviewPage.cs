@@ -34,7 +34,7 @@ namespace App.About
             {
 
             this.Caption = ResourceText.GetText( "IsrdippHeaderTitle" );
-            this.exu = ResourceText.GetText( "IsrdippHeaderSubTitle" );
+            this.SubCaption = ResourceText.GetText( "IsrdippHeaderSubTitle" );
 
             this.Name = "";
             this.Location = new Point( GridToPixels(0), GridToPixels(0) );
@@ -70,10 +70,10 @@ namespace App.About
             jPanel1.Controls.Add( messageLabel );
             this.Controls.Add( jPanel1 );
 
-            geometry.anu = 1 ;
-            geometry.anv = 16 ;
-            geometry.anw = 63 ;
-            geometry.anx = 512 ;
+            geometry.SectorCount = 1 ;
+            geometry.Heads = 16 ;
+            geometry.SectorsPerTrack = 63 ;
+            geometry.SectorSize = 512 ;
 
             b = true;
             }
@@ -87,19 +87,19 @@ namespace App.About
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool AllowsFocus()
         {
-            Module.qo( context.cwh, ref geometry );
+            Module.ReadDiskInfo( context.SourceDisk, ref geometry );
 
-            if ( geometry.anv == 0 ) geometry.anv = 16;
-            if ( geometry.anw == 0 ) geometry.anw = 63;
+            if ( geometry.Heads == 0 ) geometry.Heads = 16;
+            if ( geometry.SectorsPerTrack == 0 ) geometry.SectorsPerTrack = 63;
 
-            sectorCountBox.Text = geometry.anu.ToString() ;
-            headsBox.Text = geometry.anv.ToString() ;
-            sectorsBox.Text = geometry.anw.ToString() ;
-            bytesPerSectorBox.Text = geometry.anx.ToString() ;
+            sectorCountBox.Text = geometry.SectorCount.ToString() ;
+            headsBox.Text = geometry.Heads.ToString() ;
+            sectorsBox.Text = geometry.SectorsPerTrack.ToString() ;
+            bytesPerSectorBox.Text = geometry.SectorSize.ToString() ;
 
-            buttons.eyf = true ;
-            buttons.eye = true ;
-            buttons.eyg = true ;
+            buttons.BackEnabled = true ;
+            buttons.NextEnabled = true ;
+            buttons.FinishEnabled = true ;
 
             sectorCountBox.Focus() ;
 
@@ -109,7 +109,7 @@ namespace App.About
         {
             try
             {
-                geometry.anu = UInt32.Parse( sectorCountBox.Text ) ;
+                geometry.SectorCount = UInt32.Parse( sectorCountBox.Text ) ;
             }
             catch (Exception)
             {
@@ -119,7 +119,7 @@ namespace App.About
             }
             try
             {
-                geometry.anv = UInt32.Parse( headsBox.Text ) ;
+                geometry.Heads = UInt32.Parse( headsBox.Text ) ;
             }
             catch (Exception)
             {
@@ -129,7 +129,7 @@ namespace App.About
             }
             try
             {
-                geometry.anw = UInt32.Parse( sectorsBox.Text ) ;
+                geometry.SectorsPerTrack = UInt32.Parse( sectorsBox.Text ) ;
             }
             catch (Exception)
             {
@@ -139,7 +139,7 @@ namespace App.About
             }
             try
             {
-                geometry.anx = UInt32.Parse( bytesPerSectorBox.Text ) ;
+                geometry.SectorSize = UInt32.Parse( bytesPerSectorBox.Text ) ;
             }
             catch (Exception)
             {
@@ -148,14 +148,14 @@ namespace App.About
                 return -1 ;
             }
 
-            Storage.BindingContext geom = (Storage.BindingContext)context.cwh.ank ;
-            Module.aev( geom, ref geometry );
+            DecodeState geom = (DecodeState)context.SourceDisk.Context ;
+            Module.WriteDiskInfo( geom, ref geometry );
 
-            return wizard.aqj( headerNumber );
+            return wizard.GetNextPage( headerNumber );
         }
         public override int GetMinimumHeight()
         {
-            return wizard.aqk( headerNumber );
+            return wizard.GetPreviousPage( headerNumber );
         }
 
         private static int GridToPixels( int n )

@@ -37,7 +37,7 @@ namespace App.About
             {
 
             this.Caption = ResourceText.GetText( "IsbgippHeaderTitle" );
-            this.exu = ResourceText.GetText( "IsbgippHeaderSubTitle" );
+            this.SubCaption = ResourceText.GetText( "IsbgippHeaderSubTitle" );
 
             this.Name = "";
             this.Location = new Point( GridToPixels(0), GridToPixels(0) );
@@ -78,19 +78,19 @@ namespace App.About
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool AllowsFocus()
         {
-            buttons.eyf = true ;
-            buttons.eye = true ;
-            buttons.eyg = true ;
+            buttons.BackEnabled = true ;
+            buttons.NextEnabled = true ;
+            buttons.FinishEnabled = true ;
 
-            ArchiveState adisk = (ArchiveState)context.cwh.ank ;
+            DecodeState adisk = (DecodeState)context.SourceDisk.Context ;
 
             DiskInfo sect = default(DiskInfo);
-            Module.ob( adisk, ref sect );
-            this.heads = sect.anv;
-            this.sectors = sect.anw;
+            Module.GuessGeometry( adisk, ref sect );
+            this.heads = sect.Heads;
+            this.sectors = sect.SectorsPerTrack;
 
             this.fileName = "";
-            if ( Module.oj( adisk ) != 0 )
+            if ( Module.NeedsBaseImage( adisk ) != 0 )
             {
               fileNameLabel.Enabled = true;
               fileNameBox.Enabled = true;
@@ -135,9 +135,9 @@ namespace App.About
             }
             this.fileName = fileNameBox.Text;
 
-            ArchiveState adisk = (ArchiveState)context.cwh.ank ;
-            Module.oi( adisk, this.heads, this.sectors );
-            if ( Module.oj( adisk ) != 0 )
+            DecodeState adisk = (DecodeState)context.SourceDisk.Context ;
+            Module.SetGeometry( adisk, this.heads, this.sectors );
+            if ( Module.NeedsBaseImage( adisk ) != 0 )
             {
               string text = fileNameBox.Text ;
               if ( text == null || (text.Trim().Length == 0) )
@@ -156,7 +156,7 @@ namespace App.About
                  return -1;
               }
               TextBuffer fr2 = new TextBuffer( full_path, TextBuffer.LegacyCodePage );
-              int ret = Module.ok( adisk, fr2.Data );
+              int ret = Module.OpenBaseImage( adisk, fr2.Data );
               if ( ret != 0 )
               {
                 MessageBox.Show( ResourceText.GetText("IsppMessage1") );
@@ -164,11 +164,11 @@ namespace App.About
               }
             }
 
-            return wizard.aqj( headerNumber );
+            return wizard.GetNextPage( headerNumber );
         }
         public override int GetMinimumHeight()
         {
-            return wizard.aqk( headerNumber );
+            return wizard.GetPreviousPage( headerNumber );
         }
 
         private static int GridToPixels( int n )

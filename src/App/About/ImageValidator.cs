@@ -2,8 +2,6 @@
  * SDT/SDTP 検索文字列の生成
  */
 using System.Windows.Forms;
-using ConvEncoding;
-using Crystal;
 using Storage;
 
 namespace App.About {
@@ -16,16 +14,16 @@ namespace App.About {
 			uint c;
 			uint i;
 
-			if ((ndb = Garvetra.GarvetraDB_Alloc()) == null) {
-				MessageBox.Show("SdtppMessage1");
+			if ((ndb = Module.GarvetraDB_Alloc()) == null) {
+				MessageBox.Show(ResourceText.GetText("SdtppMessage1"));
 				return null;
 			}
-			Garvetra.nkip_ct_ClearContents(ndb);
+			Module.nkip_ct_ClearContents(ndb);
 
 			// 検索文字列生成
-			if (Garvetra.nkip_jt_MakeSearchStrForm(ndb, gr) != 0) {
-				MessageBox.Show("SdtppMessage1");
-				Garvetra.nkip_ct_Free(ndb);
+			if (Module.nkip_jt_MakeSearchStrForm(ndb, gr) != 0) {
+				MessageBox.Show(ResourceText.GetText("SdtppMessage1"));
+				Module.ReleaseSegment(ndb);
 				return null;
 			}
 

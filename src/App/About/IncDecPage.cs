@@ -32,7 +32,7 @@ namespace App.About
 			bool initialized = false;
 			try
 			{
-				this.Caption = ResourceText.GetText("");
+				this.Caption = ResourceText.GetText("TbgppHeaderTitle");
 				this.SubCaption = ResourceText.GetText("TbgppHeaderSubTitle");
 				this.Name = "";
 				Point location = new Point(Units(0), Units(0));
@@ -68,7 +68,7 @@ namespace App.About
 		public override bool AllowsFocus()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
 			int state = Module.CheckIncDecConversion(ref diskInfo);
 			if (state == -1)
 			{
@@ -78,7 +78,7 @@ namespace App.About
 				this.decrementRadioButton.Enabled = false;
 				this.flags.BackEnabled = true;
 				this.flags.NextEnabled = false;
-				this.flags.CancelEnabled = true;
+				this.flags.FinishEnabled = true;
 			}
 			else if (state == 0)
 			{
@@ -88,7 +88,7 @@ namespace App.About
 				this.decrementRadioButton.Enabled = false;
 				this.flags.BackEnabled = true;
 				this.flags.NextEnabled = true;
-				this.flags.CancelEnabled = true;
+				this.flags.FinishEnabled = true;
 			}
 			else if (state == 1)
 			{
@@ -100,7 +100,7 @@ namespace App.About
 				this.decrementRadioButton.Checked = false;
 				this.flags.BackEnabled = true;
 				this.flags.NextEnabled = true;
-				this.flags.CancelEnabled = true;
+				this.flags.FinishEnabled = true;
 				this.incrementRadioButton.Focus();
 			}
 			return true;
@@ -110,19 +110,19 @@ namespace App.About
 		{
 			if (this.incrementRadioButton.Checked)
 			{
-				this.context.Options = 0;
+				this.context.Option = 0;
 			}
 			else
 			{
-				this.context.Options = 1;
+				this.context.Option = 1;
 			}
-			int result = this.host.NextPage(this.pageNumber);
+			int result = this.host.GetNextPage(this.pageNumber);
 			return result;
 		}
 
 		public override int GetMinimumHeight()
 		{
-			int result = this.host.PreviousPage(this.pageNumber);
+			int result = this.host.GetPreviousPage(this.pageNumber);
 			return result;
 		}
 

@@ -30,7 +30,7 @@ namespace App.About
             {
 
             this.Caption = ResourceText.GetText( "IqpppHeaderTitle" );
-            this.exu = ResourceText.GetText( "IsppHeaderSubTitle" );
+            this.SubCaption = ResourceText.GetText( "IsppHeaderSubTitle" );
 
             this.Name = "";
             this.Location = new Point( GridToPixels(0), GridToPixels(0) );
@@ -63,9 +63,9 @@ namespace App.About
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool AllowsFocus()
         {
-            buttons.eyf = false ;
-            buttons.eye = true ;
-            buttons.eyg = true ;
+            buttons.BackEnabled = false ;
+            buttons.NextEnabled = true ;
+            buttons.FinishEnabled = true ;
 
             passwordBox.Text = password ;
 
@@ -77,8 +77,8 @@ namespace App.About
         {
             password = passwordBox.Text;
 
-            context.cwh = Module.qd();
-            Module.qe( context.cwh );
+            context.SourceDisk = Module.CreateImage();
+            Module.InitializeImage( context.SourceDisk );
             TextBuffer image = new TextBuffer( password, TextBuffer.LegacyCodePage );
             if ( image.ByteLength > 16 )
             {
@@ -89,24 +89,24 @@ namespace App.About
             BufferPointer passwd = new BufferPointer(16) ;
             BufferPointer.CopyInto( ref image.Data, ref passwd, ((int) image.ByteLength) );
             BufferPointer.Fill( BufferPointer.AddOffset( ref passwd, ((int) image.ByteLength) ), 0, ( 16 - ((int) image.ByteLength) ) );
-            TextBuffer anyfile = new TextBuffer( context.cwg, TextBuffer.LegacyCodePage );
+            TextBuffer anyfile = new TextBuffer( context.SourcePath, TextBuffer.LegacyCodePage );
 
             NativeString key = BufferPointer.ToSlice(ref passwd);
 
-            int ret = Module.qi( context.cwh, anyfile.Data, 1, key, 16 );
+            int ret = Module.OpenEncryptedImage( context.SourceDisk, anyfile.Data, 1, key, 16 );
             if ( ret != 0 )
             {
-                Module.lg(context.cwh);
-                context.cwh = null ;
+                Module.Release(context.SourceDisk);
+                context.SourceDisk = null ;
                 MessageBox.Show( ResourceText.GetText("IsbippMessage1" ) );
                 return -1 ;
             }
 
-            return  wizard.aqj( headerNumber );
+            return  wizard.GetNextPage( headerNumber );
         }
         public override int GetMinimumHeight()
         {
-            return wizard.aqk( headerNumber );
+            return wizard.GetPreviousPage( headerNumber );
         }
 
         private static int GridToPixels( int n )

@@ -27,7 +27,7 @@ namespace App.About
 			return result;
 		}
 
-		private static ResourceManager resourceManager = GarvetraRes.ResourceManager;
+		private static ResourceManager resourceManager = GarvetraRes.Resources;
 
 		private static CultureInfo culture = GarvetraRes.Culture;
 	}

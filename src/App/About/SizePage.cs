@@ -30,7 +30,7 @@ namespace App.About
             {
 
             this.Caption = ResourceText.GetText( "IsnippHeaderTitle" );
-            this.exu = ResourceText.GetText( "IsnippHeaderSubTitle" );
+            this.SubCaption = ResourceText.GetText( "IsnippHeaderSubTitle" );
 
             this.Name = "";
             this.Location = new Point( GridToPixels(0), GridToPixels(0) );
@@ -61,9 +61,9 @@ namespace App.About
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool AllowsFocus()
         {
-            buttons.eyf = true ;
-            buttons.eye = true ;
-            buttons.eyg = true ;
+            buttons.BackEnabled = true ;
+            buttons.NextEnabled = true ;
+            buttons.FinishEnabled = true ;
 
             sizeBox.Focus() ;
 
@@ -82,20 +82,20 @@ namespace App.About
                 return -1 ;
             }
 
-            context.cwh = Module.qd();
-            Module.qe( context.cwh );
+            context.SourceDisk = Module.CreateImage();
+            Module.InitializeImage( context.SourceDisk );
             DiskInfo sect = default(DiskInfo);
-            sect.anu = (sizeMegabytes*1024*2);
-            sect.anv = 0;
-            sect.anw = 0;
-            sect.anx = 512;
-            Module.ql( context.cwh, ref sect );
+            sect.SectorCount = (sizeMegabytes*1024*2);
+            sect.Heads = 0;
+            sect.SectorsPerTrack = 0;
+            sect.SectorSize = 512;
+            Module.CreateBlankImage( context.SourceDisk, ref sect );
 
-            return wizard.aqj( headerNumber );
+            return wizard.GetNextPage( headerNumber );
         }
         public override int GetMinimumHeight()
         {
-            return wizard.aqk( headerNumber );
+            return wizard.GetPreviousPage( headerNumber );
         }
 
         private static int GridToPixels( int n )

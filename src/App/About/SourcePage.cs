@@ -209,9 +209,9 @@ namespace App.About
                 // The native open takes the path as a TextBuffer in LegacyCodePage, not as a .NET
                 // string.
                 TextBuffer pathBuffer = new TextBuffer(fullPath, TextBuffer.LegacyCodePage);
-                context.Image = Module.CreateImage();
-                Module.InitializeImage(context.Image);
-                int status = Module.OpenImage(context.Image, pathBuffer.Data, 1);
+                context.SourceDisk = Module.CreateImage();
+                Module.InitializeImage(context.SourceDisk);
+                int status = Module.OpenImage(context.SourceDisk, pathBuffer.Data, 1);
                 if (status != 0)
                 {
 
@@ -220,7 +220,7 @@ namespace App.About
                     // page continues with a null Image.
                     if (status == -210)
                     {
-                        if (context.Image.ErrorCode == 17)
+                        if (context.SourceDisk.ErrorCode == 17)
                         {
                             context.Mode = ConversionMode.UnsupportedImage;
                         }
@@ -228,8 +228,8 @@ namespace App.About
                         {
                             context.Mode = ConversionMode.RawFile;
                         }
-                        Module.Release(context.Image);
-                        context.Image = null;
+                        Module.Release(context.SourceDisk);
+                        context.SourceDisk = null;
                     }
                     else if (status == -201)
                     {
@@ -247,8 +247,8 @@ namespace App.About
                             // message.
                             if (disks.Count == 0)
                             {
-                                Module.Release(context.Image);
-                                context.Image = null;
+                                Module.Release(context.SourceDisk);
+                                context.SourceDisk = null;
                                 return -1;
                             }
 
@@ -256,8 +256,8 @@ namespace App.About
                             {
                                 if (dialog.ShowDialog(this) != DialogResult.OK)
                                 {
-                                    Module.Release(context.Image);
-                                    context.Image = null;
+                                    Module.Release(context.SourceDisk);
+                                    context.SourceDisk = null;
                                     return -1;
                                 }
 
@@ -279,12 +279,12 @@ namespace App.About
                                 NativeString selectedMedium = BufferPointer.ToSlice(ref selected.medium);
                                 // The chain is reopened on the same Image handle, with a parent
                                 // count that matches the span built above.
-                                status = Module.OpenImageChain(context.Image, selectedMedium, 1, (uint)parents.Count, parentSpan);
+                                status = Module.OpenImageChain(context.SourceDisk, selectedMedium, 1, (uint)parents.Count, parentSpan);
                                 if (status != 0)
                                 {
                                     System.Windows.Forms.MessageBox.Show(ResourceText.GetText("IsbippMessage1"));
-                                    Module.Release(context.Image);
-                                    context.Image = null;
+                                    Module.Release(context.SourceDisk);
+                                    context.SourceDisk = null;
                                     return -1;
                                 }
                             }
@@ -292,8 +292,8 @@ namespace App.About
                         else
                         {
                             context.Mode = ConversionMode.RawFile;
-                            Module.Release(context.Image);
-                            context.Image = null;
+                            Module.Release(context.SourceDisk);
+                            context.SourceDisk = null;
                         }
                     }
                 }
@@ -302,21 +302,21 @@ namespace App.About
                 // Raw or unsupported files fail here, releasing the image and staying on the page.
                 if (trimCheckBox.Checked)
                 {
-                    if (context.Mode != ConversionMode.ImageFile || context.Image == null || Module.CanTrim(context.Image) == 0)
+                    if (context.Mode != ConversionMode.ImageFile || context.SourceDisk == null || Module.CanTrim(context.SourceDisk) == 0)
                     {
                         System.Windows.Forms.MessageBox.Show(ResourceText.GetText("IsppMessage6"));
-                        Module.Release(context.Image);
-                        context.Image = null;
+                        Module.Release(context.SourceDisk);
+                        context.SourceDisk = null;
                         return -1;
                     }
 
                     // status and count are passed by ref and overwritten by this call.
-                    Segment trimSegment = Module.CreateTrimSegment(context.Image, ref status, ref count);
+                    Segment trimSegment = Module.CreateTrimSegment(context.SourceDisk, ref status, ref count);
                     if (trimSegment == null)
                     {
                         System.Windows.Forms.MessageBox.Show(ResourceText.GetText("SdtppMessage1"));
-                        Module.Release(context.Image);
-                        context.Image = null;
+                        Module.Release(context.SourceDisk);
+                        context.SourceDisk = null;
                         return -1;
                     }
 
@@ -328,8 +328,8 @@ namespace App.About
                       != System.Windows.Forms.DialogResult.Yes)
                     {
                         Module.Release(trimSegment);
-                        Module.Release(context.Image);
-                        context.Image = null;
+                        Module.Release(context.SourceDisk);
+                        context.SourceDisk = null;
                         return -1;
                     }
 
@@ -354,16 +354,16 @@ namespace App.About
 
                 TextBuffer deviceBuffer = new TextBuffer(deviceName, TextBuffer.LegacyCodePage);
                 context.Mode = ConversionMode.Device;
-                context.Image = Module.CreateImage();
-                Module.InitializeImage(context.Image);
+                context.SourceDisk = Module.CreateImage();
+                Module.InitializeImage(context.SourceDisk);
                 // OpenDevice receives both context.Device and the typed name. AllowsFocus disables
                 // this option whenever context.Device is null.
-                int deviceStatus = Module.OpenDevice(context.Image, context.Device, deviceBuffer.Data, 1);
+                int deviceStatus = Module.OpenDevice(context.SourceDisk, context.Device, deviceBuffer.Data, 1);
                 if (deviceStatus != 0)
                 {
                     System.Windows.Forms.MessageBox.Show(ResourceText.GetText("IsppMessage5"));
-                    Module.Release(context.Image);
-                    context.Image = null;
+                    Module.Release(context.SourceDisk);
+                    context.SourceDisk = null;
                     return -1;
                 }
             }
@@ -374,7 +374,7 @@ namespace App.About
             }
 
             // Reached only after every check for the chosen source has passed.
-            result = host.NextPage(pageNumber);
+            result = host.GetNextPage(pageNumber);
             return result;
         }
 
@@ -382,7 +382,7 @@ namespace App.About
 
         public override int GetMinimumHeight()
         {
-            int result = host.PreviousPage(pageNumber);
+            int result = host.GetPreviousPage(pageNumber);
             return result;
         }
 

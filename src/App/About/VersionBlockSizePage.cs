@@ -41,7 +41,7 @@ namespace App.About
 			bool initialized = false;
 			try
 			{
-				this.Caption = ResourceText.GetText("");
+				this.Caption = ResourceText.GetText("TvdppHeaderTitle");
 				this.SubCaption = ResourceText.GetText("TvdppHeaderSubTitle");
 				this.Name = "";
 				Point location = new Point(Units(0), Units(0));
@@ -74,8 +74,8 @@ namespace App.About
 				this.versionComboBox.Items.Add(ResourceText.GetText("TvdppVirtualPC2004"));
 				this.versionComboBox.Items.Add(ResourceText.GetText("TvdppVirtualServer2005"));
 				this.versionComboBox.Items.Add(ResourceText.GetText("TvdppVirtualPC2007"));
-				this.blockSizeComboBox.Items.Add(ResourceText.GetText(""));
-				this.blockSizeComboBox.Items.Add(ResourceText.GetText(""));
+				this.blockSizeComboBox.Items.Add(ResourceText.GetText("Tvdpp2Mb"));
+				this.blockSizeComboBox.Items.Add(ResourceText.GetText("Tvdpp512Kb"));
 				initialized = true;
 			}
 			finally
@@ -90,9 +90,9 @@ namespace App.About
 		public override bool AllowsFocus()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
 			bool result;
-			if (this.context.Mode == ConversionMode.RawImage && diskInfo.Type == 0u && diskInfo.SubType == 0u)
+			if (this.context.Mode == ConversionMode.NewImage && diskInfo.Heads == 0u && diskInfo.SectorsPerTrack == 0u)
 			{
 				this.statusLabel.Text = ResourceText.GetText("TppCanConvert");
 				this.directionLabel.Enabled = false;
@@ -105,7 +105,7 @@ namespace App.About
 				this.LoadSettings();
 				this.flags.BackEnabled = true;
 				this.flags.NextEnabled = true;
-				this.flags.CancelEnabled = true;
+				this.flags.FinishEnabled = true;
 				this.versionComboBox.Focus();
 				result = true;
 			}
@@ -125,7 +125,7 @@ namespace App.About
 					this.blockSizeComboBox.Enabled = false;
 					this.flags.BackEnabled = true;
 					this.flags.NextEnabled = false;
-					this.flags.CancelEnabled = true;
+					this.flags.FinishEnabled = true;
 				}
 				else if (state == 0)
 				{
@@ -140,7 +140,7 @@ namespace App.About
 					this.LoadSettings();
 					this.flags.BackEnabled = true;
 					this.flags.NextEnabled = true;
-					this.flags.CancelEnabled = true;
+					this.flags.FinishEnabled = true;
 					this.versionComboBox.Focus();
 				}
 				else if (state == 1)
@@ -158,7 +158,7 @@ namespace App.About
 					this.LoadSettings();
 					this.flags.BackEnabled = true;
 					this.flags.NextEnabled = true;
-					this.flags.CancelEnabled = true;
+					this.flags.FinishEnabled = true;
 					this.incrementRadioButton.Focus();
 				}
 				result = true;
@@ -169,23 +169,23 @@ namespace App.About
 		public override int GetHeaderOffset()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
-			if (this.context.Mode == ConversionMode.RawImage && diskInfo.Type == 0u && diskInfo.SubType == 0u)
+			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
+			if (this.context.Mode == ConversionMode.NewImage && diskInfo.Heads == 0u && diskInfo.SectorsPerTrack == 0u)
 			{
 				long bytefilesize = (long)((ulong)diskInfo.SectorCount * (ulong)diskInfo.SectorSize);
 				Module.BuildVersionBlockSizeHeader(bytefilesize, ref diskInfo);
-				ContextHolder holder = (ContextHolder)this.context.Source.Holder;
+				DecodeState holder = (DecodeState)this.context.SourceDisk.Context;
 				Module.WriteDiskInfo(holder, ref diskInfo);
 			}
 			if (this.incrementRadioButton.Checked)
 			{
-				this.context.Options = 0;
+				this.context.Option = 0;
 			}
 			else
 			{
-				this.context.Options = 1;
+				this.context.Option = 1;
 			}
-			Bounds bounds = (Bounds)this.context.Settings;
+			Bounds bounds = (Bounds)this.context.FormatOptions;
 			bounds.Low = (uint)this.versionComboBox.SelectedIndex;
 			if (this.blockSizeComboBox.SelectedIndex == 1)
 			{
@@ -195,18 +195,18 @@ namespace App.About
 			{
 				bounds.High = 4096u;
 			}
-			return this.host.NextPage(this.pageNumber);
+			return this.host.GetNextPage(this.pageNumber);
 		}
 
 		public override int GetMinimumHeight()
 		{
-			int result = this.host.PreviousPage(this.pageNumber);
+			int result = this.host.GetPreviousPage(this.pageNumber);
 			return result;
 		}
 
 		private void LoadSettings()
 		{
-			Bounds bounds = (Bounds)this.context.Settings;
+			Bounds bounds = (Bounds)this.context.FormatOptions;
 			this.versionComboBox.SelectedIndex = (int)bounds.Low;
 			if (bounds.High == 1024u)
 			{

@@ -37,7 +37,7 @@ namespace App.About
 			bool initialized = false;
 			try
 			{
-				this.Caption = ResourceText.GetText("");
+				this.Caption = ResourceText.GetText("TvfppHeaderTitle");
 				this.SubCaption = ResourceText.GetText("TvfppHeaderSubTitle");
 				this.Name = "";
 				Point location = new Point(Units(0), Units(0));
@@ -80,9 +80,9 @@ namespace App.About
 		public override bool AllowsFocus()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
+			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
 			bool result;
-			if (this.context.Mode == ConversionMode.RawImage && diskInfo.Type == 0u && diskInfo.SubType == 0u)
+			if (this.context.Mode == ConversionMode.NewImage && diskInfo.Heads == 0u && diskInfo.SectorsPerTrack == 0u)
 			{
 				this.statusLabel.Text = ResourceText.GetText("TppCanConvert");
 				this.directionLabel.Enabled = false;
@@ -93,7 +93,7 @@ namespace App.About
 				this.LoadSettings();
 				this.flags.BackEnabled = true;
 				this.flags.NextEnabled = true;
-				this.flags.CancelEnabled = true;
+				this.flags.FinishEnabled = true;
 				this.versionComboBox.Focus();
 				result = true;
 			}
@@ -111,7 +111,7 @@ namespace App.About
 					this.versionComboBox.Enabled = false;
 					this.flags.BackEnabled = true;
 					this.flags.NextEnabled = false;
-					this.flags.CancelEnabled = true;
+					this.flags.FinishEnabled = true;
 				}
 				else if (state == 0)
 				{
@@ -124,7 +124,7 @@ namespace App.About
 					this.LoadSettings();
 					this.flags.BackEnabled = true;
 					this.flags.NextEnabled = true;
-					this.flags.CancelEnabled = true;
+					this.flags.FinishEnabled = true;
 					this.versionComboBox.Focus();
 				}
 				else if (state == 1)
@@ -140,7 +140,7 @@ namespace App.About
 					this.LoadSettings();
 					this.flags.BackEnabled = true;
 					this.flags.NextEnabled = true;
-					this.flags.CancelEnabled = true;
+					this.flags.FinishEnabled = true;
 					this.incrementRadioButton.Focus();
 				}
 				result = true;
@@ -151,36 +151,36 @@ namespace App.About
 		public override int GetHeaderOffset()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
-			Module.ReadDiskInfo(this.context.Source, ref diskInfo);
-			if (this.context.Mode == ConversionMode.RawImage && diskInfo.Type == 0u && diskInfo.SubType == 0u)
+			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
+			if (this.context.Mode == ConversionMode.NewImage && diskInfo.Heads == 0u && diskInfo.SectorsPerTrack == 0u)
 			{
 				long bytefilesize = (long)((ulong)diskInfo.SectorCount * (ulong)diskInfo.SectorSize);
 				Module.BuildVersionHeader(bytefilesize, ref diskInfo);
-				ContextHolder holder = (ContextHolder)this.context.Source.Holder;
+				DecodeState holder = (DecodeState)this.context.SourceDisk.Context;
 				Module.WriteDiskInfo(holder, ref diskInfo);
 			}
 			if (this.incrementRadioButton.Checked)
 			{
-				this.context.Options = 0;
+				this.context.Option = 0;
 			}
 			else
 			{
-				this.context.Options = 1;
+				this.context.Option = 1;
 			}
-			Counter counter = (Counter)this.context.Settings;
+			Counter counter = (Counter)this.context.FormatOptions;
 			counter.Count = (uint)this.versionComboBox.SelectedIndex;
-			return this.host.NextPage(this.pageNumber);
+			return this.host.GetNextPage(this.pageNumber);
 		}
 
 		public override int GetMinimumHeight()
 		{
-			int result = this.host.PreviousPage(this.pageNumber);
+			int result = this.host.GetPreviousPage(this.pageNumber);
 			return result;
 		}
 
 		private void LoadSettings()
 		{
-			Counter counter = (Counter)this.context.Settings;
+			Counter counter = (Counter)this.context.FormatOptions;
 			this.versionComboBox.SelectedIndex = (int)counter.Count;
 		}
 

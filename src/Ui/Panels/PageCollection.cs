@@ -66,20 +66,20 @@ namespace Ui.Panels
 		protected override void OnInsertComplete(int index, object value)
 		{
 			base.OnInsertComplete(index, value);
-			owner.SelectedIndex = index;
+			owner.CurrentPageIndex = index;
 		}
 
 		protected override void OnRemoveComplete(int index, object value)
 		{
 			base.OnRemoveComplete(index, value);
-			if (owner.SelectedIndex == index)
+			if (owner.CurrentPageIndex == index)
 				if (index < InnerList.Count)
 				{
-					owner.SelectedIndex = index;
+					owner.CurrentPageIndex = index;
 					return;
 				}
 				else
-					owner.SelectedIndex = InnerList.Count - 1;
+					owner.CurrentPageIndex = InnerList.Count - 1;
 		}
 
 		private PageFlags owner;

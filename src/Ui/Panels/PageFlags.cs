@@ -907,6 +907,19 @@ namespace Ui.Panels
 
             // Public Properties
 
+            public bool Cancel
+            {
+                get
+                {
+                    return this.cancel;
+                }
+
+                set
+                {
+                    this.cancel = value;
+                }
+            }
+
             public bool IsForward
             {
                 get
