@@ -12,6 +12,7 @@ namespace Storage
 		// OpenImage's answers
 		public const int StatusNotImage = -210;
 		public const int StatusCannotOpen = -201;
+		public const int StatusSettingsFile = -203;
 		public const int StatusFailed = -1;
 
 		// FaultInfo.ErrorCode after an open
@@ -21,8 +22,19 @@ namespace Storage
 		public const int NeedsBochsGeometry = 3;
 
 		// FaultInfo.ImageType
+		public const uint TypeVmdkSparse = 0;
+		public const uint TypeVmdk = 1;
+		public const uint TypeVhdFixed = 2;
+		public const uint TypeParallels = 3;
+		public const uint TypeBochs = 4;
+		public const uint TypeBochsSparse = 5;
+		public const uint TypeVdiFixed = 6;
 		public const uint TypeRawFile = 7;
 		public const uint TypeBlank = 8;
+		public const uint TypeVhdDynamic = 9;
+		public const uint TypeDevice = 10;
+		public const uint TypeVdiDynamic = 14;
+		public const uint TypeQcow = 18;
 		public const uint TypeNone = uint.MaxValue;
 
 		public static FaultInfo CreateImage()
@@ -59,30 +71,8 @@ namespace Storage
 			}
 		}
 
-		/// <summary>
-		/// Opens an image file of any kind the engine reads; flag 1 opens it read-only.
-		/// </summary>
-		public static int OpenImage(FaultInfo image, NativeString path, int flag)
-		{
-			InitializeImage(image);
-			FileStream stream = OpenFile(path.ToString(), flag);
-			if (stream == null)
-			{
-				return StatusCannotOpen;
-			}
-			stream.Dispose();
-			return StatusNotImage;
-		}
 
-		public static int OpenImageChain(FaultInfo image, NativeString path, int flag, uint parentCount, ElementSpan parents)
-		{
-			return StatusFailed;
-		}
 
-		public static int OpenEncryptedImage(FaultInfo image, NativeString path, int flag, NativeString key, int keyLength)
-		{
-			return StatusFailed;
-		}
 
 		public static int OpenDevice(FaultInfo image, object device, NativeString name, int flag)
 		{
@@ -136,13 +126,6 @@ namespace Storage
 			state.Geometry = info;
 		}
 
-		/// <summary>
-		/// The heads and sectors per track the image holds or, where it holds none, a guess.
-		/// </summary>
-		public static void GuessGeometry(DecodeState state, ref DiskInfo info)
-		{
-			info = state.Geometry;
-		}
 
 		public static void SetGeometry(DecodeState state, uint heads, uint sectorsPerTrack)
 		{
@@ -150,15 +133,7 @@ namespace Storage
 			state.Geometry.SectorsPerTrack = sectorsPerTrack;
 		}
 
-		public static int NeedsBaseImage(DecodeState state)
-		{
-			return 0;
-		}
 
-		public static int OpenBaseImage(DecodeState state, NativeString path)
-		{
-			return StatusFailed;
-		}
 
 		/// <summary>
 		/// Hands on the image that a LoadContext holds.

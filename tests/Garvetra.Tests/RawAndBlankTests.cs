@@ -88,6 +88,9 @@ namespace Garvetra.Tests
 				Assert.Equal(WizardForm.SourcePageIndex, wizard.PageIndex);
 				Assert.Equal(new[] { WizardDriver.Text("IsppMessage1") }, wizard.Messages);
 
+				OpenSource(wizard, wizard.File("missing.img"));
+				Assert.Equal(WizardDriver.Text("IsppMessage3"), wizard.Messages.Last());
+
 				File.WriteAllBytes(wizard.File("disk.bin"), new byte[4096]);
 				OpenSource(wizard, wizard.File("disk.bin"));
 				wizard.Type("headsBox", "1x");
