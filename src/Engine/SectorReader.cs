@@ -20,9 +20,13 @@ namespace Storage
 			get { return state.Geometry; }
 		}
 
+		/// <summary>Sectors past the end of the source read as zeros, for targets made larger to fit.</summary>
 		public bool Read(ulong sector, uint count, byte[] buffer, int offset)
 		{
-			return state.Read(sector, count, buffer, offset);
+			ulong end = state.Geometry.SectorCount;
+			uint inside = sector >= end ? 0 : (uint)System.Math.Min(count, end - sector);
+			System.Array.Clear(buffer, offset + (int)(inside * state.Geometry.SectorSize), (int)((count - inside) * state.Geometry.SectorSize));
+			return inside == 0 || state.Read(sector, inside, buffer, offset);
 		}
 	}
 }

@@ -35,8 +35,8 @@ namespace App.About
 				panel.Controls.Add(versionComboBox);
 				panel.Controls.Add(fixedCheckBox);
 				Controls.Add(panel);
-				versionComboBox.Items.Add(ResourceText.GetText("TvbdppVersion11"));
-				versionComboBox.Items.Add(ResourceText.GetText("TvbdppVersion10"));
+				versionComboBox.Items.Add(ResourceText.GetText("TvbdppVersionSun"));
+				versionComboBox.Items.Add(ResourceText.GetText("TvbdppVersionInnotek"));
 			}
 			catch
 			{
