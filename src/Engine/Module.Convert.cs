@@ -36,14 +36,6 @@ namespace Storage
 			return CheckWholeGeometry(ref info, MaximumVhdSectors);
 		}
 
-		public static int CheckCompatibilityConversion(ref DiskInfo info) { return -1; }
-
-		public static int CheckIncDecConversion(ref DiskInfo info) { return -1; }
-
-		public static int CheckResizable(ref DiskInfo info) { return -1; }
-
-		public static int CheckCompressible(ref DiskInfo info) { return -1; }
-
 		public static int CheckVirtualBoxConvertible(ref DiskInfo info)
 		{
 			return CheckAdapterConversion(ref info);
@@ -157,14 +149,6 @@ namespace Storage
 		public static void FreeSettings(object settings)
 		{
 		}
-
-		public static int ConvertToParallels(NativeString path, FaultInfo source, SectorReader reader, ReadCallback progress, object parameter, int option) { return StatusFailed; }
-
-		public static int ConvertToBochs(NativeString path, FaultInfo source, SectorReader reader, ReadCallback progress, object parameter, int option) { return StatusFailed; }
-
-		public static int ConvertToRawImage(NativeString path, FaultInfo source, SectorReader reader, ReadCallback progress, object parameter, int option) { return StatusFailed; }
-
-		public static int ConvertToQemuQcow(NativeString path, FaultInfo source, SectorReader reader, ReadCallback progress, object parameter, int option, NativeString key) { return StatusFailed; }
 
 		/// <summary>
 		/// Writes every sector of the source, one after another, to a plain file.

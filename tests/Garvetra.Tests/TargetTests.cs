@@ -196,5 +196,33 @@ namespace Garvetra.Tests
 				Assert.Equal(new uint[] { footer[58], footer[59] }, new[] { computed.Heads, computed.SectorsPerTrack });
 			}
 		}
+	
+		private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
+		{
+			return parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(AllControls(child)));
+		}
+
+		[Theory]
+		[InlineData(0, "*.vmdk")]
+		[InlineData(2, "*.vhd")]
+		[InlineData(6, "*.qcow")]
+		[InlineData(8, "*.*")]
+		public void FileNameBrowseFilterFollowsTheFormat(int format, string pattern)
+		{
+			using (WizardDriver wizard = new WizardDriver())
+			{
+				WizardDriver.Field<ConversionContext>(wizard.Form, "context").TargetFormat = (DiskFormat)format;
+				wizard.Flags.CurrentPageIndex = WizardForm.FileNamePageIndex;
+				string shown = null;
+				wizard.OnDialog = dialog =>
+				{
+					shown = string.Join("|", AllControls(dialog).OfType<ComboBox>().SelectMany(box => box.Items.Cast<object>()));
+					dialog.DialogResult = DialogResult.Cancel;
+					return true;
+				};
+				AllControls(wizard.Page).OfType<Button>().Single().PerformClick();
+				Assert.Contains(pattern, shown);
+			}
+		}
 	}
 }
