@@ -74,9 +74,35 @@ namespace Storage
 
 
 
+		/// <summary>
+		/// Opens the drive of that name, read-only, with the geometry it reports.
+		/// </summary>
 		public static int OpenDevice(FaultInfo image, object device, NativeString name, int flag)
 		{
-			return StatusFailed;
+			InitializeImage(image);
+			HostDrive drive = (HostDrive)device;
+			Stream stream;
+			try
+			{
+				stream = drive.Open(name.ToString());
+			}
+			catch (Exception)
+			{
+				stream = null;
+			}
+			if (stream == null)
+			{
+				return StatusCannotOpen;
+			}
+			image.Context = new RawFileState(stream, 0, drive.Geometry(stream));
+			image.ImageType = TypeDevice;
+			return 0;
+		}
+
+		/// <summary>The drive of the host, or null where there is none.</summary>
+		public static object FindDevice()
+		{
+			return HostDrive.Find();
 		}
 
 		/// <summary>

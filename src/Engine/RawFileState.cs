@@ -4,14 +4,14 @@ using System.IO;
 namespace Storage
 {
 	/// <summary>
-	/// A file of no known kind read as a disk that starts Offset bytes in.
+	/// A file of no known kind, or a drive, read as a disk that starts offset bytes in.
 	/// </summary>
 	internal class RawFileState : DecodeState
 	{
-		private FileStream stream;
+		private Stream stream;
 		private long offset;
 
-		public RawFileState(FileStream stream, long offset, DiskInfo geometry)
+		public RawFileState(Stream stream, long offset, DiskInfo geometry)
 		{
 			this.stream = stream;
 			this.offset = offset;

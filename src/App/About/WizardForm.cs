@@ -47,6 +47,11 @@ namespace App.About
 		public WizardForm()
 		{
 			context = new ConversionContext();
+			context.Device = Module.FindDevice();
+			if (context.Device != null)
+			{
+				context.DeviceName = ((HostDrive)context.Device).Name;
+			}
 			Text = "GARVETRA";
 			Icon = ResourceText.GetIcon("GarvetraIcon");
 			FormBorderStyle = FormBorderStyle.FixedDialog;
