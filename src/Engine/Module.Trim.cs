@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
 namespace Storage
 {
 	internal static partial class Module
@@ -18,41 +22,213 @@ namespace Storage
 		{
 			segment.Offset = 0;
 			segment.Entries = new SegmentEntry[0];
+			segment.Unused.Clear();
 		}
-
-		public static int nkip_jt_MakeSearchStrForm(Segment segment, FaultInfo image) { return StatusFailed; }
 
 		public static void ReleaseSegment(Segment segment)
 		{
 			nkip_ct_ClearContents(segment);
 		}
 
-		public static int CanTrim(FaultInfo image) { return 0; }
+		/// <summary>
+		/// Fills the segment from the image's MBR: an entry for each partition, its Position set
+		/// where a FAT12, FAT16 or FAT32 file system is understood, whose free clusters become
+		/// unused runs. Fails (-1) only when the image cannot be read.
+		/// </summary>
+		public static int nkip_jt_MakeSearchStrForm(Segment segment, FaultInfo image)
+		{
+			DecodeState disk = (DecodeState)image.Context;
+			byte[] sector = new byte[512];
+			if (!disk.Read(0, 1, sector, 0))
+			{
+				return StatusFailed;
+			}
+			List<SegmentEntry> entries = new List<SegmentEntry>();
+			if (sector[510] == 0x55 && sector[511] == 0xaa)
+			{
+				for (int i = 0; i < 4; i++)
+				{
+					int entry = 446 + i * 16;
+					uint start = BitConverter.ToUInt32(sector, entry + 8);
+					if (sector[entry + 4] == 0 || BitConverter.ToUInt32(sector, entry + 12) == 0)
+					{
+						continue;
+					}
+					SegmentEntry found = new SegmentEntry();
+					found.Position = ReadFat(disk, start, segment.Unused) ? start : uint.MaxValue;
+					entries.Add(found);
+				}
+			}
+			segment.Entries = entries.ToArray();
+			segment.Offset = (uint)entries.Count;
+			segment.Unused.Sort((a, b) => a.Start.CompareTo(b.Start));
+			return 0;
+		}
 
-		public static Segment CreateTrimSegment(FaultInfo image, ref int status, ref uint count) { return null; }
+		/// <summary>Adds the free clusters of the FAT file system at start to unused; false when there is none.</summary>
+		private static bool ReadFat(DecodeState disk, uint start, List<SectorRange> unused)
+		{
+			byte[] boot = new byte[512];
+			if (!disk.Read(start, 1, boot, 0) || boot[510] != 0x55 || boot[511] != 0xaa || BitConverter.ToUInt16(boot, 11) != 512)
+			{
+				return false;
+			}
+			uint clusterSectors = boot[13];
+			uint reserved = BitConverter.ToUInt16(boot, 14);
+			uint fats = boot[16];
+			uint rootSectors = (BitConverter.ToUInt16(boot, 17) * 32u + 511) / 512;
+			uint total = BitConverter.ToUInt16(boot, 19) != 0 ? BitConverter.ToUInt16(boot, 19) : BitConverter.ToUInt32(boot, 32);
+			uint fatSectors = BitConverter.ToUInt16(boot, 22) != 0 ? BitConverter.ToUInt16(boot, 22) : BitConverter.ToUInt32(boot, 36);
+			uint dataStart = reserved + fats * fatSectors + rootSectors;
+			if (clusterSectors == 0 || (clusterSectors & (clusterSectors - 1)) != 0 || fats == 0 || fatSectors == 0 || total <= dataStart)
+			{
+				return false;
+			}
+			uint clusters = (total - dataStart) / clusterSectors;
+			int bits = clusters < 4085 ? 12 : clusters < 65525 ? 16 : 32;
+			byte[] fat = new byte[fatSectors * 512];
+			if (!disk.Read(start + reserved, fatSectors, fat, 0) || (ulong)(clusters + 2) * (ulong)bits / 8 > (ulong)fat.Length)
+			{
+				return false;
+			}
+			for (uint cluster = 2; cluster < clusters + 2; cluster++)
+			{
+				uint value;
+				if (bits == 12)
+				{
+					ushort pair = BitConverter.ToUInt16(fat, (int)(cluster * 3 / 2));
+					value = (uint)((cluster & 1) != 0 ? pair >> 4 : pair & 0xfff);
+				}
+				else
+				{
+					value = bits == 16 ? BitConverter.ToUInt16(fat, (int)cluster * 2) : BitConverter.ToUInt32(fat, (int)cluster * 4) & 0x0fffffff;
+				}
+				if (value == 0)
+				{
+					ulong first = start + dataStart + (ulong)(cluster - 2) * clusterSectors;
+					int last = unused.Count - 1;
+					if (last >= 0 && unused[last].Start + unused[last].Count == first)
+					{
+						unused[last] = new SectorRange { Start = unused[last].Start, Count = unused[last].Count + clusterSectors };
+					}
+					else
+					{
+						unused.Add(new SectorRange { Start = first, Count = clusterSectors });
+					}
+				}
+			}
+			return true;
+		}
 
-		public static int RestoreType0(NativeString path, FaultInfo source, SectorReader reader, ref Type0RestoreState state, ReadCallback progress, object parameter) { return StatusFailed; }
+		/// <summary>
+		/// 1 for the images that can be rewritten in place without what they do not use: a sparse
+		/// VMDK (type 0), dynamic VHD (9), dynamic VDI (14) or qcow (18), with no parent and no key.
+		/// </summary>
+		public static int CanTrim(FaultInfo image)
+		{
+			BlockImageState blocks = image.Context as BlockImageState;
+			VmdkState vmdk = image.Context as VmdkState;
+			bool parent = blocks != null ? blocks.Parent != null : vmdk != null && vmdk.Parent != null;
+			uint type = image.ImageType;
+			return (type == TypeVmdkSparse || type == TypeVhdDynamic || type == TypeVdiDynamic || type == TypeQcow) && !parent && image.ErrorCode != NeedsPassword ? 1 : 0;
+		}
 
-		public static int RestoreType9(NativeString path, FaultInfo source, SectorReader reader, ref Type9RestoreState state, ReadCallback progress, object parameter) { return StatusFailed; }
+		/// <summary>The segment of the image's unused space; count is the number of file systems understood.</summary>
+		public static Segment CreateTrimSegment(FaultInfo image, ref int status, ref uint count)
+		{
+			Segment segment = GarvetraDB_Alloc();
+			status = nkip_jt_MakeSearchStrForm(segment, image);
+			if (status != 0)
+			{
+				return null;
+			}
+			count = 0;
+			foreach (SegmentEntry entry in segment.Entries)
+			{
+				count += entry.Position != uint.MaxValue ? 1u : 0u;
+			}
+			return segment;
+		}
 
-		public static int RestoreType14(NativeString path, FaultInfo source, SectorReader reader, ref Type14RestoreState state, ReadCallback progress, object parameter) { return StatusFailed; }
+		/// <summary>
+		/// A file of the image's name in a folder beside it (a VMDK names itself inside), to be put in its place.
+		/// </summary>
+		private static OperationStatus Rewrite(NativeString path)
+		{
+			OperationStatus status = new OperationStatus();
+			status.TargetPath = path.ToString();
+			string folder = Path.Combine(Path.GetDirectoryName(status.TargetPath), ".garvetra");
+			Directory.CreateDirectory(folder);
+			status.TemporaryPath = Path.Combine(folder, Path.GetFileName(status.TargetPath));
+			return status;
+		}
 
-		public static int RestoreType18(NativeString path, FaultInfo source, SectorReader reader, ref Type18RestoreState state, ReadCallback progress, object parameter) { return StatusFailed; }
+		public static int RestoreType0(NativeString path, FaultInfo source, SectorReader reader, ref Type0RestoreState state, ReadCallback progress, object parameter)
+		{
+			state.Status = Rewrite(path);
+			VmdkState vmdk = (VmdkState)source.Context;
+			string adapter;
+			string version;
+			Table table = CreateTable(1u);
+			table.PartList[0].Length = vmdk.Geometry.SectorCount;
+			vmdk.Values.TryGetValue("ddb.adapterType", out adapter);
+			table.Revision = (uint)Math.Max(0, Array.IndexOf(adapterTypes, adapter));
+			uint hardware;
+			table.Padding = vmdk.Values.TryGetValue("ddb.virtualHWVersion", out version) && uint.TryParse(version, out hardware) && hardware >= 3 ? Math.Min(4, hardware - 3) : 1;
+			return ConvertToVmware(new TextBuffer(state.Status.TemporaryPath, TextBuffer.LegacyCodePage).Data, source, reader, progress, parameter, table);
+		}
 
-		public static void CommitType0(ref Type0RestoreState state, ref TextBuffer result) { }
+		public static int RestoreType9(NativeString path, FaultInfo source, SectorReader reader, ref Type9RestoreState state, ReadCallback progress, object parameter)
+		{
+			state.Status = Rewrite(path);
+			VhdState vhd = (VhdState)source.Context;
+			return WriteVhd(state.Status.TemporaryPath, vhd.Geometry, vhd.Geometry.SectorCount, reader, progress, parameter, 0, vhd.BlockSize);
+		}
 
-		public static void CommitType9(ref Type9RestoreState state, ref TextBuffer result) { }
+		public static int RestoreType14(NativeString path, FaultInfo source, SectorReader reader, ref Type14RestoreState state, ReadCallback progress, object parameter)
+		{
+			state.Status = Rewrite(path);
+			return ConvertToVirtualBox(new TextBuffer(state.Status.TemporaryPath, TextBuffer.LegacyCodePage).Data, source, reader, progress, parameter, new ImageOptions());
+		}
 
-		public static void CommitType14(ref Type14RestoreState state, ref TextBuffer result) { }
+		public static int RestoreType18(NativeString path, FaultInfo source, SectorReader reader, ref Type18RestoreState state, ReadCallback progress, object parameter)
+		{
+			state.Status = Rewrite(path);
+			return ConvertToQemuQcow(new TextBuffer(state.Status.TemporaryPath, TextBuffer.LegacyCodePage).Data, source, reader, progress, parameter, 0, default(NativeString));
+		}
 
-		public static void CommitType18(ref Type18RestoreState state, ref TextBuffer result) { }
+		/// <summary>Puts the rewritten file in place of the image; result names it.</summary>
+		private static void Commit(ref OperationStatus status, ref TextBuffer result)
+		{
+			File.Delete(status.TargetPath);
+			File.Move(status.TemporaryPath, status.TargetPath);
+			Directory.Delete(Path.GetDirectoryName(status.TemporaryPath));
+			result = new TextBuffer(status.TargetPath, TextBuffer.LegacyCodePage);
+		}
 
-		public static void DiscardType0(ref Type0RestoreState state) { }
+		private static void Discard(ref OperationStatus status)
+		{
+			if (status.TemporaryPath != null)
+			{
+				File.Delete(status.TemporaryPath);
+				Directory.Delete(Path.GetDirectoryName(status.TemporaryPath));
+			}
+		}
 
-		public static void DiscardType9(ref Type9RestoreState state) { }
+		public static void CommitType0(ref Type0RestoreState state, ref TextBuffer result) { Commit(ref state.Status, ref result); }
 
-		public static void DiscardType14(ref Type14RestoreState state) { }
+		public static void CommitType9(ref Type9RestoreState state, ref TextBuffer result) { Commit(ref state.Status, ref result); }
 
-		public static void DiscardType18(ref Type18RestoreState state) { }
+		public static void CommitType14(ref Type14RestoreState state, ref TextBuffer result) { Commit(ref state.Status, ref result); }
+
+		public static void CommitType18(ref Type18RestoreState state, ref TextBuffer result) { Commit(ref state.Status, ref result); }
+
+		public static void DiscardType0(ref Type0RestoreState state) { Discard(ref state.Status); }
+
+		public static void DiscardType9(ref Type9RestoreState state) { Discard(ref state.Status); }
+
+		public static void DiscardType14(ref Type14RestoreState state) { Discard(ref state.Status); }
+
+		public static void DiscardType18(ref Type18RestoreState state) { Discard(ref state.Status); }
 	}
 }

@@ -27,7 +27,7 @@ namespace Storage
 			Bytes.PutLittle32(header, 76, image.FixedSize != 0 ? 2u : 1u);
 			Bytes.PutLittle32(header, 340, 512);
 			Bytes.PutLittle32(header, 344, dataOffset);
-			Bytes.PutLittle32(header, 348, info.SectorCount / info.Heads / info.SectorsPerTrack);
+			Bytes.PutLittle32(header, 348, info.Heads * info.SectorsPerTrack == 0 ? 0 : info.SectorCount / info.Heads / info.SectorsPerTrack);
 			Bytes.PutLittle32(header, 352, info.Heads);
 			Bytes.PutLittle32(header, 356, info.SectorsPerTrack);
 			Bytes.PutLittle32(header, 360, 512);

@@ -15,7 +15,8 @@ namespace Storage
 		public static int ConvertToVirtualPc(NativeString path, FaultInfo source, SectorReader reader, ReadCallback progress, object parameter, object options, int option)
 		{
 			Bounds bounds = (Bounds)options;
-			return WriteVhd(path.ToString(), source, reader, progress, parameter, option, bounds.Low, bounds.High);
+			DiskInfo info = VhdGeometry(source);
+			return WriteVhd(path.ToString(), info, FitGeometry(info, option), reader, progress, parameter, bounds.Low, bounds.High);
 		}
 
 		/// <summary>
@@ -23,15 +24,22 @@ namespace Storage
 		/// </summary>
 		public static int ConvertToVirtualServer(NativeString path, FaultInfo source, SectorReader reader, ReadCallback progress, object parameter, object options, int option)
 		{
-			return WriteVhd(path.ToString(), source, reader, progress, parameter, option, ((Counter)options).Count, 0);
+			DiskInfo info = VhdGeometry(source);
+			return WriteVhd(path.ToString(), info, FitGeometry(info, option), reader, progress, parameter, ((Counter)options).Count, 0);
 		}
 
-		private static int WriteVhd(string path, FaultInfo source, SectorReader reader, ReadCallback progress, object parameter, int option, uint version, uint blockSectors)
+		/// <summary>The source's size with the heads and sectors that VirtualPC gives it.</summary>
+		private static DiskInfo VhdGeometry(FaultInfo source)
 		{
 			DiskInfo info = default(DiskInfo);
 			ReadDiskInfo(source, ref info);
 			ComputeGeometry((long)info.SectorCount * 512, ref info);
-			ulong sectors = FitGeometry(info, option);
+			return info;
+		}
+
+		/// <summary>A VHD of sectors, whole cylinders of info's geometry: fixed when blockSectors is 0, else dynamic.</summary>
+		private static int WriteVhd(string path, DiskInfo info, ulong sectors, SectorReader reader, ReadCallback progress, object parameter, uint version, uint blockSectors)
+		{
 			byte[] footer = VhdFooter(sectors, info, version, blockSectors == 0 ? 2u : 3u);
 			FileStream output = CreateOutput(path);
 			if (output == null)

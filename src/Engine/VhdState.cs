@@ -15,6 +15,11 @@ namespace Storage
 		{
 		}
 
+		public uint BlockSize
+		{
+			get { return BlockSectors; }
+		}
+
 		/// <summary>Reads the footer (512 bytes, big-endian): the disk's size and geometry, and its type.</summary>
 		public static uint ReadFooter(byte[] footer, ref DiskInfo geometry)
 		{
