@@ -7,6 +7,9 @@ namespace Storage
 	{
 		public DiskInfo Geometry;
 
+		/// <summary>The kind of image, as the FaultInfo that holds it says.</summary>
+		public uint ImageType = Module.TypeNone;
+
 		/// <summary>
 		/// Reads count sectors from sector on into buffer at offset; false when they cannot be read.
 		/// </summary>

@@ -205,6 +205,16 @@ namespace Storage
 			return 0;
 		}
 
+		/// <summary>Set while the image tool decompresses: growing formats then write every block.</summary>
+		[ThreadStatic]
+		private static bool allocateAll;
+
+		/// <summary>Whether a growing format leaves out a block of these bytes: one of zeros, unless every block is written.</summary>
+		internal static bool SkipBlock(byte[] data, int length)
+		{
+			return !allocateAll && IsZero(data, 0, length);
+		}
+
 		private static bool IsZero(byte[] data, int offset, int length)
 		{
 			for (int i = offset; i < offset + length; i++)

@@ -56,7 +56,7 @@ namespace Storage
 				}
 				result = CopySectors(reader, sectors, blockSectors, progress, parameter, delegate(ulong sector, uint count, byte[] data)
 				{
-					if (!IsZero(data, 0, (int)count * 512))
+					if (!SkipBlock(data, (int)count * 512))
 					{
 						place(sector / blockSectors, next);
 						WriteAt(output, next, prefix, 0, prefixBytes);

@@ -158,6 +158,7 @@ namespace Storage
 		{
 			image.Context = state;
 			image.ImageType = type;
+			state.ImageType = type;
 			image.ErrorCode = errorCode;
 			if (errorCode == 0 && (state.Geometry.Heads == 0 || state.Geometry.SectorsPerTrack == 0))
 			{

@@ -42,7 +42,7 @@ namespace Storage
 				long next = dataOffset;
 				result = CopySectors(reader, info.SectorCount, clusterSectors, progress, parameter, delegate(ulong sector, uint count, byte[] data)
 				{
-					if (IsZero(data, 0, (int)count * 512))
+					if (SkipBlock(data, (int)count * 512))
 					{
 						return;
 					}

@@ -158,43 +158,72 @@ namespace Storage
 			OperationStatus status = new OperationStatus();
 			status.TargetPath = path.ToString();
 			string folder = Path.Combine(Path.GetDirectoryName(status.TargetPath), ".garvetra");
-			Directory.CreateDirectory(folder);
-			status.TemporaryPath = Path.Combine(folder, Path.GetFileName(status.TargetPath));
+			try
+			{
+				Directory.CreateDirectory(folder);
+				status.TemporaryPath = Path.Combine(folder, Path.GetFileName(status.TargetPath));
+			}
+			catch (IOException)
+			{
+				status.TemporaryPath = null;
+			}
 			return status;
+		}
+
+		/// <summary>Writes the image anew, in its own format, to the status's temporary file; failure without one.</summary>
+		private static int Rewrite(ref OperationStatus status, FaultInfo image, SectorReader reader, ReadCallback progress, object parameter)
+		{
+			if (status.TemporaryPath == null)
+			{
+				return StatusFailed;
+			}
+			NativeString temporary = new TextBuffer(status.TemporaryPath, TextBuffer.LegacyCodePage).Data;
+			switch (image.ImageType)
+			{
+			case TypeVmdkSparse:
+				VmdkState vmdk = (VmdkState)image.Context;
+				string adapter;
+				string version;
+				uint hardware;
+				Table table = CreateTable(1u);
+				table.PartList[0].Length = vmdk.Geometry.SectorCount;
+				vmdk.Values.TryGetValue("ddb.adapterType", out adapter);
+				table.Revision = (uint)Math.Max(0, Array.IndexOf(adapterTypes, adapter));
+				table.Padding = vmdk.Values.TryGetValue("ddb.virtualHWVersion", out version) && uint.TryParse(version, out hardware) && hardware >= 3 ? Math.Min(4, hardware - 3) : 1;
+				return ConvertToVmware(temporary, image, reader, progress, parameter, table);
+			case TypeVhdDynamic:
+				VhdState vhd = (VhdState)image.Context;
+				return WriteVhd(status.TemporaryPath, vhd.Geometry, vhd.Geometry.SectorCount, reader, progress, parameter, 0, vhd.BlockSize);
+			case TypeVdiDynamic:
+				return ConvertToVirtualBox(temporary, image, reader, progress, parameter, new ImageOptions());
+			case TypeQcow:
+				return ConvertToQemuQcow(temporary, image, reader, progress, parameter, 0, default(NativeString));
+			}
+			return StatusFailed;
 		}
 
 		public static int RestoreType0(NativeString path, FaultInfo source, SectorReader reader, ref Type0RestoreState state, ReadCallback progress, object parameter)
 		{
 			state.Status = Rewrite(path);
-			VmdkState vmdk = (VmdkState)source.Context;
-			string adapter;
-			string version;
-			Table table = CreateTable(1u);
-			table.PartList[0].Length = vmdk.Geometry.SectorCount;
-			vmdk.Values.TryGetValue("ddb.adapterType", out adapter);
-			table.Revision = (uint)Math.Max(0, Array.IndexOf(adapterTypes, adapter));
-			uint hardware;
-			table.Padding = vmdk.Values.TryGetValue("ddb.virtualHWVersion", out version) && uint.TryParse(version, out hardware) && hardware >= 3 ? Math.Min(4, hardware - 3) : 1;
-			return ConvertToVmware(new TextBuffer(state.Status.TemporaryPath, TextBuffer.LegacyCodePage).Data, source, reader, progress, parameter, table);
+			return Rewrite(ref state.Status, source, reader, progress, parameter);
 		}
 
 		public static int RestoreType9(NativeString path, FaultInfo source, SectorReader reader, ref Type9RestoreState state, ReadCallback progress, object parameter)
 		{
 			state.Status = Rewrite(path);
-			VhdState vhd = (VhdState)source.Context;
-			return WriteVhd(state.Status.TemporaryPath, vhd.Geometry, vhd.Geometry.SectorCount, reader, progress, parameter, 0, vhd.BlockSize);
+			return Rewrite(ref state.Status, source, reader, progress, parameter);
 		}
 
 		public static int RestoreType14(NativeString path, FaultInfo source, SectorReader reader, ref Type14RestoreState state, ReadCallback progress, object parameter)
 		{
 			state.Status = Rewrite(path);
-			return ConvertToVirtualBox(new TextBuffer(state.Status.TemporaryPath, TextBuffer.LegacyCodePage).Data, source, reader, progress, parameter, new ImageOptions());
+			return Rewrite(ref state.Status, source, reader, progress, parameter);
 		}
 
 		public static int RestoreType18(NativeString path, FaultInfo source, SectorReader reader, ref Type18RestoreState state, ReadCallback progress, object parameter)
 		{
 			state.Status = Rewrite(path);
-			return ConvertToQemuQcow(new TextBuffer(state.Status.TemporaryPath, TextBuffer.LegacyCodePage).Data, source, reader, progress, parameter, 0, default(NativeString));
+			return Rewrite(ref state.Status, source, reader, progress, parameter);
 		}
 
 		/// <summary>Puts the rewritten file in place of the image; result names it.</summary>
@@ -212,6 +241,7 @@ namespace Storage
 			{
 				File.Delete(status.TemporaryPath);
 				Directory.Delete(Path.GetDirectoryName(status.TemporaryPath));
+				status.TemporaryPath = null;
 			}
 		}
 

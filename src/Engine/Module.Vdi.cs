@@ -48,7 +48,7 @@ namespace Storage
 				result = CopySectors(reader, info.SectorCount, VdiBlockSectors, progress, parameter, delegate(ulong sector, uint count, byte[] data)
 				{
 					uint block = (uint)(sector / VdiBlockSectors);
-					if (image.FixedSize == 0 && IsZero(data, 0, (int)count * 512))
+					if (image.FixedSize == 0 && SkipBlock(data, (int)count * 512))
 					{
 						Bytes.PutLittle32(header, 512 + (int)block * 4, uint.MaxValue);
 						return;

@@ -74,7 +74,7 @@ namespace Storage
 				long next = 1536 + tableBytes;
 				result = CopySectors(reader, sectors, blockSectors, progress, parameter, delegate(ulong sector, uint count, byte[] data)
 				{
-					if (!IsZero(data, 0, (int)count * 512))
+					if (!SkipBlock(data, (int)count * 512))
 					{
 						Bytes.PutBig32(table, (int)(sector / blockSectors) * 4, (uint)(next / 512));
 						WriteAt(output, next, bitmap, 0, bitmapBytes);

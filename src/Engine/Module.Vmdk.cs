@@ -197,7 +197,7 @@ namespace Storage
 		{
 			int length = (int)(Math.Min(GrainSectors, capacity - index * GrainSectors) * 512);
 			Array.Clear(grain, length, grain.Length - length);
-			if (Array.TrueForAll(grain, b => b == 0))
+			if (Module.SkipBlock(grain, grain.Length))
 			{
 				return;
 			}

@@ -52,6 +52,8 @@ namespace App.About
 			bContinue = true;
 			bCancelForm = false;
 			invokeProc = new WorkDelegate(Proc);
+			// The run reports through Invoke, which needs the window's handle before it shows.
+			CreateHandle();
 			invokeProc.BeginInvoke(this, HandleEndInvoke, invokeProc);
 			ShowDialog(owner);
 		}
