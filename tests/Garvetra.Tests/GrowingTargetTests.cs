@@ -103,5 +103,25 @@ namespace Garvetra.Tests
 				Assert.True(choice.StartsWith("compress") ? new FileInfo(image).Length < plain / 2 : new FileInfo(image).Length > plain);
 			}
 		}
+	
+		// A new blank image of 3 MB (6144 sectors): VirtualPC grows it to whole cylinders of 4 heads and 17 sectors.
+		[Theory]
+		[InlineData(1, "disk.vhd", "-f vpc", 6188, 4)]
+		[InlineData(2, "disk.vhd", "-f vpc", 6188, 4)]
+		[InlineData(6, "disk.qcow", "", 6144, 16)]
+		public void NewBlankImageGetsTheGeometryOfItsFormat(int format, string name, string options, int sectors, uint heads)
+		{
+			using (WizardDriver wizard = new WizardDriver())
+			{
+				RawAndBlankTests.OpenNewImage(wizard, 3);
+				wizard.Field<ComboBox>("destTypeBox").SelectedIndex = format;
+				wizard.Next();
+				string image = TargetTests.Finish(wizard, name);
+				DiskInfo info = default(DiskInfo);
+				Module.ReadDiskInfo(WizardDriver.Field<ConversionContext>(wizard.Form, "context").SourceDisk, ref info);
+				Assert.Equal(heads, info.Heads);
+				Assert.Equal(new byte[sectors * 512], Disks.QemuRead(image, options));
+			}
+		}
 	}
 }

@@ -16,6 +16,16 @@ namespace Garvetra.Tests
 			wizard.Next();
 		}
 
+		/// <summary>Source page: a new blank image of the size, through the size page.</summary>
+		internal static void OpenNewImage(WizardDriver wizard, int megabytes)
+		{
+			wizard.Check("newImageRadioButton");
+			wizard.Next();
+			Assert.Equal(WizardForm.SizePageIndex, wizard.PageIndex);
+			wizard.Type("sizeBox", megabytes.ToString());
+			wizard.Next();
+		}
+
 		/// <summary>From the destination page: the format, its option page, the file name page, the run.</summary>
 		internal static string ConvertTo(WizardDriver wizard, DiskFormat format, string output)
 		{
@@ -68,11 +78,7 @@ namespace Garvetra.Tests
 		{
 			using (WizardDriver wizard = new WizardDriver())
 			{
-				wizard.Check("newImageRadioButton");
-				wizard.Next();
-				Assert.Equal(WizardForm.SizePageIndex, wizard.PageIndex);
-				wizard.Type("sizeBox", "1");
-				wizard.Next();
+				RawAndBlankTests.OpenNewImage(wizard, 1);
 
 				Assert.Equal(WizardDriver.Text("CppMessage2"), ConvertTo(wizard, DiskFormat.PlainImage, wizard.File("blank.img")));
 				Assert.Equal(new byte[1024 * 1024], File.ReadAllBytes(wizard.File("blank.img")));
@@ -125,10 +131,7 @@ namespace Garvetra.Tests
 		{
 			using (WizardDriver wizard = new WizardDriver())
 			{
-				wizard.Check("newImageRadioButton");
-				wizard.Next();
-				wizard.Type("sizeBox", "1024");
-				wizard.Next();
+				RawAndBlankTests.OpenNewImage(wizard, 1024);
 				wizard.Field<ComboBox>("destTypeBox").SelectedIndex = (int)DiskFormat.PlainImage;
 				wizard.Next();
 				wizard.Next();

@@ -53,10 +53,7 @@ namespace Garvetra.Tests
 		{
 			using (WizardDriver wizard = new WizardDriver())
 			{
-				wizard.Check("newImageRadioButton");
-				wizard.Next();
-				wizard.Type("sizeBox", "1");
-				wizard.Next();
+				RawAndBlankTests.OpenNewImage(wizard, 1);
 				wizard.Field<CheckBox>("inheritCheckBox").Checked = true;
 				wizard.Next();
 				Assert.Equal(WizardDriver.Text("SdtppMessage2"), wizard.Messages.Last());

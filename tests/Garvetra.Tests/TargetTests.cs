@@ -83,10 +83,7 @@ namespace Garvetra.Tests
 		{
 			using (WizardDriver wizard = new WizardDriver())
 			{
-				wizard.Check("newImageRadioButton");
-				wizard.Next();
-				wizard.Type("sizeBox", "2");
-				wizard.Next();
+				RawAndBlankTests.OpenNewImage(wizard, 2);
 				wizard.Field<ComboBox>("destTypeBox").SelectedIndex = (int)DiskFormat.Vmware;
 				wizard.Next();
 				wizard.Check("lsiLogicRadioButton");

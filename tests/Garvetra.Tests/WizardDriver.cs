@@ -44,7 +44,7 @@ namespace Garvetra.Tests
 
 		public PageFlags Flags
 		{
-			get { return Form.Pages; }
+			get { return Field<PageFlags>(Form, "pageFlags"); }
 		}
 
 		public CaptionPanel Page

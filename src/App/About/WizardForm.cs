@@ -92,11 +92,6 @@ namespace App.About
 			Controls.Add(pageFlags);
 		}
 
-		public PageFlags Pages
-		{
-			get { return pageFlags; }
-		}
-
 		public int GetNextPage(int index)
 		{
 			switch (index)
