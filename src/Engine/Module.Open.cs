@@ -64,7 +64,8 @@ namespace Storage
 			if (head[0] == 'Q' && head[1] == 'F' && head[2] == 'I' && head[3] == 0xfb)
 			{
 				QcowState qcow = new QcowState(stream);
-				if (Bytes.Big32(head, 4) != 1 || !qcow.Open(head))
+				// A qcow over a backing file is one whose parent the engine does not open.
+				if (Bytes.Big32(head, 4) != 1 || Bytes.Big64(head, 8) != 0 || !qcow.Open(head))
 				{
 					return Unreadable(image);
 				}

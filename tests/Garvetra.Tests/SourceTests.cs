@@ -366,6 +366,12 @@ namespace Garvetra.Tests
 				Assert.Equal(ConversionMode.UnsupportedImage, WizardDriver.Field<ConversionContext>(wizard.Form, "context").Mode);
 				wizard.Back();
 
+				// A qcow over a backing file whose parent is not opened.
+				Disks.Qemu("create -f qcow -b \"" + image + "\" -F qcow2 \"" + wizard.File("backed.qcow") + "\"");
+				RawAndBlankTests.OpenSource(wizard, wizard.File("backed.qcow"));
+				Assert.Equal(ConversionMode.UnsupportedImage, WizardDriver.Field<ConversionContext>(wizard.Form, "context").Mode);
+				wizard.Back();
+
 				wizard.Type("fileNameTextBox", Disks.Make(wizard, Disks.Pattern(1), "disk.qcow", "qcow"));
 				wizard.Field<Button>("commandButton").PerformClick();
 				wizard.Pump(100);
