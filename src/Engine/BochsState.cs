@@ -14,6 +14,8 @@ namespace Storage
 		private uint[] catalog;
 		private long dataOffset;
 		private long bitmapBytes;
+		private byte[] bitmap;
+		private long bitmapOffset = -1;
 		public bool NeedsBase;
 
 		public BochsState(FileStream file) : base(file)
@@ -59,13 +61,17 @@ namespace Storage
 			{
 				return -1;
 			}
-			long bitmap = dataOffset + catalog[block] * (bitmapBytes + BlockSectors * 512L);
-			byte[] bit = ReadBytes(bitmap + first / 8, 1);
-			if (bit == null || (bit[0] >> (int)(first % 8) & 1) == 0)
+			long offset = dataOffset + catalog[block] * (bitmapBytes + BlockSectors * 512L);
+			if (offset != bitmapOffset)
+			{
+				bitmap = ReadBytes(offset, (int)bitmapBytes);
+				bitmapOffset = bitmap == null ? -1 : offset;
+			}
+			if (bitmap == null || (bitmap[first / 8] >> (int)(first % 8) & 1) == 0)
 			{
 				return -1;
 			}
-			return bitmap + bitmapBytes + first * 512L;
+			return offset + bitmapBytes + first * 512L;
 		}
 	}
 

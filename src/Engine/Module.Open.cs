@@ -272,10 +272,5 @@ namespace Storage
 			((BochsState)state).Parent = new RawFileState(stream, 0, geometry);
 			return 0;
 		}
-
-		internal static FileStream OpenExtent(string path, int flag)
-		{
-			return OpenFile(path, flag);
-		}
 	}
 }

@@ -18,10 +18,8 @@ namespace Storage
 		/// </summary>
 		public static uint GetImageFlags(DecodeState state)
 		{
-			FaultInfo image = new FaultInfo();
-			image.Context = state;
-			image.ImageType = state.ImageType;
-			return CanTrim(image) != 0 ? 0u : 1u;
+			uint type = state.ImageType;
+			return (type == TypeVmdkSparse || type == TypeVhdDynamic || type == TypeVdiDynamic || type == TypeQcow) && HasParentImage(state) == 0 ? 0u : 1u;
 		}
 
 		public static int HasParentImage(DecodeState state)

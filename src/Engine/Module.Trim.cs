@@ -126,11 +126,7 @@ namespace Storage
 		/// </summary>
 		public static int CanTrim(FaultInfo image)
 		{
-			BlockImageState blocks = image.Context as BlockImageState;
-			VmdkState vmdk = image.Context as VmdkState;
-			bool parent = blocks != null ? blocks.Parent != null : vmdk != null && vmdk.Parent != null;
-			uint type = image.ImageType;
-			return (type == TypeVmdkSparse || type == TypeVhdDynamic || type == TypeVdiDynamic || type == TypeQcow) && !parent && image.ErrorCode != NeedsPassword ? 1 : 0;
+			return GetImageFlags((DecodeState)image.Context) == 0 && image.ErrorCode != NeedsPassword ? 1 : 0;
 		}
 
 		/// <summary>The segment of the image's unused space; count is the number of file systems understood.</summary>

@@ -28,7 +28,7 @@ namespace Storage
 			StringBuilder lines = new StringBuilder();
 			for (int i = 0; i < extents.Length; i++)
 			{
-				string name = !split && !flat ? file : stem + (!split ? "-flat" : flat ? "-f" : "-s") + (i + 1).ToString("000") .Substring(split ? 0 : 3) + ".vmdk";
+				string name = !split && !flat ? file : stem + (!split ? "-flat" : (flat ? "-f" : "-s") + (i + 1).ToString("000")) + ".vmdk";
 				lines.AppendFormat("RW {0} {1} \"{2}\"{3}\n", table.PartList[i].Length, flat ? "FLAT" : "SPARSE", Path.GetFileName(name), flat ? " 0" : "");
 				extents[i] = new VmdkExtentWriter(name, table.PartList[i].Length, flat, compressed);
 			}

@@ -232,7 +232,7 @@ namespace Storage
 		/// <summary>
 		/// Opens a file read-only (flag 1) or for writing; null when it cannot be opened.
 		/// </summary>
-		private static FileStream OpenFile(string path, int flag)
+		internal static FileStream OpenFile(string path, int flag)
 		{
 			try
 			{

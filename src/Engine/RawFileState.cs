@@ -20,23 +20,7 @@ namespace Storage
 
 		public override bool Read(ulong sector, uint count, byte[] buffer, int bufferOffset)
 		{
-			int length = (int)(count * Geometry.SectorSize);
-			Array.Clear(buffer, bufferOffset, length);
-			try
-			{
-				stream.Position = offset + (long)sector * Geometry.SectorSize;
-				int done = 0;
-				int read;
-				while (done < length && (read = stream.Read(buffer, bufferOffset + done, length - done)) > 0)
-				{
-					done += read;
-				}
-				return true;
-			}
-			catch (IOException)
-			{
-				return false;
-			}
+			return BlockImageState.ReadFile(stream, offset + (long)sector * Geometry.SectorSize, buffer, bufferOffset, (int)(count * Geometry.SectorSize));
 		}
 
 		public override void Close()

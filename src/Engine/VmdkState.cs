@@ -48,7 +48,7 @@ namespace Storage
 				}
 				else if (kind == "SPARSE")
 				{
-					FileStream stream = Module.OpenExtent(path, flag);
+					FileStream stream = Module.OpenFile(path, flag);
 					VmdkSparseExtent sparse = stream == null ? null : new VmdkSparseExtent(stream);
 					if (sparse == null || !sparse.Open(sparse.ReadBytes(0, 512)))
 					{
@@ -58,7 +58,7 @@ namespace Storage
 				}
 				else if (kind == "FLAT" || kind == "VMFS")
 				{
-					FileStream stream = Module.OpenExtent(path, flag);
+					FileStream stream = Module.OpenFile(path, flag);
 					if (stream == null)
 					{
 						return Module.StatusFailed;

@@ -194,11 +194,6 @@ namespace Garvetra.Tests
 			}
 		}
 	
-		private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
-		{
-			return parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(AllControls(child)));
-		}
-
 		[Theory]
 		[InlineData(0, "*.vmdk")]
 		[InlineData(2, "*.vhd")]
@@ -213,11 +208,11 @@ namespace Garvetra.Tests
 				string shown = null;
 				wizard.OnDialog = dialog =>
 				{
-					shown = string.Join("|", AllControls(dialog).OfType<ComboBox>().SelectMany(box => box.Items.Cast<object>()));
+					shown = string.Join("|", WizardDriver.AllControls(dialog).OfType<ComboBox>().SelectMany(box => box.Items.Cast<object>()));
 					dialog.DialogResult = DialogResult.Cancel;
 					return true;
 				};
-				AllControls(wizard.Page).OfType<Button>().Single().PerformClick();
+				WizardDriver.AllControls(wizard.Page).OfType<Button>().Single().PerformClick();
 				Assert.Contains(pattern, shown);
 			}
 		}

@@ -9,11 +9,6 @@ namespace Garvetra.Tests
 {
 	public class ToolTests
 	{
-		private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
-		{
-			return parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(AllControls(child)));
-		}
-
 		/// <summary>
 		/// The source page's Command button on the image; act works the tool dialog, which is then
 		/// closed; cancel says whether the progress dialog's Cancel is clicked when it shows.
@@ -29,7 +24,7 @@ namespace Garvetra.Tests
 					tool.BeginInvoke(new Action(() =>
 					{
 						act(tool);
-						AllControls(tool).OfType<Button>().Last().PerformClick();
+						WizardDriver.AllControls(tool).OfType<Button>().Last().PerformClick();
 					}));
 					return true;
 				}
@@ -141,13 +136,13 @@ namespace Garvetra.Tests
 						{
 							return true;
 						}
-						ComboBox name = AllControls(dialog).OfType<ComboBox>().FirstOrDefault(box => box.DropDownStyle == ComboBoxStyle.DropDown);
+						ComboBox name = WizardDriver.AllControls(dialog).OfType<ComboBox>().FirstOrDefault(box => box.DropDownStyle == ComboBoxStyle.DropDown);
 						if (name == null)
 						{
 							return false;
 						}
 						name.Text = child;
-						dialog.BeginInvoke(new Action(() => AllControls(dialog).OfType<Button>().First(button => button.Text.Contains("Save")).PerformClick()));
+						dialog.BeginInvoke(new Action(() => WizardDriver.AllControls(dialog).OfType<Button>().First(button => button.Text.Contains("Save")).PerformClick()));
 						return true;
 					};
 					tool.createDifferenceButton.PerformClick();

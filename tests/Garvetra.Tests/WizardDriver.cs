@@ -74,6 +74,12 @@ namespace Garvetra.Tests
 			return (T)field.GetValue(owner);
 		}
 
+		/// <summary>The controls inside parent, at every depth.</summary>
+		public static IEnumerable<Control> AllControls(Control parent)
+		{
+			return parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(AllControls(child)));
+		}
+
 		public void Type(string field, string text)
 		{
 			Field<TextBox>(field).Text = text;
