@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Text;
 
 namespace Storage
@@ -214,9 +213,7 @@ namespace Storage
 		}
 
 		/// <summary>
-		/// Opens an encrypted qcow image with its key. A wrong key turns the first sectors that the
-		/// image holds into noise (in 1024 random bytes nearly every byte value shows), which a
-		/// disk's data seldom looks like: then it fails.
+		/// Opens an encrypted qcow image with its key.
 		/// </summary>
 		public static int OpenEncryptedImage(FaultInfo image, NativeString path, int flag, NativeString key, int keyLength)
 		{
@@ -228,13 +225,6 @@ namespace Storage
 				return StatusFailed;
 			}
 			qcow.SetKey(key.ToArray(keyLength));
-			byte[] sectors = new byte[1024];
-			long held = qcow.FirstHeldSector();
-			if (held >= 0 && (!qcow.Read((ulong)held, 2, sectors, 0) || sectors.Distinct().Count() > 240))
-			{
-				CloseImage(image);
-				return StatusFailed;
-			}
 			image.ErrorCode = NeedsGeometry;
 			return 0;
 		}

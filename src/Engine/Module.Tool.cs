@@ -13,13 +13,13 @@ namespace Storage
 		}
 
 		/// <summary>
-		/// 0 when the image tool can rewrite the image: a sparse VMDK, dynamic VHD, dynamic VDI
-		/// or qcow with no parent (a child's own blocks cannot be told from its parent's); else 1.
+		/// 0 when the image tool can rewrite the image: a sparse VMDK, dynamic VHD or dynamic VDI
+		/// with no parent (a child's own blocks cannot be told from its parent's); else 1.
 		/// </summary>
 		public static uint GetImageFlags(DecodeState state)
 		{
 			uint type = state.ImageType;
-			return (type == TypeVmdkSparse || type == TypeVhdDynamic || type == TypeVdiDynamic || type == TypeQcow) && HasParentImage(state) == 0 ? 0u : 1u;
+			return (type == TypeVmdkSparse || type == TypeVhdDynamic || type == TypeVdiDynamic) && HasParentImage(state) == 0 ? 0u : 1u;
 		}
 
 		public static int HasParentImage(DecodeState state)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Storage
 {
@@ -121,12 +123,12 @@ namespace Storage
 		}
 
 		/// <summary>
-		/// 1 for the images that can be rewritten in place without what they do not use: a sparse
-		/// VMDK (type 0), dynamic VHD (9), dynamic VDI (14) or qcow (18), with no parent and no key.
+		/// 1 for the images that can be rewritten in place without what they do not use: those of
+		/// the image tool (types 0, 9 and 14, with no parent) and a qcow (18, never over a parent), with no key.
 		/// </summary>
 		public static int CanTrim(FaultInfo image)
 		{
-			return GetImageFlags((DecodeState)image.Context) == 0 && image.ErrorCode != NeedsPassword ? 1 : 0;
+			return (GetImageFlags((DecodeState)image.Context) == 0 || image.ImageType == TypeQcow) && image.ErrorCode != NeedsPassword ? 1 : 0;
 		}
 
 		/// <summary>The segment of the image's unused space; count is the number of file systems understood.</summary>
@@ -174,6 +176,7 @@ namespace Storage
 				return StatusFailed;
 			}
 			NativeString temporary = new TextBuffer(status.TemporaryPath, TextBuffer.LegacyCodePage).Data;
+			int result = StatusFailed;
 			switch (image.ImageType)
 			{
 			case TypeVmdkSparse:
@@ -186,16 +189,55 @@ namespace Storage
 				vmdk.Values.TryGetValue("ddb.adapterType", out adapter);
 				table.Revision = (uint)Math.Max(0, Array.IndexOf(adapterTypes, adapter));
 				table.Padding = vmdk.Values.TryGetValue("ddb.virtualHWVersion", out version) && uint.TryParse(version, out hardware) && hardware >= 3 ? Math.Min(4, hardware - 3) : 1;
-				return ConvertToVmware(temporary, image, reader, progress, parameter, table);
+				result = ConvertToVmware(temporary, image, reader, progress, parameter, table);
+				break;
 			case TypeVhdDynamic:
 				VhdState vhd = (VhdState)image.Context;
-				return WriteVhd(status.TemporaryPath, vhd.Geometry, vhd.Geometry.SectorCount, reader, progress, parameter, 0, vhd.BlockSize);
+				result = WriteVhd(status.TemporaryPath, vhd.Geometry, vhd.Geometry.SectorCount, reader, progress, parameter, 0, vhd.BlockSize);
+				break;
 			case TypeVdiDynamic:
-				return ConvertToVirtualBox(temporary, image, reader, progress, parameter, new ImageOptions());
+				result = ConvertToVirtualBox(temporary, image, reader, progress, parameter, new ImageOptions());
+				break;
 			case TypeQcow:
-				return ConvertToQemuQcow(temporary, image, reader, progress, parameter, 0, default(NativeString));
+				result = ConvertToQemuQcow(temporary, image, reader, progress, parameter, 0, default(NativeString));
+				break;
 			}
-			return StatusFailed;
+			if (result == 0)
+			{
+				KeepIdentity(image, status.TemporaryPath);
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Gives the rewritten file what the image it replaces is known by, which a new image does
+		/// not have: the VMDK's CID, the VHD's footer (creator, size, unique id), the VDI's text and UUIDs.
+		/// </summary>
+		private static void KeepIdentity(FaultInfo image, string path)
+		{
+			using (FileStream file = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
+			{
+				string cid;
+				if (image.ImageType == TypeVmdkSparse && ((VmdkState)image.Context).Values.TryGetValue("CID", out cid))
+				{
+					byte[] descriptor = new byte[20 * 512];
+					BlockImageState.ReadFile(file, 512, descriptor, 0, descriptor.Length);
+					string text = Regex.Replace(Encoding.ASCII.GetString(descriptor), "^CID=\\w*", "CID=" + cid, RegexOptions.Multiline);
+					WriteAt(file, 512, Encoding.ASCII.GetBytes(text.PadRight(descriptor.Length, '\0')), 0, descriptor.Length);
+				}
+				else if (image.ImageType == TypeVhdDynamic)
+				{
+					byte[] footer = ((VhdState)image.Context).ReadBytes(0, 512);
+					WriteAt(file, 0, footer, 0, 512);
+					WriteAt(file, file.Length - 512, footer, 0, 512);
+				}
+				else if (image.ImageType == TypeVdiDynamic)
+				{
+					byte[] header = ((VdiState)image.Context).ReadBytes(0, 512);
+					WriteAt(file, 0, header, 0, 64);
+					WriteAt(file, 392, header, 392, 32);
+				}
+			}
 		}
 
 		public static int RestoreType0(NativeString path, FaultInfo source, SectorReader reader, ref Type0RestoreState state, ReadCallback progress, object parameter)
@@ -227,7 +269,7 @@ namespace Storage
 		{
 			File.Delete(status.TargetPath);
 			File.Move(status.TemporaryPath, status.TargetPath);
-			Directory.Delete(Path.GetDirectoryName(status.TemporaryPath));
+			RemoveFolder(status.TemporaryPath);
 			result = new TextBuffer(status.TargetPath, TextBuffer.LegacyCodePage);
 		}
 
@@ -236,8 +278,18 @@ namespace Storage
 			if (status.TemporaryPath != null)
 			{
 				File.Delete(status.TemporaryPath);
-				Directory.Delete(Path.GetDirectoryName(status.TemporaryPath));
+				RemoveFolder(status.TemporaryPath);
 				status.TemporaryPath = null;
+			}
+		}
+
+		/// <summary>Removes the folder of the rewritten file when nothing else is left in it.</summary>
+		private static void RemoveFolder(string temporaryPath)
+		{
+			string folder = Path.GetDirectoryName(temporaryPath);
+			if (Directory.GetFileSystemEntries(folder).Length == 0)
+			{
+				Directory.Delete(folder);
 			}
 		}
 

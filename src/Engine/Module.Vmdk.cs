@@ -19,7 +19,8 @@ namespace Storage
 			DiskInfo info = default(DiskInfo);
 			ReadDiskInfo(source, ref info);
 			string file = path.ToString();
-			bool split = table.Major == 1;
+			// A split size of 0 gives one part of 0 sectors: no split, one extent.
+			bool split = table.Major == 1 && table.PartList[0].Length != 0;
 			bool flat = table.Minor == 1;
 			bool compressed = !flat && table.Build == 1;
 			string type = compressed && !split ? "streamOptimized" : split ? (flat ? "twoGbMaxExtentFlat" : "twoGbMaxExtentSparse") : flat ? "monolithicFlat" : "monolithicSparse";
@@ -29,8 +30,9 @@ namespace Storage
 			for (int i = 0; i < extents.Length; i++)
 			{
 				string name = !split && !flat ? file : stem + (!split ? "-flat" : (flat ? "-f" : "-s") + (i + 1).ToString("000")) + ".vmdk";
-				lines.AppendFormat("RW {0} {1} \"{2}\"{3}\n", table.PartList[i].Length, flat ? "FLAT" : "SPARSE", Path.GetFileName(name), flat ? " 0" : "");
-				extents[i] = new VmdkExtentWriter(name, table.PartList[i].Length, flat, compressed);
+				uint length = split ? table.PartList[i].Length : info.SectorCount;
+				lines.AppendFormat("RW {0} {1} \"{2}\"{3}\n", length, flat ? "FLAT" : "SPARSE", Path.GetFileName(name), flat ? " 0" : "");
+				extents[i] = new VmdkExtentWriter(name, length, flat, compressed);
 			}
 			string descriptor = VmdkDescriptor(type, lines.ToString(), info, table.Revision, table.Padding + 3, null);
 			int result = StatusFailed;
@@ -61,8 +63,13 @@ namespace Storage
 						}
 					}
 				});
+				// An extent that no sector reached (an empty disk) gets its header too.
+				for (int i = index; result == 0 && i < extents.Length; i++)
+				{
+					extents[i].Finish();
+				}
 			}
-			catch (IOException)
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
 			{
 			}
 			foreach (VmdkExtentWriter extent in extents)
@@ -257,7 +264,9 @@ namespace Storage
 			file.Position = directory * 512;
 			file.Write(directoryBytes, 0, directoryBytes.Length);
 			file.SetLength(Math.Max(file.Length, next));
-			byte[] header = Header(compressed ? ulong.MaxValue : (ulong)directory);
+			// A stream names its directory in the footer; an extent of a split disk in its header,
+			// since a reader looks for the footer at the end of the descriptor's file.
+			byte[] header = Header(compressed && Descriptor != null ? ulong.MaxValue : (ulong)directory);
 			file.Position = 0;
 			file.Write(header, 0, 512);
 			if (compressed)

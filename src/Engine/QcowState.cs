@@ -56,26 +56,6 @@ namespace Storage
 			aes.Padding = PaddingMode.None;
 		}
 
-		/// <summary>The first sector of the first cluster the file holds uncompressed; -1 when none.</summary>
-		public long FirstHeldSector()
-		{
-			ulong clusters = ((ulong)level1.Length) << level2Bits;
-			for (ulong block = 0; block < clusters; block++)
-			{
-				if (level1[block >> level2Bits] == 0)
-				{
-					block |= (1ul << level2Bits) - 1;
-					continue;
-				}
-				ulong entry = Entry(block);
-				if (entry != 0 && (entry & 1ul << 63) == 0)
-				{
-					return (long)(block * BlockSectors);
-				}
-			}
-			return -1;
-		}
-
 		private ulong Entry(ulong block)
 		{
 			ulong index = block >> level2Bits;

@@ -27,7 +27,7 @@ namespace Storage
 			uint chs = (uint)(footer[56] << 8 | footer[57]) * footer[58] * footer[59];
 			string creator = Bytes.Ascii(footer, 28, 4);
 			// Virtual PC and QEMU size the disk by its geometry, the others by the size field.
-			if ((creator == "vpc" || creator == "vs" || creator == "qemu") && chs != 65535u * 16 * 255)
+			if ((creator == "vpc " || creator == "vs  " || creator == "qemu") && chs != 65535u * 16 * 255)
 			{
 				sectors = chs;
 			}

@@ -108,6 +108,14 @@ namespace Garvetra.Tests
 				// The offset box drops what is not a digit as it is typed.
 				wizard.Type("offsetBox", "5a12");
 				Assert.Equal("512", wizard.Field<TextBox>("offsetBox").Text);
+				// Typed key by key, the next digit goes where the dropped letter was.
+				TextBox offset = wizard.Field<TextBox>("offsetBox");
+				offset.Text = "";
+				foreach (char typed in "40a96")
+				{
+					offset.SelectedText = typed.ToString();
+				}
+				Assert.Equal("4096", offset.Text);
 
 				// A sector count past the end of the file cannot be opened.
 				wizard.Type("headsBox", "16");

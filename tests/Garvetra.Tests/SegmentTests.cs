@@ -118,6 +118,7 @@ namespace Garvetra.Tests
 				string image = Disks.Make(wizard, File.ReadAllBytes(wizard.File("fat.raw")), "fat.vdi", "vdi");
 				string fixedImage = Disks.Make(wizard, new byte[1 << 20], "fixed.vhd", "vpc", "-o subformat=fixed");
 				long before = new FileInfo(image).Length;
+				byte[] header = File.ReadAllBytes(image).Take(512).ToArray();
 				wizard.Check("trimCheckBox");
 				RawAndBlankTests.OpenSource(wizard, fixedImage);
 				Assert.Equal(WizardDriver.Text("IsppMessage6"), wizard.Messages.Last());
@@ -135,6 +136,22 @@ namespace Garvetra.Tests
 				Assert.False(Directory.Exists(wizard.File(".garvetra")));
 				File.WriteAllBytes(wizard.File("trimmed.raw"), Disks.QemuRead(image));
 				Assert.Equal(Disks.FatFiles(wizard.File("fat.raw")), Disks.FatFiles(wizard.File("trimmed.raw")));
+				// The image keeps its text and UUIDs.
+				byte[] after = File.ReadAllBytes(image);
+				Assert.Equal(header.Take(64).Concat(header.Skip(392).Take(32)), after.Take(64).Concat(after.Skip(392).Take(32)));
+
+				// The trim and its segment went with the trimmed image: a new blank image, then
+				// another image file, go their usual ways.
+				wizard.Back();
+				wizard.Check("newImageRadioButton");
+				wizard.Next();
+				Assert.Equal(WizardForm.SizePageIndex, wizard.PageIndex);
+				wizard.Back();
+				wizard.Check("fileRadioButton");
+				wizard.Field<CheckBox>("trimCheckBox").Checked = false;
+				RawAndBlankTests.OpenSource(wizard, fixedImage);
+				Assert.Equal(WizardForm.DestinationTypePageIndex, wizard.PageIndex);
+				Assert.False(wizard.Field<CheckBox>("inheritCheckBox").Checked);
 			}
 		}
 	}

@@ -52,14 +52,30 @@ namespace Garvetra.Tests
 			}
 		}
 
+		// Virtual PC's creator sizes a disk by its geometry: 90 cylinders of 4 heads and 17 sectors,
+		// below the 6144 sectors of the size field that qemu forces.
 		[Theory]
-		[InlineData("fixed")]
-		[InlineData("dynamic")]
-		public void VhdReadsAsQemuReadsIt(string subformat)
+		[InlineData("subformat=fixed", null)]
+		[InlineData("subformat=dynamic", null)]
+		[InlineData("subformat=dynamic,force_size=on", "vpc ")]
+		public void VhdReadsAsQemuReadsIt(string options, string creator)
 		{
 			using (WizardDriver wizard = new WizardDriver())
 			{
-				string image = Disks.Make(wizard, Disks.Pattern(3), "disk.vhd", "vpc", "-o subformat=" + subformat);
+				string image = Disks.Make(wizard, Disks.Pattern(3), "disk.vhd", "vpc", "-o " + options);
+				if (creator != null)
+				{
+					byte[] file = File.ReadAllBytes(image);
+					foreach (int footer in new[] { 0, file.Length - 512 })
+					{
+						System.Text.Encoding.ASCII.GetBytes(creator).CopyTo(file, footer + 28);
+						new byte[] { 0, 90, 4, 17 }.CopyTo(file, footer + 56);
+						System.Array.Clear(file, footer + 64, 4);
+						uint sum = ~(uint)file.Skip(footer).Take(512).Sum(value => (long)value);
+						System.BitConverter.GetBytes(sum).Reverse().ToArray().CopyTo(file, footer + 64);
+					}
+					File.WriteAllBytes(image, file);
+				}
 				Assert.Equal(Disks.QemuRead(image, "-f vpc"), ReadThroughWizard(wizard, image));
 			}
 		}
@@ -147,15 +163,16 @@ namespace Garvetra.Tests
 		{
 			using (WizardDriver wizard = new WizardDriver())
 			{
+				// A disk that starts with random data: the right password is taken all the same.
+				byte[] data = Disks.Pattern(2);
+				byte[] noise = new byte[4096];
+				new System.Random(3).NextBytes(noise);
+				noise.CopyTo(data, 0);
 				const string secret = "--object secret,id=key,data=garvetra";
-				string image = Disks.Make(wizard, Disks.Pattern(2), "crypt.qcow", "qcow", secret + " -o encrypt.format=aes,encrypt.key-secret=key");
+				string image = Disks.Make(wizard, data, "crypt.qcow", "qcow", secret + " -o encrypt.format=aes,encrypt.key-secret=key");
 				RawAndBlankTests.OpenSource(wizard, image);
 				Assert.Equal(WizardForm.PasswordPageIndex, wizard.PageIndex);
-
-				wizard.Type("passwordBox", "wrong");
-				wizard.Next();
-				Assert.Equal(WizardForm.PasswordPageIndex, wizard.PageIndex);
-				Assert.Equal(WizardDriver.Text("IsbippMessage1"), wizard.Messages.Last());
+				Assert.Equal(WizardDriver.Text("IqpppHeaderSubTitle"), wizard.Page.SubCaption);
 
 				wizard.Type("passwordBox", "garvetra-garvetra");
 				wizard.Next();
@@ -167,7 +184,7 @@ namespace Garvetra.Tests
 				Assert.Equal(WizardForm.ExistingGeometryPageIndex, wizard.PageIndex);
 				wizard.Next();
 				RawAndBlankTests.ConvertTo(wizard, DiskFormat.PlainImage, wizard.File("out.raw"));
-				Assert.Equal(Disks.Pattern(2), File.ReadAllBytes(wizard.File("out.raw")));
+				Assert.Equal(data, File.ReadAllBytes(wizard.File("out.raw")));
 			}
 		}
 	

@@ -46,6 +46,8 @@ namespace Garvetra.Tests
 		[InlineData("compressRadioButton", "", "lsiLogicRadioButton", 4, "streamOptimized", "lsilogic")]
 		[InlineData("normalRadioButton", "2048", "ideRadioButton", 2, "twoGbMaxExtentSparse", "ide")]
 		[InlineData("flatRadioButton", "2000", "ideRadioButton", 3, "twoGbMaxExtentFlat", "ide")]
+		[InlineData("compressRadioButton", "2048", "ideRadioButton", 4, "streamOptimized", "ide")]
+		[InlineData("normalRadioButton", "0", "ideRadioButton", 0, "monolithicSparse", "ide")]
 		public void VmdkTakesTheAdapterPageOptions(string blockType, string split, string adapter, int version, string createType, string adapterType)
 		{
 			using (WizardDriver wizard = new WizardDriver())
@@ -64,14 +66,14 @@ namespace Garvetra.Tests
 
 				string info = Disks.Qemu("info \"" + image + "\"");
 				Assert.Contains("create type: " + createType, info);
-				Assert.Equal(split.Length == 0 ? 1 : split == "2048" ? 3 : 4, info.Split('\n').Count(line => line.Contains("filename:")));
-				string descriptor = createType.StartsWith("mono") && createType.EndsWith("Sparse") || createType == "streamOptimized"
+				Assert.Equal(split.Length < 2 ? 1 : split == "2048" ? 3 : 4, info.Split('\n').Count(line => line.Contains("filename:")));
+				string descriptor = split.Length < 2 && !createType.EndsWith("Flat")
 					? System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(image).Skip(512).Take(10240).ToArray()) : File.ReadAllText(image);
 				Assert.Contains("ddb.adapterType = \"" + adapterType + "\"", descriptor);
 				Assert.Contains("ddb.virtualHWVersion = \"" + (version + 3) + "\"", descriptor);
 				Assert.Contains("ddb.geometry.heads = \"16\"", descriptor);
 				Assert.Equal(data, Disks.QemuRead(image));
-				if (blockType == "compressRadioButton")
+				if (blockType == "compressRadioButton" && split.Length == 0)
 				{
 					Assert.True(new FileInfo(image).Length < data.Length / 2);
 				}
@@ -87,11 +89,35 @@ namespace Garvetra.Tests
 				wizard.Field<ComboBox>("destTypeBox").SelectedIndex = (int)DiskFormat.Vmware;
 				wizard.Next();
 				wizard.Check("lsiLogicRadioButton");
+
+				// A folder as the file ends the run as every writer's does.
+				wizard.Next();
+				wizard.Type("fileNameTextBox", wizard.Folder);
+				wizard.Next();
+				Assert.Equal(WizardDriver.Text("CppMessage4"), wizard.WaitForResult());
+				wizard.Back();
+				wizard.Back();
+
 				string image = Finish(wizard, "blank.vmdk");
 				string descriptor = System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(image).Skip(512).Take(10240).ToArray());
 				Assert.Contains("ddb.geometry.heads = \"64\"", descriptor);
 				Assert.Contains("ddb.geometry.sectors = \"32\"", descriptor);
 				Assert.Equal(new byte[2 << 20], Disks.QemuRead(image));
+
+				// An empty disk is an image too.
+				for (int i = 0; i < 4; i++)
+				{
+					wizard.Back();
+				}
+				wizard.Type("sizeBox", "0");
+				wizard.Next();
+				wizard.Next();
+				image = Finish(wizard, "empty.vmdk");
+				Assert.Equal("KDMV", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(image), 0, 4));
+				FaultInfo empty = Module.CreateImage();
+				Assert.Equal(0, Module.OpenImage(empty, new TextBuffer(image, TextBuffer.LegacyCodePage).Data, 1));
+				Assert.Equal(Module.TypeVmdkSparse, empty.ImageType);
+				Module.CloseImage(empty);
 			}
 		}
 

@@ -84,18 +84,31 @@ namespace Garvetra.Tests
 			}
 		}
 
-		[Fact]
-		public void DecompressWritesEveryBlock()
+		/// <summary>What an image is known by: the VHD's footer, the VMDK's CID.</summary>
+		private static string Identity(string image)
+		{
+			string head = System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(image), 0, 10240);
+			return image.EndsWith(".vmdk") ? head.Split('\n').Single(line => line.StartsWith("CID=")) : head.Substring(0, 512);
+		}
+
+		// The rewritten image is the same image: same size (qemu's forced VHD size too) and identity.
+		[Theory]
+		[InlineData("disk.vhd", "vpc", "-o force_size=on")]
+		[InlineData("disk.vmdk", "vmdk", "")]
+		public void DecompressWritesEveryBlock(string name, string format, string options)
 		{
 			using (WizardDriver wizard = new WizardDriver())
 			{
 				byte[] data = Disks.Pattern(6);
-				string image = Disks.Make(wizard, data, "disk.vhd", "vpc");
+				System.Array.Clear(data, 2 << 20, 2 << 20);
+				string image = Disks.Make(wizard, data, name, format, options);
 				long before = new FileInfo(image).Length;
+				string identity = Identity(image);
 				RunTool(wizard, image, tool => tool.decompressButton.PerformClick());
 				Assert.Equal(WizardDriver.Text("ComProcessSuccessMessage"), wizard.Messages.Last());
 				Assert.True(new FileInfo(image).Length >= before + (2 << 20));
-				Assert.Equal(data, Disks.QemuRead(image, "-f vpc").Take(data.Length));
+				Assert.Equal(data, Disks.QemuRead(image, "-f " + format));
+				Assert.Equal(identity, Identity(image));
 			}
 		}
 
@@ -111,6 +124,14 @@ namespace Garvetra.Tests
 				Assert.Equal(WizardDriver.Text("ComProcessCancelMessage"), wizard.Messages.Last());
 				Assert.Equal(before, File.ReadAllBytes(image));
 				Assert.False(Directory.Exists(wizard.File(".garvetra")));
+
+				// What the run did not make stays where it was.
+				Directory.CreateDirectory(wizard.File(".garvetra"));
+				File.WriteAllText(wizard.File(".garvetra/left.txt"), "left over");
+				RunTool(wizard, image, tool => tool.compressButton.PerformClick(), true);
+				Assert.Equal(WizardDriver.Text("ComProcessCancelMessage"), wizard.Messages.Last());
+				Assert.Equal(new[] { wizard.File(".garvetra/left.txt") }, Directory.GetFiles(wizard.File(".garvetra")));
+				Directory.Delete(wizard.File(".garvetra"), true);
 
 				File.WriteAllText(wizard.File(".garvetra"), "in the way");
 				RunTool(wizard, image, tool => tool.compressButton.PerformClick());

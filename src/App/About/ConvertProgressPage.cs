@@ -309,6 +309,10 @@ namespace App.About
 			Module.CloseImage(hnCPP.context.SourceDisk);
 			Module.Release(hnCPP.context.SourceDisk);
 			hnCPP.context.SourceDisk = null;
+			// The unused-space segment belongs to the image: it goes with it.
+			Module.ReleaseSegment(hnCPP.context.TrimSegment);
+			Module.Release(hnCPP.context.TrimSegment);
+			hnCPP.context.TrimSegment = null;
 		}
 
 		private static int Units(int i)

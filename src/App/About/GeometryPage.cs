@@ -181,7 +181,11 @@ namespace App.About
             Regex r1 = new Regex( "[^0-9]+" );
             String s2 = r1.Replace( s1, "" );
             if ( s1 != s2 )
+            {
+                int caret = offsetBox.SelectionStart - ( s1.Length - s2.Length ) ;
                 offsetBox.Text = s2 ;
+                offsetBox.SelectionStart = Math.Max( 0, caret ) ;
+            }
         }
 
         private static int GridToPixels( int n )

@@ -30,7 +30,7 @@ namespace App.About
             {
 
             this.Caption = ResourceText.GetText( "IqpppHeaderTitle" );
-            this.SubCaption = ResourceText.GetText( "IsppHeaderSubTitle" );
+            this.SubCaption = ResourceText.GetText( "IqpppHeaderSubTitle" );
 
             this.Name = "";
             this.Location = new Point( GridToPixels(0), GridToPixels(0) );

@@ -179,6 +179,9 @@ namespace App.About
 
             int result;
 
+            // Trim in place applies to an image file only; the file branch sets it again.
+            context.Trim = false;
+
             if (fileRadioButton.Checked)
             {
                 string fileName = fileNameTextBox.Text;
