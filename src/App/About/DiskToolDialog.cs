@@ -113,9 +113,13 @@ namespace App.About
 		void HandleCppdButtonClick(object sender, EventArgs e) {
 			SaveFileDialog d = new SaveFileDialog();
 			d.Filter = ResourceText.GetText("IdppFileFilterVMware");
-			if (d.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
+			if (d.ShowDialog() != System.Windows.Forms.DialogResult.OK) {
+				d.Dispose();
+				return;
+			}
 			
 			TextBuffer p = new TextBuffer(d.FileName, TextBuffer.LegacyCodePage);
+			d.Dispose();
 			int iRet = Module.CreateDifference((DecodeState)session.Context, disk, p.Data);
 			
 			if (iRet == 0) {

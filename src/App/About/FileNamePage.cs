@@ -118,6 +118,7 @@ namespace App.About
 			{
 				fileNameTextBox.Text = saveFileDialog.FileName;
 			}
+			saveFileDialog.Dispose();
 		}
 
 		private static int Units(int i)

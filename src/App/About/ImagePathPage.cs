@@ -184,6 +184,7 @@ namespace App.About
            {
               fileNameBox.Text = ofd.FileName;
            }
+           ofd.Dispose();
         }
     }
 }

@@ -82,6 +82,8 @@ namespace App.About
             TextBuffer image = new TextBuffer( password, TextBuffer.LegacyCodePage );
             if ( image.ByteLength > 16 )
             {
+                Module.Release(context.SourceDisk);
+                context.SourceDisk = null ;
                 passwordBox.Focus();
                 passwordBox.SelectAll() ;
                 return -1 ;

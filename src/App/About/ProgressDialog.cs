@@ -56,6 +56,7 @@ namespace App.About
 			CreateHandle();
 			invokeProc.BeginInvoke(this, HandleEndInvoke, invokeProc);
 			ShowDialog(owner);
+			cancelform.Dispose();
 		}
 		
 		void HandleCancelButtonClick(object sender, EventArgs e) {

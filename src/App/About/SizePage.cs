@@ -74,6 +74,7 @@ namespace App.About
             try
             {
                 sizeMegabytes = UInt32.Parse( sizeBox.Text ) ;
+                if ( sizeMegabytes > UInt32.MaxValue / 2048 ) throw new OverflowException() ;
             }
             catch (Exception)
             {

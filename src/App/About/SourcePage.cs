@@ -156,8 +156,8 @@ namespace App.About
                 this.deviceInfoLabel.Text = context.DeviceName;
             }
 
-            this.deviceLabel.Enabled = false;
-            this.deviceTextBox.Enabled = false;
+            this.deviceLabel.Enabled = this.deviceRadioButton.Checked;
+            this.deviceTextBox.Enabled = this.deviceRadioButton.Checked;
 
             this.wizard.BackEnabled = false;
             this.wizard.NextEnabled = true;
@@ -237,6 +237,8 @@ namespace App.About
                     else if (status == -201)
                     {
                         System.Windows.Forms.MessageBox.Show(ResourceText.GetText("IsppMessage3"));
+                        Module.Release(context.SourceDisk);
+                        context.SourceDisk = null;
                         return -1;
                     }
                     else
@@ -402,6 +404,7 @@ namespace App.About
                 // Only fills the text box; the path is validated when the page advances.
                 fileNameTextBox.Text = ofd.FileName;
             }
+            ofd.Dispose();
         }
 
         //--------
