@@ -69,7 +69,7 @@ namespace App.About
 			}
 		}
 
-		public override bool AllowsFocus()
+		public override bool OnSetActive()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
 			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
@@ -112,7 +112,7 @@ namespace App.About
 			return true;
 		}
 
-		public override int GetHeaderOffset()
+		public override int OnWizardNext()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
 			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
@@ -131,7 +131,7 @@ namespace App.About
 			return this.host.GetNextPage(this.pageNumber);
 		}
 
-		public override int GetMinimumHeight()
+		public override int OnWizardBack()
 		{
 			int result = this.host.GetPreviousPage(this.pageNumber);
 			return result;

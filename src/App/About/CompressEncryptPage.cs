@@ -57,7 +57,7 @@ namespace App.About
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		public override bool AllowsFocus()
+		public override bool OnSetActive()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
 			Module.ReadDiskInfo(context.SourceDisk, ref diskInfo);
@@ -129,7 +129,7 @@ namespace App.About
 			return true;
 		}
 
-		public override int GetHeaderOffset()
+		public override int OnWizardNext()
 		{
 			password = passwordTextBox.Text;
 			if (noCompressRadioButton.Checked)
@@ -171,7 +171,7 @@ namespace App.About
 			return result;
 		}
 
-		public override int GetMinimumHeight()
+		public override int OnWizardBack()
 		{
 			int result = host.GetPreviousPage(pageIndex);
 			

@@ -37,7 +37,7 @@ namespace App.About
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		public override bool AllowsFocus()
+		public override bool OnSetActive()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
 			Module.ReadDiskInfo(context.SourceDisk, ref diskInfo);
@@ -60,14 +60,14 @@ namespace App.About
 			return true;
 		}
 
-		public override int GetHeaderOffset()
+		public override int OnWizardNext()
 		{
 			int result = host.GetNextPage(pageIndex);
 			
 			return result;
 		}
 
-		public override int GetMinimumHeight()
+		public override int OnWizardBack()
 		{
 			int result = host.GetPreviousPage(pageIndex);
 			

@@ -43,7 +43,7 @@ namespace App.About
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		public override bool AllowsFocus()
+		public override bool OnSetActive()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
 			Module.ReadDiskInfo(context.SourceDisk, ref diskInfo);
@@ -85,7 +85,7 @@ namespace App.About
 			return true;
 		}
 
-		public override int GetHeaderOffset()
+		public override int OnWizardNext()
 		{
 			if (incRadioButton.Checked)
 			{
@@ -100,7 +100,7 @@ namespace App.About
 			return result;
 		}
 
-		public override int GetMinimumHeight()
+		public override int OnWizardBack()
 		{
 			int result = host.GetPreviousPage(pageIndex);
 			

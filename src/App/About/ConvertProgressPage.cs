@@ -43,7 +43,7 @@ namespace App.About
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		public override bool AllowsFocus()
+		public override bool OnSetActive()
 		{
 			statusLabel.Text = ResourceText.GetText("CppMessage1");
 			progressLabel.Text = "";
@@ -68,14 +68,14 @@ namespace App.About
 			return true;
 		}
 
-		public override int GetHeaderOffset()
+		public override int OnWizardNext()
 		{
 			int result = host.GetNextPage(pageIndex);
 			
 			return result;
 		}
 
-		public override int GetMinimumHeight()
+		public override int OnWizardBack()
 		{
 			int result = host.GetPreviousPage(pageIndex);
 			
@@ -83,7 +83,7 @@ namespace App.About
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		public override bool IsInteractive()
+		public override bool OnQueryCancel()
 		{
 			if (isRunning)
 			{

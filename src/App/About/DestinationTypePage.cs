@@ -70,7 +70,7 @@ namespace App.About
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public override bool AllowsFocus()
+        public override bool OnSetActive()
         {
             buttons.BackEnabled = true ;
             buttons.NextEnabled = true ;
@@ -108,7 +108,7 @@ namespace App.About
 
             return true ;
         }
-        public override int GetHeaderOffset()
+        public override int OnWizardNext()
         {
             if ( context.Mode == ConversionMode.GhostExtract )
             {
@@ -169,7 +169,7 @@ namespace App.About
             context.TargetFormat = (DiskFormat) destTypeBox.SelectedIndex ;
             return wizard.GetNextPage( headerNumber );
         }
-        public override int GetMinimumHeight()
+        public override int OnWizardBack()
         {
            if (context.TrimSegment != null)
            {

@@ -46,7 +46,7 @@ namespace App.About
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		public override bool AllowsFocus()
+		public override bool OnSetActive()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
 			Module.ReadDiskInfo(context.SourceDisk, ref diskInfo);
@@ -73,7 +73,7 @@ namespace App.About
 			return true;
 		}
 
-		public override int GetHeaderOffset()
+		public override int OnWizardNext()
 		{
 			ImageOptions options = (ImageOptions)context.FormatOptions;
 			options.Version = (uint)versionComboBox.SelectedIndex;
@@ -92,7 +92,7 @@ namespace App.About
 			return result;
 		}
 
-		public override int GetMinimumHeight()
+		public override int OnWizardBack()
 		{
 			int result = host.GetPreviousPage(pageIndex);
 			

@@ -63,7 +63,7 @@ namespace App.About
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public override bool AllowsFocus()
+        public override bool OnSetActive()
         {
             DecodeState geom = (DecodeState)context.SourceDisk.Context ;
 
@@ -83,7 +83,7 @@ namespace App.About
 
             return true ;
         }
-        public override int GetHeaderOffset()
+        public override int OnWizardNext()
         {
             try
             {
@@ -111,7 +111,7 @@ namespace App.About
 
             return wizard.GetNextPage( headerNumber );
         }
-        public override int GetMinimumHeight()
+        public override int OnWizardBack()
         {
             return wizard.GetPreviousPage( headerNumber );
         }

@@ -46,7 +46,7 @@ namespace App.About
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		public override bool AllowsFocus()
+		public override bool OnSetActive()
 		{
 			messageLabel.Visible = false;
 			flags.BackEnabled = true;
@@ -56,7 +56,7 @@ namespace App.About
 			return true;
 		}
 
-		public override int GetHeaderOffset()
+		public override int OnWizardNext()
 		{
 			string text = fileNameTextBox.Text;
 			if (text == null || text.Trim().Length == 0)
@@ -80,7 +80,7 @@ namespace App.About
 			return result;
 		}
 
-		public override int GetMinimumHeight()
+		public override int OnWizardBack()
 		{
 			int result = host.GetPreviousPage(pageIndex);
 			

@@ -88,7 +88,7 @@ namespace App.About
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public override bool AllowsFocus()
+        public override bool OnSetActive()
         {
             offsetBox.Text = offset.ToString() ;
             sectorCountBox.Text = geometry.SectorCount.ToString() ;
@@ -104,7 +104,7 @@ namespace App.About
 
             return true ;
         }
-        public override int GetHeaderOffset()
+        public override int OnWizardNext()
         {
             try
             {
@@ -170,7 +170,7 @@ namespace App.About
             }
             return wizard.GetNextPage( headerNumber );
         }
-        public override int GetMinimumHeight()
+        public override int OnWizardBack()
         {
             return wizard.GetPreviousPage( headerNumber );
         }

@@ -85,7 +85,7 @@ namespace App.About
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public override bool AllowsFocus()
+        public override bool OnSetActive()
         {
             Module.ReadDiskInfo( context.SourceDisk, ref geometry );
 
@@ -105,7 +105,7 @@ namespace App.About
 
             return true ;
         }
-        public override int GetHeaderOffset()
+        public override int OnWizardNext()
         {
             try
             {
@@ -153,7 +153,7 @@ namespace App.About
 
             return wizard.GetNextPage( headerNumber );
         }
-        public override int GetMinimumHeight()
+        public override int OnWizardBack()
         {
             return wizard.GetPreviousPage( headerNumber );
         }

@@ -76,7 +76,7 @@ namespace App.About
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public override bool AllowsFocus()
+        public override bool OnSetActive()
         {
             buttons.BackEnabled = true ;
             buttons.NextEnabled = true ;
@@ -111,7 +111,7 @@ namespace App.About
 
             return true ;
         }
-        public override int GetHeaderOffset()
+        public override int OnWizardNext()
         {
             try
             {
@@ -166,7 +166,7 @@ namespace App.About
 
             return wizard.GetNextPage( headerNumber );
         }
-        public override int GetMinimumHeight()
+        public override int OnWizardBack()
         {
             return wizard.GetPreviousPage( headerNumber );
         }

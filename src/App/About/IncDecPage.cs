@@ -65,7 +65,7 @@ namespace App.About
 			}
 		}
 
-		public override bool AllowsFocus()
+		public override bool OnSetActive()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
 			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
@@ -106,7 +106,7 @@ namespace App.About
 			return true;
 		}
 
-		public override int GetHeaderOffset()
+		public override int OnWizardNext()
 		{
 			if (this.incrementRadioButton.Checked)
 			{
@@ -120,7 +120,7 @@ namespace App.About
 			return result;
 		}
 
-		public override int GetMinimumHeight()
+		public override int OnWizardBack()
 		{
 			int result = this.host.GetPreviousPage(this.pageNumber);
 			return result;

@@ -61,7 +61,7 @@ namespace App.About
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public override bool AllowsFocus()
+        public override bool OnSetActive()
         {
             buttons.BackEnabled = false ;
             buttons.NextEnabled = true ;
@@ -73,7 +73,7 @@ namespace App.About
 
             return true ;
         }
-        public override int GetHeaderOffset()
+        public override int OnWizardNext()
         {
             password = passwordBox.Text;
 
@@ -106,7 +106,7 @@ namespace App.About
 
             return  wizard.GetNextPage( headerNumber );
         }
-        public override int GetMinimumHeight()
+        public override int OnWizardBack()
         {
             return wizard.GetPreviousPage( headerNumber );
         }

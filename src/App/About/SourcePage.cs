@@ -141,7 +141,7 @@ namespace App.About
         //----------------------------------------------------------
 
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-        public override bool AllowsFocus()
+        public override bool OnSetActive()
         {
             // The device option is offered only when context holds a device; the info label shows
             // its name.
@@ -171,10 +171,10 @@ namespace App.About
 
         //--------
 
-        public override int GetHeaderOffset()
+        public override int OnWizardNext()
         {
             // Validates the chosen source and fills context. Returns -1 to stay on this page,
-            // usually after a message; otherwise returns host.NextPage.
+            // usually after a message; otherwise returns host.GetNextPage.
             uint count = 0;
 
             int result;
@@ -361,7 +361,7 @@ namespace App.About
                 context.Mode = ConversionMode.Device;
                 context.SourceDisk = Module.CreateImage();
                 Module.InitializeImage(context.SourceDisk);
-                // OpenDevice receives both context.Device and the typed name. AllowsFocus disables
+                // OpenDevice receives both context.Device and the typed name. OnSetActive disables
                 // this option whenever context.Device is null.
                 int deviceStatus = Module.OpenDevice(context.SourceDisk, context.Device, deviceBuffer.Data, 1);
                 if (deviceStatus != 0)
@@ -385,7 +385,7 @@ namespace App.About
 
         //----------------------------------------------------------
 
-        public override int GetMinimumHeight()
+        public override int OnWizardBack()
         {
             int result = host.GetPreviousPage(pageNumber);
             return result;

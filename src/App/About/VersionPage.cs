@@ -77,7 +77,7 @@ namespace App.About
 			}
 		}
 
-		public override bool AllowsFocus()
+		public override bool OnSetActive()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
 			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
@@ -148,7 +148,7 @@ namespace App.About
 			return result;
 		}
 
-		public override int GetHeaderOffset()
+		public override int OnWizardNext()
 		{
 			DiskInfo diskInfo = default(DiskInfo);
 			Module.ReadDiskInfo(this.context.SourceDisk, ref diskInfo);
@@ -172,7 +172,7 @@ namespace App.About
 			return this.host.GetNextPage(this.pageNumber);
 		}
 
-		public override int GetMinimumHeight()
+		public override int OnWizardBack()
 		{
 			int result = this.host.GetPreviousPage(this.pageNumber);
 			return result;

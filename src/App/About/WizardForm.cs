@@ -206,7 +206,7 @@ namespace App.About
 		private void OnPageChanging(object sender, PageFlags.ItemQueryArgs e)
 		{
 			CaptionPanel page = pageFlags.CurrentPage;
-			int target = e.IsForward ? page.GetHeaderOffset() : page.GetMinimumHeight();
+			int target = e.IsForward ? page.OnWizardNext() : page.OnWizardBack();
 			if (target != -1)
 			{
 				if (e.IsForward)
@@ -223,12 +223,12 @@ namespace App.About
 
 		private void OnPageChanged(object sender, PageFlags.PageActivateArgs e)
 		{
-			pageFlags.CurrentPage.AllowsFocus();
+			pageFlags.CurrentPage.OnSetActive();
 		}
 
 		private void OnWizardClosing(object sender, CancelEventArgs e)
 		{
-			e.Cancel = !pageFlags.CurrentPage.IsInteractive();
+			e.Cancel = !pageFlags.CurrentPage.OnQueryCancel();
 			closeConfirmed = !e.Cancel;
 		}
 
@@ -243,12 +243,12 @@ namespace App.About
 		protected override void OnShown(EventArgs e)
 		{
 			base.OnShown(e);
-			pageFlags.CurrentPage.AllowsFocus();
+			pageFlags.CurrentPage.OnSetActive();
 		}
 
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
-			if (!closeConfirmed && !pageFlags.CurrentPage.IsInteractive())
+			if (!closeConfirmed && !pageFlags.CurrentPage.OnQueryCancel())
 			{
 				e.Cancel = true;
 			}
