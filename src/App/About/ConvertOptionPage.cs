@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Storage;
 using Ui.Panels;
@@ -42,7 +41,6 @@ namespace App.About
 			}
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool OnSetActive()
 		{
 			DiskInfo diskInfo = default(DiskInfo);

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Storage;
 using Ui.Panels;
@@ -42,7 +41,6 @@ namespace App.About
 			}
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool OnSetActive()
 		{
 			statusLabel.Text = ResourceText.GetText("CppMessage1");
@@ -82,7 +80,6 @@ namespace App.About
 			return result;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool OnQueryCancel()
 		{
 			if (isRunning)
@@ -99,7 +96,6 @@ namespace App.About
 			return true;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private bool UpdateProgress(uint uiSectorNum, uint uiAllSectorNum)
 		{
 			progressLabel.Text = string.Format("{0} / {1}", uiSectorNum, uiAllSectorNum);
@@ -346,7 +342,6 @@ namespace App.About
 
 		private delegate int ConvertAction(ConvertProgressPage hnCPP);
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private delegate bool ProgressCallback(uint uiSectorNum, uint uiAllSectorNum);
 
 		private delegate void ResultCallback(int iRet);

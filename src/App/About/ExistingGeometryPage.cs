@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
 using Storage;
@@ -62,7 +61,6 @@ namespace App.About
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public override bool OnSetActive()
         {
             DecodeState geom = (DecodeState)context.SourceDisk.Context ;

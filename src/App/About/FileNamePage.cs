@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Storage;
 using Ui.Panels;
@@ -45,7 +44,6 @@ namespace App.About
 			}
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool OnSetActive()
 		{
 			messageLabel.Visible = false;

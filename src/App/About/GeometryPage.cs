@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Storage;
@@ -87,7 +86,6 @@ namespace App.About
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public override bool OnSetActive()
         {
             offsetBox.Text = offset.ToString() ;

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
@@ -75,7 +74,6 @@ namespace App.About
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public override bool OnSetActive()
         {
             buttons.BackEnabled = true ;

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
 using Storage;
@@ -60,7 +59,6 @@ namespace App.About
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public override bool OnSetActive()
         {
             buttons.BackEnabled = false ;

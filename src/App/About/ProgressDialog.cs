@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 using Storage;
 
 namespace App.About
@@ -68,7 +67,6 @@ namespace App.About
 			}
 		}
 		
-		[return:MarshalAs(UnmanagedType.U1)]
 		delegate bool ProgressDelegate(uint uiSectorNum, uint uiAllSectorNum);
 		
 		bool HandleProcess(uint uiSectorNum, uint uiAllSectorNum) {

@@ -140,7 +140,6 @@ namespace App.About
 
         //----------------------------------------------------------
 
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool OnSetActive()
         {
             // The device option is offered only when context holds a device; the info label shows
