@@ -15,12 +15,12 @@ namespace Storage
 			return ref resultText;
 		}
 
-		public static Segment GarvetraDB_Alloc()
+		public static Segment CreateSegment()
 		{
 			return new Segment();
 		}
 
-		public static void nkip_ct_ClearContents(Segment segment)
+		public static void ClearSegment(Segment segment)
 		{
 			segment.Offset = 0;
 			segment.Entries = new SegmentEntry[0];
@@ -29,7 +29,7 @@ namespace Storage
 
 		public static void ReleaseSegment(Segment segment)
 		{
-			nkip_ct_ClearContents(segment);
+			ClearSegment(segment);
 		}
 
 		/// <summary>
@@ -37,7 +37,7 @@ namespace Storage
 		/// where a FAT12, FAT16 or FAT32 file system is understood, whose free clusters become
 		/// unused runs. Fails (-1) only when the image cannot be read.
 		/// </summary>
-		public static int nkip_jt_MakeSearchStrForm(Segment segment, FaultInfo image)
+		public static int FillSegment(Segment segment, FaultInfo image)
 		{
 			DecodeState disk = (DecodeState)image.Context;
 			byte[] sector = new byte[512];
@@ -134,8 +134,8 @@ namespace Storage
 		/// <summary>The segment of the image's unused space; count is the number of file systems understood.</summary>
 		public static Segment CreateTrimSegment(FaultInfo image, ref int status, ref uint count)
 		{
-			Segment segment = GarvetraDB_Alloc();
-			status = nkip_jt_MakeSearchStrForm(segment, image);
+			Segment segment = CreateSegment();
+			status = FillSegment(segment, image);
 			if (status != 0)
 			{
 				return null;

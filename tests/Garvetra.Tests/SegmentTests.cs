@@ -71,8 +71,8 @@ namespace Garvetra.Tests
 			FaultInfo image = Module.CreateImage();
 			DiskInfo geometry = new DiskInfo { SectorCount = 131072, Heads = 16, SectorsPerTrack = 63, SectorSize = 512 };
 			Assert.Equal(0, Module.OpenRawImage(image, new TextBuffer(raw, TextBuffer.LegacyCodePage).Data, 1, 0, ref geometry));
-			Segment segment = Module.GarvetraDB_Alloc();
-			Assert.Equal(0, Module.nkip_jt_MakeSearchStrForm(segment, image));
+			Segment segment = Module.CreateSegment();
+			Assert.Equal(0, Module.FillSegment(segment, image));
 			Assert.Equal(new uint[] { 2048, 6144, 16384, uint.MaxValue }, segment.Entries.Take((int)segment.Offset).Select(entry => entry.Position));
 
 			// The free runs of each FAT add up to the free space that mtools reports.
@@ -91,7 +91,7 @@ namespace Garvetra.Tests
 			File.WriteAllBytes(raw, disk);
 			geometry.SectorCount = 2048;
 			Assert.Equal(0, Module.OpenRawImage(image, new TextBuffer(raw, TextBuffer.LegacyCodePage).Data, 1, 0, ref geometry));
-			Assert.Equal(0, Module.nkip_jt_MakeSearchStrForm(segment, image));
+			Assert.Equal(0, Module.FillSegment(segment, image));
 			Assert.Equal(0u, segment.Offset);
 			disk[446 + 4] = 0x06;
 			disk[446 + 8] = 1;
@@ -101,8 +101,8 @@ namespace Garvetra.Tests
 			Module.CloseImage(image);
 			File.WriteAllBytes(raw, disk);
 			Assert.Equal(0, Module.OpenRawImage(image, new TextBuffer(raw, TextBuffer.LegacyCodePage).Data, 1, 0, ref geometry));
-			Module.nkip_ct_ClearContents(segment);
-			Assert.Equal(0, Module.nkip_jt_MakeSearchStrForm(segment, image));
+			Module.ClearSegment(segment);
+			Assert.Equal(0, Module.FillSegment(segment, image));
 			Assert.Equal(new[] { uint.MaxValue }, segment.Entries.Select(entry => entry.Position));
 			Assert.Empty(segment.Unused);
 			Module.CloseImage(image);

@@ -15,7 +15,7 @@ namespace App.About
 
         private Label destTypeLabel ;
         private ComboBox destTypeBox ;
-        private CheckBox inheritCheckBox ;
+        private CheckBox fileSystemCheckBox ;
 
         public DestinationTypePage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
         {
@@ -49,14 +49,14 @@ namespace App.About
             destTypeBox.Items.Add(ResourceText.GetText("SdtppBeta"));
             destTypeBox.SelectedIndex = 0;
 
-            inheritCheckBox = ControlFactory.CreateCheckBox( 1, 7, 37, 4, "SdtppFileSystemCheckBox", 2 );
+            fileSystemCheckBox = ControlFactory.CreateCheckBox( 1, 7, 37, 4, "SdtppFileSystemCheckBox", 2 );
 
             Panel jPanel1 = new Panel() ;
             jPanel1.Location = new Point( 0, 64 );
             jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
             jPanel1.Controls.Add( destTypeLabel );
             jPanel1.Controls.Add( destTypeBox );
-            jPanel1.Controls.Add( inheritCheckBox );
+            jPanel1.Controls.Add( fileSystemCheckBox );
             this.Controls.Add( jPanel1 );
 
             b = true;
@@ -78,27 +78,27 @@ namespace App.About
 
             if (context.SourceDisk.ImageType == 0xFFFFFFFBu)
             {
-               LoadContext adisk1;
-               adisk1 = (LoadContext)context.SourceDisk.Context ;
+               LoadContext loadContext;
+               loadContext = (LoadContext)context.SourceDisk.Context ;
                Module.Release(context.SourceDisk);
-               context.SourceDisk = Module.ExtractImage(adisk1);
-               Module.Release(adisk1);
+               context.SourceDisk = Module.ExtractImage(loadContext);
+               Module.Release(loadContext);
             }
             if (context.Mode == ConversionMode.GhostExtract)
             {
-               inheritCheckBox.Enabled = false;
-               inheritCheckBox.Checked = false;
+               fileSystemCheckBox.Enabled = false;
+               fileSystemCheckBox.Checked = false;
             }
             else
             {
-               inheritCheckBox.Enabled = true;
+               fileSystemCheckBox.Enabled = true;
                if (context.TrimSegment == null)
                {
-                  inheritCheckBox.Checked = false;
+                  fileSystemCheckBox.Checked = false;
                }
                else
                {
-                  inheritCheckBox.Checked = true;
+                  fileSystemCheckBox.Checked = true;
                }
             }
 
@@ -125,26 +125,26 @@ namespace App.About
                }
             }
 
-            if ( inheritCheckBox.Checked && context.TrimSegment == null )
+            if ( fileSystemCheckBox.Checked && context.TrimSegment == null )
             {
-                  Segment hh = Module.GarvetraDB_Alloc();
-                  if ( hh == null )
+                  Segment segment = Module.CreateSegment();
+                  if ( segment == null )
                   {
                     MessageBox.Show( ResourceText.GetText("SdtppMessage1") );
                     return -1 ;
                   }
-                  Module.nkip_ct_ClearContents( hh );
-                  int ret = Module.nkip_jt_MakeSearchStrForm( hh, context.SourceDisk );
+                  Module.ClearSegment( segment );
+                  int ret = Module.FillSegment( segment, context.SourceDisk );
                   if ( ret != 0 )
                   {
                      MessageBox.Show( ResourceText.GetText("SdtppMessage1") );
-                     Module.Release( hh );
+                     Module.Release( segment );
                      return -1 ;
                   }
                   UInt32 hits = 0;
-                  for ( UInt32 i=0; i<hh.Offset; i++ )
+                  for ( UInt32 i=0; i<segment.Offset; i++ )
                   {
-                      if (hh.Entries[ (int) i ].Position != 0xffffffffU)
+                      if (segment.Entries[ (int) i ].Position != uint.MaxValue)
                          hits++;
                   }
                   if ( hits == 0 )
@@ -155,9 +155,9 @@ namespace App.About
                   {
                     MessageBox.Show( String.Format(ResourceText.GetText("SdtppMessage3"), hits) );
                   }
-                  context.TrimSegment = hh;
+                  context.TrimSegment = segment;
             }
-            else if ( (!inheritCheckBox.Checked) && context.TrimSegment != null )
+            else if ( (!fileSystemCheckBox.Checked) && context.TrimSegment != null )
             {
                   Module.ReleaseSegment( context.TrimSegment );
                   Module.Release( context.TrimSegment );

@@ -8,39 +8,39 @@ namespace App.About {
 	internal class ImageValidator
 	{
 		//[SDT/SDTP]検索文字列の生成･表示
-		public static Segment Validate(FaultInfo gr)
+		public static Segment Validate(FaultInfo image)
 		{
-			Segment ndb;
-			uint c;
+			Segment segment;
+			uint count;
 			uint i;
 
-			if ((ndb = Module.GarvetraDB_Alloc()) == null) {
+			if ((segment = Module.CreateSegment()) == null) {
 				MessageBox.Show(ResourceText.GetText("SdtppMessage1"));
 				return null;
 			}
-			Module.nkip_ct_ClearContents(ndb);
+			Module.ClearSegment(segment);
 
 			// 検索文字列生成
-			if (Module.nkip_jt_MakeSearchStrForm(ndb, gr) != 0) {
+			if (Module.FillSegment(segment, image) != 0) {
 				MessageBox.Show(ResourceText.GetText("SdtppMessage1"));
-				Module.ReleaseSegment(ndb);
+				Module.ReleaseSegment(segment);
 				return null;
 			}
 
 			// 表示
-			for (c = 0, i = 0; i < ndb.Offset; ++i) {
-				if (ndb.Entries[(int)i].Position != uint.MaxValue) {
-					++c;
+			for (count = 0, i = 0; i < segment.Offset; ++i) {
+				if (segment.Entries[(int)i].Position != uint.MaxValue) {
+					++count;
 				}
 			}
-			if (c == 0) {
+			if (count == 0) {
 				MessageBox.Show(ResourceText.GetText("SdtppMessage2"));
 			} else {
-				MessageBox.Show(string.Format(ResourceText.GetText("SdtppMessage3"), c));
+				MessageBox.Show(string.Format(ResourceText.GetText("SdtppMessage3"), count));
 			}
 
-			// On success the caller owns ndb; both failure paths return null.
-			return ndb;
+			// On success the caller owns segment; both failure paths return null.
+			return segment;
 		}
 	}
 }
