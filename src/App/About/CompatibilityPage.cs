@@ -25,12 +25,12 @@ namespace App.About
 
 		private CheckBox compatibilityCheckBox;
 
-		public CompatibilityPage(IWizardHost pBase, ConversionContext pVh, int pPageNo, PageFlags pSheet)
+		public CompatibilityPage(IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags)
 		{
-			this.host = pBase;
-			this.context = pVh;
-			this.pageNumber = pPageNo;
-			this.flags = pSheet;
+			this.host = wizardHost;
+			this.context = conversionContext;
+			this.pageNumber = index;
+			this.flags = pageFlags;
 			bool initialized = false;
 			try
 			{

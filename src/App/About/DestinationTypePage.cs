@@ -10,21 +10,21 @@ namespace App.About
     {
         private IWizardHost wizard ;
         private ConversionContext context ;
-        private int headerNumber ;
+        private int pageIndex ;
         private PageFlags buttons ;
 
         private Label destTypeLabel ;
         private ComboBox destTypeBox ;
         private CheckBox fileSystemCheckBox ;
 
-        public DestinationTypePage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        public DestinationTypePage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = pWizard ;
-            context = VProc ;
-            headerNumber = header_num ;
-            buttons = set_buttons ;
+            wizard = wizardHost ;
+            context = conversionContext ;
+            pageIndex = index ;
+            buttons = pageFlags ;
 
-            bool b = false;
+            bool success = false;
             try
             {
 
@@ -59,11 +59,11 @@ namespace App.About
             jPanel1.Controls.Add( fileSystemCheckBox );
             this.Controls.Add( jPanel1 );
 
-            b = true;
+            success = true;
             }
             finally
             {
-              if (! b)
+              if (! success)
                 Dispose(true);
             }
         }
@@ -165,7 +165,7 @@ namespace App.About
             }
 
             context.TargetFormat = (DiskFormat) destTypeBox.SelectedIndex ;
-            return wizard.GetNextPage( headerNumber );
+            return wizard.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
@@ -175,7 +175,7 @@ namespace App.About
               Module.Release( context.TrimSegment );
               context.TrimSegment = null;
            }
-           return wizard.GetPreviousPage( headerNumber );
+           return wizard.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )

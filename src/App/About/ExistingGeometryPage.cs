@@ -10,7 +10,7 @@ namespace App.About
     {
         private IWizardHost wizard ;
         private ConversionContext context ;
-        private int headerNumber ;
+        private int pageIndex ;
         private PageFlags buttons ;
 
         private TextBox headsBox ;
@@ -19,14 +19,14 @@ namespace App.About
         private UInt32 heads ;
         private UInt32 sectors ;
 
-        public ExistingGeometryPage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        public ExistingGeometryPage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = pWizard ;
-            context = VProc ;
-            headerNumber = header_num ;
-            buttons = set_buttons ;
+            wizard = wizardHost ;
+            context = conversionContext ;
+            pageIndex = index ;
+            buttons = pageFlags ;
 
-            bool b = false;
+            bool success = false;
             try
             {
 
@@ -52,11 +52,11 @@ namespace App.About
             jPanel1.Controls.Add( sectorsBox );
             this.Controls.Add( jPanel1 );
 
-            b = true;
+            success = true;
             }
             finally
             {
-              if (! b)
+              if (! success)
                 Dispose(true);
             }
         }
@@ -107,11 +107,11 @@ namespace App.About
             DecodeState geom = (DecodeState)context.SourceDisk.Context ;
             Module.SetGeometry( geom, heads, sectors );
 
-            return wizard.GetNextPage( headerNumber );
+            return wizard.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( headerNumber );
+            return wizard.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )

@@ -11,7 +11,7 @@ namespace App.About
     {
         private IWizardHost wizard ;
         private ConversionContext context ;
-        private int headerNumber ;
+        private int pageIndex ;
         private PageFlags buttons ;
 
         private TextBox offsetBox ;
@@ -23,14 +23,14 @@ namespace App.About
         private UInt32 offset ;
         private DiskInfo geometry ;
 
-        public GeometryPage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        public GeometryPage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = pWizard ;
-            context = VProc ;
-            headerNumber = header_num ;
-            buttons = set_buttons ;
+            wizard = wizardHost ;
+            context = conversionContext ;
+            pageIndex = index ;
+            buttons = pageFlags ;
 
-            bool b = false;
+            bool success = false;
             try
             {
 
@@ -77,11 +77,11 @@ namespace App.About
             geometry.SectorsPerTrack = 63 ;
             geometry.SectorSize = 512 ;
 
-            b = true;
+            success = true;
             }
             finally
             {
-              if (! b)
+              if (! success)
                 Dispose(true);
             }
         }
@@ -166,11 +166,11 @@ namespace App.About
                 MessageBox.Show( ResourceText.GetText("IsbippMessage1" ) );
                 return -1 ;
             }
-            return wizard.GetNextPage( headerNumber );
+            return wizard.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( headerNumber );
+            return wizard.GetPreviousPage( pageIndex );
         }
 
         private void OnOffsetTextChanged( object sender, EventArgs e )

@@ -10,7 +10,7 @@ namespace App.About
     {
         private IWizardHost wizard ;
         private ConversionContext context ;
-        private int headerNumber ;
+        private int pageIndex ;
         private PageFlags buttons ;
 
         private TextBox sectorCountBox ;
@@ -21,14 +21,14 @@ namespace App.About
 
         private DiskInfo geometry ;
 
-        public GeometryReviewPage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        public GeometryReviewPage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = pWizard ;
-            context = VProc ;
-            headerNumber = header_num ;
-            buttons = set_buttons ;
+            wizard = wizardHost ;
+            context = conversionContext ;
+            pageIndex = index ;
+            buttons = pageFlags ;
 
-            bool b = false;
+            bool success = false;
             try
             {
 
@@ -74,11 +74,11 @@ namespace App.About
             geometry.SectorsPerTrack = 63 ;
             geometry.SectorSize = 512 ;
 
-            b = true;
+            success = true;
             }
             finally
             {
-              if (! b)
+              if (! success)
                 Dispose(true);
             }
         }
@@ -149,11 +149,11 @@ namespace App.About
             DecodeState geom = (DecodeState)context.SourceDisk.Context ;
             Module.WriteDiskInfo( geom, ref geometry );
 
-            return wizard.GetNextPage( headerNumber );
+            return wizard.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( headerNumber );
+            return wizard.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )

@@ -11,7 +11,7 @@ namespace App.About
     {
         private IWizardHost wizard ;
         private ConversionContext context ;
-        private int headerNumber ;
+        private int pageIndex ;
         private PageFlags buttons ;
 
         private TextBox headsBox ;
@@ -24,14 +24,14 @@ namespace App.About
         private UInt32 sectors ;
         private String fileName ;
 
-        public ImagePathPage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        public ImagePathPage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = pWizard ;
-            context = VProc ;
-            headerNumber = header_num ;
-            buttons = set_buttons ;
+            wizard = wizardHost ;
+            context = conversionContext ;
+            pageIndex = index ;
+            buttons = pageFlags ;
 
-            bool b = false;
+            bool success = false;
             try
             {
 
@@ -65,11 +65,11 @@ namespace App.About
             jPanel1.Controls.Add( browseButton );
             this.Controls.Add( jPanel1 );
 
-            b = true;
+            success = true;
             }
             finally
             {
-              if (! b)
+              if (! success)
                 Dispose(true);
             }
         }
@@ -162,11 +162,11 @@ namespace App.About
               }
             }
 
-            return wizard.GetNextPage( headerNumber );
+            return wizard.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( headerNumber );
+            return wizard.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )

@@ -10,21 +10,21 @@ namespace App.About
     {
         private IWizardHost wizard ;
         private ConversionContext context ;
-        private int headerNumber ;
+        private int pageIndex ;
         private PageFlags buttons ;
 
         private TextBox passwordBox ;
 
         private String password ;
 
-        public PasswordPage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        public PasswordPage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = pWizard ;
-            context = VProc ;
-            headerNumber = header_num ;
-            buttons = set_buttons ;
+            wizard = wizardHost ;
+            context = conversionContext ;
+            pageIndex = index ;
+            buttons = pageFlags ;
 
-            bool b = false;
+            bool success = false;
             try
             {
 
@@ -50,11 +50,11 @@ namespace App.About
 
             password = "";
 
-            b = true;
+            success = true;
             }
             finally
             {
-              if (! b)
+              if (! success)
                 Dispose(true);
             }
         }
@@ -102,11 +102,11 @@ namespace App.About
                 return -1 ;
             }
 
-            return  wizard.GetNextPage( headerNumber );
+            return  wizard.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( headerNumber );
+            return wizard.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )

@@ -10,21 +10,21 @@ namespace App.About
     {
         private IWizardHost wizard ;
         private ConversionContext context ;
-        private int headerNumber ;
+        private int pageIndex ;
         private PageFlags buttons ;
 
         private TextBox sizeBox ;
 
         private UInt32 sizeMegabytes ;
 
-        public SizePage( IWizardHost pWizard, ConversionContext VProc, int header_num, PageFlags set_buttons )
+        public SizePage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = pWizard ;
-            context = VProc ;
-            headerNumber = header_num ;
-            buttons = set_buttons ;
+            wizard = wizardHost ;
+            context = conversionContext ;
+            pageIndex = index ;
+            buttons = pageFlags ;
 
-            bool b = false;
+            bool success = false;
             try
             {
 
@@ -48,11 +48,11 @@ namespace App.About
             jPanel1.Controls.Add( Label2 );
             this.Controls.Add( jPanel1 );
 
-            b = true;
+            success = true;
             }
             finally
             {
-              if (! b)
+              if (! success)
                 Dispose(true);
             }
         }
@@ -90,11 +90,11 @@ namespace App.About
             sect.SectorSize = 512;
             Module.CreateBlankImage( context.SourceDisk, ref sect );
 
-            return wizard.GetNextPage( headerNumber );
+            return wizard.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( headerNumber );
+            return wizard.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )
