@@ -12,16 +12,13 @@ namespace App.About
             try
             {
                 Text = ResourceText.GetText("AdCaption");
-                Size size = new Size(Units(20), Units(13));
-                Size = size;
+                Size = new Size(Units(20), Units(13));
                 FormBorderStyle = FormBorderStyle.FixedDialog;
                 StartPosition = FormStartPosition.CenterParent;
                 ShowInTaskbar = false;
                 PictureBox pictureBox = new PictureBox();
-                Point point = new Point(Units(1), Units(2));
-                pictureBox.Location = point;
-                Size size2 = new Size(32, 32);
-                pictureBox.Size = size2;
+                pictureBox.Location = new Point(Units(1), Units(2));
+                pictureBox.Size = new Size(32, 32);
                 pictureBox.Image = (Image)ResourceText.GetBitmap("GarvetraBitmap");
                 pictureBox.TabIndex = 0;
                 Label value = ControlFactory.CreateLabel(5, 1, 11, 2, "AdNameLabel", 1);
@@ -51,8 +48,7 @@ namespace App.About
         }
         private static int Units(int value)
         {
-            int result = value * 12;
-            return result;
+            return value * 12;
         }
     }
 }

@@ -58,10 +58,8 @@ namespace App.About
 				this.Caption = ResourceText.GetText("TvvppHeaderTitle");
 				this.SubCaption = ResourceText.GetText("TvvppHeaderSubTitle");
 				this.Name = "";
-				Point location = new Point(Units(0), Units(0));
-				this.Location = location;
-				Size size = new Size(Units(40), Units(17));
-				this.Size = size;
+				this.Location = new Point(Units(0), Units(0));
+				this.Size = new Size(Units(40), Units(17));
 				this.TabIndex = 0;
 				this.statusLabel = ControlFactory.CreateLabel(1, 2, 37, 3, null, 0);
 				this.adapterLabel = ControlFactory.CreateLabel(1, 5, 22, 2, "TvvppAdapterLabel", 1);
@@ -76,10 +74,8 @@ namespace App.About
 				this.twoGbButton.Click += new EventHandler(this.OnTwoGbClick);
 				this.blockTypeLabel = ControlFactory.CreateLabel(7, 13, 9, 2, "TvvppBlockTypeLabel", 10);
 				this.blockTypePanel = new Panel();
-				Point location2 = new Point(Units(7), Units(15));
-				this.blockTypePanel.Location = location2;
-				Size size2 = new Size(Units(30), Units(2));
-				this.blockTypePanel.Size = size2;
+				this.blockTypePanel.Location = new Point(Units(7), Units(15));
+				this.blockTypePanel.Size = new Size(Units(30), Units(2));
 				this.normalRadioButton = ControlFactory.CreateRadioButton(0, 0, 8, 2, "TvvppNormalRadioButton", 11);
 				this.flatRadioButton = ControlFactory.CreateRadioButton(8, 0, 7, 2, "TvvppFlatRadioButton", 12);
 				this.compressRadioButton = ControlFactory.CreateRadioButton(16, 0, 14, 2, "TvvppCompressRadioButton", 13);
@@ -87,10 +83,8 @@ namespace App.About
 				this.blockTypePanel.Controls.Add(this.flatRadioButton);
 				this.blockTypePanel.Controls.Add(this.compressRadioButton);
 				Panel panel = new Panel();
-				Point location3 = new Point(0, 64);
-				panel.Location = location3;
-				Size size3 = new Size(Units(40), Units(17));
-				panel.Size = size3;
+				panel.Location = new Point(0, 64);
+				panel.Size = new Size(Units(40), Units(17));
 				panel.Controls.Add(this.statusLabel);
 				panel.Controls.Add(this.adapterLabel);
 				panel.Controls.Add(this.ideRadioButton);
@@ -300,8 +294,7 @@ namespace App.About
 
 		public override int OnWizardBack()
 		{
-			int result = this.host.GetPreviousPage(this.pageNumber);
-			return result;
+			return this.host.GetPreviousPage(this.pageNumber);
 		}
 
 		private void OnTwoGbClick(object pSendObj, EventArgs e)
@@ -356,8 +349,7 @@ namespace App.About
 
 		private static int Units(int number)
 		{
-			int result = number * 12;
-			return result;
+			return number * 12;
 		}
 	}
 }

@@ -37,10 +37,8 @@ namespace App.About
 				this.Caption = ResourceText.GetText("TpeppHeaderTitle");
 				this.SubCaption = ResourceText.GetText("TpeppHeaderSubTitle");
 				this.Name = "";
-				Point location = new Point(Units(0), Units(0));
-				this.Location = location;
-				Size size = new Size(Units(40), Units(15));
-				this.Size = size;
+				this.Location = new Point(Units(0), Units(0));
+				this.Size = new Size(Units(40), Units(15));
 				this.TabIndex = 0;
 				this.statusLabel = ControlFactory.CreateLabel(1, 2, 37, 4, null, 0);
 				this.directionLabel = ControlFactory.CreateLabel(1, 6, 37, 2, "TppIncDecLabel", 1);
@@ -48,10 +46,8 @@ namespace App.About
 				this.decrementRadioButton = ControlFactory.CreateRadioButton(1, 10, 37, 2, "TppDecRadioButton", 3);
 				this.compatibilityCheckBox = ControlFactory.CreateCheckBox(23, 12, 15, 2, "TpeppTotwoOStwoCheckBox", 4);
 				Panel panel = new Panel();
-				Point location2 = new Point(0, 64);
-				panel.Location = location2;
-				Size size2 = new Size(Units(40), Units(15));
-				panel.Size = size2;
+				panel.Location = new Point(0, 64);
+				panel.Size = new Size(Units(40), Units(15));
 				panel.Controls.Add(this.statusLabel);
 				panel.Controls.Add(this.directionLabel);
 				panel.Controls.Add(this.incrementRadioButton);
@@ -133,14 +129,12 @@ namespace App.About
 
 		public override int OnWizardBack()
 		{
-			int result = this.host.GetPreviousPage(this.pageNumber);
-			return result;
+			return this.host.GetPreviousPage(this.pageNumber);
 		}
 
 		private static int Units(int number)
 		{
-			int result = number * 12;
-			return result;
+			return number * 12;
 		}
 	}
 }

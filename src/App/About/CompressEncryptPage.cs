@@ -164,16 +164,12 @@ namespace App.About
 				DecodeState holder = (DecodeState)context.SourceDisk.Context;
 				Module.WriteDiskInfo(holder, ref diskInfo);
 			}
-			int result = host.GetNextPage(pageIndex);
-			
-			return result;
+			return host.GetNextPage(pageIndex);
 		}
 
 		public override int OnWizardBack()
 		{
-			int result = host.GetPreviousPage(pageIndex);
-			
-			return result;
+			return host.GetPreviousPage(pageIndex);
 		}
 
 		private void OnOptionChanged(object obj, EventArgs e)
@@ -190,9 +186,7 @@ namespace App.About
 
 		private static int Units(int i)
 		{
-			int result = i * 12;
-			
-			return result;
+			return i * 12;
 		}
 
 		private IWizardHost host;

@@ -64,8 +64,7 @@ namespace App.About {
 		/// </summary>
 		private static int Grid(int i)
 		{
-			int x = i * 12;
-			return x;
+			return i * 12;
 		}
 	}
 }

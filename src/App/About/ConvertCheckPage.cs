@@ -60,23 +60,17 @@ namespace App.About
 
 		public override int OnWizardNext()
 		{
-			int result = host.GetNextPage(pageIndex);
-			
-			return result;
+			return host.GetNextPage(pageIndex);
 		}
 
 		public override int OnWizardBack()
 		{
-			int result = host.GetPreviousPage(pageIndex);
-			
-			return result;
+			return host.GetPreviousPage(pageIndex);
 		}
 
 		private static int Units(int i)
 		{
-			int result = i * 12;
-			
-			return result;
+			return i * 12;
 		}
 
 		private IWizardHost host;

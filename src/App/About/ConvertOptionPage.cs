@@ -93,23 +93,17 @@ namespace App.About
 			{
 				context.Option = 1;
 			}
-			int result = host.GetNextPage(pageIndex);
-			
-			return result;
+			return host.GetNextPage(pageIndex);
 		}
 
 		public override int OnWizardBack()
 		{
-			int result = host.GetPreviousPage(pageIndex);
-			
-			return result;
+			return host.GetPreviousPage(pageIndex);
 		}
 
 		private static int Units(int i)
 		{
-			int result = i * 12;
-			
-			return result;
+			return i * 12;
 		}
 
 		private IWizardHost host;

@@ -68,16 +68,12 @@ namespace App.About
 
 		public override int OnWizardNext()
 		{
-			int result = host.GetNextPage(pageIndex);
-			
-			return result;
+			return host.GetNextPage(pageIndex);
 		}
 
 		public override int OnWizardBack()
 		{
-			int result = host.GetPreviousPage(pageIndex);
-			
-			return result;
+			return host.GetPreviousPage(pageIndex);
 		}
 
 		public override bool OnQueryCancel()
@@ -313,9 +309,7 @@ namespace App.About
 
 		private static int Units(int i)
 		{
-			int result = i * 12;
-			
-			return result;
+			return i * 12;
 		}
 
 		private IWizardHost host;

@@ -73,16 +73,12 @@ namespace App.About
 				return -1;
 			}
 			context.OutputPath = fullPath;
-			int result = host.GetNextPage(pageIndex);
-			
-			return result;
+			return host.GetNextPage(pageIndex);
 		}
 
 		public override int OnWizardBack()
 		{
-			int result = host.GetPreviousPage(pageIndex);
-			
-			return result;
+			return host.GetPreviousPage(pageIndex);
 		}
 
 		private void OnBrowseClick(object obj, EventArgs e)
@@ -121,9 +117,7 @@ namespace App.About
 
 		private static int Units(int i)
 		{
-			int result = i * 12;
-			
-			return result;
+			return i * 12;
 		}
 
 		private IWizardHost host;

@@ -35,20 +35,16 @@ namespace App.About
 				this.Caption = ResourceText.GetText("TbgppHeaderTitle");
 				this.SubCaption = ResourceText.GetText("TbgppHeaderSubTitle");
 				this.Name = "";
-				Point location = new Point(Units(0), Units(0));
-				this.Location = location;
-				Size size = new Size(Units(40), Units(15));
-				this.Size = size;
+				this.Location = new Point(Units(0), Units(0));
+				this.Size = new Size(Units(40), Units(15));
 				this.TabIndex = 0;
 				this.statusLabel = ControlFactory.CreateLabel(1, 2, 37, 4, null, 0);
 				this.directionLabel = ControlFactory.CreateLabel(1, 6, 37, 2, "TppIncDecLabel", 1);
 				this.incrementRadioButton = ControlFactory.CreateRadioButton(1, 8, 37, 2, "TppIncRadioButton", 2);
 				this.decrementRadioButton = ControlFactory.CreateRadioButton(1, 10, 37, 2, "TppDecRadioButton", 3);
 				Panel panel = new Panel();
-				Point location2 = new Point(0, 64);
-				panel.Location = location2;
-				Size size2 = new Size(Units(40), Units(15));
-				panel.Size = size2;
+				panel.Location = new Point(0, 64);
+				panel.Size = new Size(Units(40), Units(15));
 				panel.Controls.Add(this.statusLabel);
 				panel.Controls.Add(this.directionLabel);
 				panel.Controls.Add(this.incrementRadioButton);
@@ -116,20 +112,17 @@ namespace App.About
 			{
 				this.context.Option = 1;
 			}
-			int result = this.host.GetNextPage(this.pageNumber);
-			return result;
+			return this.host.GetNextPage(this.pageNumber);
 		}
 
 		public override int OnWizardBack()
 		{
-			int result = this.host.GetPreviousPage(this.pageNumber);
-			return result;
+			return this.host.GetPreviousPage(this.pageNumber);
 		}
 
 		private static int Units(int number)
 		{
-			int result = number * 12;
-			return result;
+			return number * 12;
 		}
 	}
 }

@@ -60,12 +60,10 @@ namespace App.About
 
                 this.Name = "";
 
-                Point l = new Point(SourcePage.ToPixels(0), SourcePage.ToPixels(0));
-                this.Location = l;
+                this.Location = new Point(SourcePage.ToPixels(0), SourcePage.ToPixels(0));
 
                 // At 12 pixels per unit, 40 × 15 units is 480 × 180 pixels.
-                Size Sizel = new Size(SourcePage.ToPixels(40), SourcePage.ToPixels(15));
-                this.Size = Sizel;
+                this.Size = new Size(SourcePage.ToPixels(40), SourcePage.ToPixels(15));
 
                 this.TabIndex = 0;
 
@@ -102,10 +100,8 @@ namespace App.About
 
                 Panel p = new Panel();
                 // 64 is in raw pixels, not ToPixels units.
-                Point lp = new Point(0, 4 * 16);
-                p.Location = lp;
-                Size s = new Size(SourcePage.ToPixels(40), SourcePage.ToPixels(15));
-                p.Size = s;
+                p.Location = new Point(0, 4 * 16);
+                p.Size = new Size(SourcePage.ToPixels(40), SourcePage.ToPixels(15));
                 p.Controls.Add(fileRadioButton);
                 p.Controls.Add(deviceRadioButton);
                 p.Controls.Add(fileNameLabel);
@@ -164,8 +160,7 @@ namespace App.About
 
             this.fileRadioButton.Focus();
 
-            bool result = true;
-            return result;
+            return true;
         }
 
         //--------
@@ -386,8 +381,7 @@ namespace App.About
 
         public override int OnWizardBack()
         {
-            int result = host.GetPreviousPage(pageNumber);
-            return result;
+            return host.GetPreviousPage(pageNumber);
         }
 
         //----------------------------------------------------------
@@ -508,8 +502,7 @@ namespace App.About
         private static int ToPixels(int units)
         {
             // A fixed 12 pixels per unit, so 40 units is 480 pixels.
-            int pixels = units * 12;
-            return pixels;
+            return units * 12;
         }
     }
 

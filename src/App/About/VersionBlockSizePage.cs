@@ -44,10 +44,8 @@ namespace App.About
 				this.Caption = ResourceText.GetText("TvdppHeaderTitle");
 				this.SubCaption = ResourceText.GetText("TvdppHeaderSubTitle");
 				this.Name = "";
-				Point location = new Point(Units(0), Units(0));
-				this.Location = location;
-				Size size = new Size(Units(40), Units(15));
-				this.Size = size;
+				this.Location = new Point(Units(0), Units(0));
+				this.Size = new Size(Units(40), Units(15));
 				this.TabIndex = 0;
 				this.statusLabel = ControlFactory.CreateLabel(1, 2, 37, 3, null, 0);
 				this.directionLabel = ControlFactory.CreateLabel(1, 5, 37, 2, "TppIncDecLabel", 1);
@@ -58,10 +56,8 @@ namespace App.About
 				this.blockSizeLabel = ControlFactory.CreateLabel(18, 11, 13, 2, "TvdppBlockSizeLabel", 6);
 				this.blockSizeComboBox = ControlFactory.CreateComboBox(18, 13, 15, 8, 7);
 				Panel panel = new Panel();
-				Point location2 = new Point(0, 64);
-				panel.Location = location2;
-				Size size2 = new Size(Units(40), Units(15));
-				panel.Size = size2;
+				panel.Location = new Point(0, 64);
+				panel.Size = new Size(Units(40), Units(15));
 				panel.Controls.Add(this.statusLabel);
 				panel.Controls.Add(this.directionLabel);
 				panel.Controls.Add(this.incrementRadioButton);
@@ -200,8 +196,7 @@ namespace App.About
 
 		public override int OnWizardBack()
 		{
-			int result = this.host.GetPreviousPage(this.pageNumber);
-			return result;
+			return this.host.GetPreviousPage(this.pageNumber);
 		}
 
 		private void LoadSettings()
@@ -220,8 +215,7 @@ namespace App.About
 
 		private static int Units(int number)
 		{
-			int result = number * 12;
-			return result;
+			return number * 12;
 		}
 	}
 }

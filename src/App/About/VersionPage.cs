@@ -40,10 +40,8 @@ namespace App.About
 				this.Caption = ResourceText.GetText("TvfppHeaderTitle");
 				this.SubCaption = ResourceText.GetText("TvfppHeaderSubTitle");
 				this.Name = "";
-				Point location = new Point(Units(0), Units(0));
-				this.Location = location;
-				Size size = new Size(Units(40), Units(15));
-				this.Size = size;
+				this.Location = new Point(Units(0), Units(0));
+				this.Size = new Size(Units(40), Units(15));
 				this.TabIndex = 0;
 				this.statusLabel = ControlFactory.CreateLabel(1, 2, 37, 3, null, 0);
 				this.directionLabel = ControlFactory.CreateLabel(1, 5, 37, 2, "TppIncDecLabel", 1);
@@ -52,10 +50,8 @@ namespace App.About
 				this.versionLabel = ControlFactory.CreateLabel(1, 11, 10, 2, "TvdppVersionLabel", 4);
 				this.versionComboBox = ControlFactory.CreateComboBox(1, 13, 15, 8, 5);
 				Panel panel = new Panel();
-				Point location2 = new Point(0, 64);
-				panel.Location = location2;
-				Size size2 = new Size(Units(40), Units(15));
-				panel.Size = size2;
+				panel.Location = new Point(0, 64);
+				panel.Size = new Size(Units(40), Units(15));
 				panel.Controls.Add(this.statusLabel);
 				panel.Controls.Add(this.directionLabel);
 				panel.Controls.Add(this.incrementRadioButton);
@@ -174,8 +170,7 @@ namespace App.About
 
 		public override int OnWizardBack()
 		{
-			int result = this.host.GetPreviousPage(this.pageNumber);
-			return result;
+			return this.host.GetPreviousPage(this.pageNumber);
 		}
 
 		private void LoadSettings()
@@ -186,8 +181,7 @@ namespace App.About
 
 		private static int Units(int number)
 		{
-			int result = number * 12;
-			return result;
+			return number * 12;
 		}
 	}
 }

@@ -26,9 +26,7 @@ namespace Ui.Panels
 
 		public int AddPage(CaptionPanel page)
 		{
-			int result = List.Add(page);
-			
-			return result;
+			return List.Add(page);
 		}
 
 		public void AddPages(CaptionPanel[] pages)
@@ -58,9 +56,7 @@ namespace Ui.Panels
 
 		public bool ContainsPage(CaptionPanel page)
 		{
-			bool result = List.Contains(page);
-			
-			return result;
+			return List.Contains(page);
 		}
 
 		protected override void OnInsertComplete(int index, object value)
