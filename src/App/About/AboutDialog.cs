@@ -21,17 +21,17 @@ namespace App.About
                 pictureBox.Size = new Size(32, 32);
                 pictureBox.Image = (Image)ResourceText.GetBitmap("GarvetraBitmap");
                 pictureBox.TabIndex = 0;
-                Label value = ControlFactory.CreateLabel(5, 1, 11, 2, "AdNameLabel", 1);
-                Label value2 = ControlFactory.CreateLabel(5, 3, 15, 2, "AdCopyrightLabel", 2);
-                Label value3 = ControlFactory.CreateLabel(5, 5, 11, 2, "AdMailLabel", 3);
-                Button value4 = ControlFactory.CreateButton(7, 8, 6, 2, "AdOkButton", 4);
-                value4.Click += new EventHandler(OkButtonClick);
+                Label nameLabel = ControlFactory.CreateLabel(5, 1, 11, 2, "AdNameLabel", 1);
+                Label copyrightLabel = ControlFactory.CreateLabel(5, 3, 15, 2, "AdCopyrightLabel", 2);
+                Label mailLabel = ControlFactory.CreateLabel(5, 5, 11, 2, "AdMailLabel", 3);
+                Button okButton = ControlFactory.CreateButton(7, 8, 6, 2, "AdOkButton", 4);
+                okButton.Click += new EventHandler(OkButtonClick);
                 Controls.Add(pictureBox);
-                Controls.Add(value);
-                Controls.Add(value2);
-                Controls.Add(value3);
-                Controls.Add(value4);
-                AcceptButton = value4;
+                Controls.Add(nameLabel);
+                Controls.Add(copyrightLabel);
+                Controls.Add(mailLabel);
+                Controls.Add(okButton);
+                AcceptButton = okButton;
                 completed = true;
             }
             finally
@@ -42,13 +42,13 @@ namespace App.About
                 }
             }
         }
-        private void OkButtonClick(object value, EventArgs eventArgs)
+        private void OkButtonClick(object sender, EventArgs eventArgs)
         {
             DialogResult = DialogResult.OK;
         }
-        private static int Units(int value)
+        private static int Units(int units)
         {
-            return value * 12;
+            return units * 12;
         }
     }
 }

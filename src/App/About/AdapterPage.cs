@@ -233,19 +233,19 @@ namespace App.About
 				uint remaining = diskInfo.SectorCount;
 				for (uint index = 0u; index < partCount; index += 1u)
 				{
-					uint pcVol;
+					uint partLength;
 					if (remaining > splitSize)
 					{
-						pcVol = splitSize;
+						partLength = splitSize;
 					}
 					else
 					{
-						pcVol = remaining;
+						partLength = remaining;
 					}
-					table.PartList[(int)index].Length = pcVol;
+					table.PartList[(int)index].Length = partLength;
 					BufferPointer partName = table.PartList[(int)index].FileName;
 					partName[0] = 0;
-					remaining -= pcVol;
+					remaining -= partLength;
 				}
 			}
 			if (this.normalRadioButton.Checked)

@@ -159,8 +159,8 @@ namespace App.About
 			Module.ReadDiskInfo(context.SourceDisk, ref diskInfo);
 			if (context.Mode == ConversionMode.NewImage && diskInfo.Heads == 0U && diskInfo.SectorsPerTrack == 0U)
 			{
-				long num = (long)diskInfo.SectorCount * (long)diskInfo.SectorSize;
-				Module.InitDiskGeometry(num, ref diskInfo);
+				long size = (long)diskInfo.SectorCount * (long)diskInfo.SectorSize;
+				Module.InitDiskGeometry(size, ref diskInfo);
 				DecodeState holder = (DecodeState)context.SourceDisk.Context;
 				Module.WriteDiskInfo(holder, ref diskInfo);
 			}

@@ -92,12 +92,12 @@ namespace App.About
 			return true;
 		}
 
-		private bool UpdateProgress(uint uiSectorNum, uint uiAllSectorNum)
+		private bool UpdateProgress(uint sector, uint sectorCount)
 		{
-			progressLabel.Text = string.Format("{0} / {1}", uiSectorNum, uiAllSectorNum);
+			progressLabel.Text = string.Format("{0} / {1}", sector, sectorCount);
 			progressBar.Minimum = 0;
-			progressBar.Maximum = (int)(uiAllSectorNum / 128U);
-			progressBar.Value = (int)(uiSectorNum / 128U);
+			progressBar.Maximum = (int)(sectorCount / 128U);
+			progressBar.Value = (int)(sector / 128U);
 			
 			return isRunning;
 		}
@@ -107,9 +107,9 @@ namespace App.About
 			convertAction.EndInvoke(ar);
 		}
 
-		private void OnConvertFinished(int iRet)
+		private void OnConvertFinished(int status)
 		{
-			if (iRet == 0)
+			if (status == 0)
 			{
 				if (isConfirming)
 				{
@@ -125,7 +125,7 @@ namespace App.About
 				progressBar.Value = 1;
 				return;
 			}
-			if (iRet == 1)
+			if (status == 1)
 			{
 				flags.BackEnabled = true;
 				flags.NextEnabled = true;
@@ -151,16 +151,16 @@ namespace App.About
 			progressBar.Value = 0;
 		}
 
-		private static byte ReportProgress(uint uiSectorNum, uint uiAllSectorNum, object lpParameter)
+		private static byte ReportProgress(uint sector, uint sectorCount, object parameter)
 		{
-			ConvertProgressPage page = lpParameter as ConvertProgressPage;
-			bool flag = (bool)page.Invoke(new ProgressCallback(page.UpdateProgress), new object[]
+			ConvertProgressPage page = parameter as ConvertProgressPage;
+			bool running = (bool)page.Invoke(new ProgressCallback(page.UpdateProgress), new object[]
 			{
-				uiSectorNum,
-				uiAllSectorNum
+				sector,
+				sectorCount
 			});
 			byte result;
-			if (flag)
+			if (running)
 			{
 				result = 1;
 			}
@@ -171,70 +171,70 @@ namespace App.About
 			return result;
 		}
 
-		private static int RunConversion(ConvertProgressPage hnCPP)
+		private static int RunConversion(ConvertProgressPage page)
 		{
-			int num = 0;
-			TextBuffer pathBuffer = new TextBuffer(hnCPP.context.OutputPath, TextBuffer.LegacyCodePage);
-			if (hnCPP.context.TargetFormat == DiskFormat.Vmware)
+			int status = 0;
+			TextBuffer pathBuffer = new TextBuffer(page.context.OutputPath, TextBuffer.LegacyCodePage);
+			if (page.context.TargetFormat == DiskFormat.Vmware)
 			{
-				num = Module.ConvertToVmware(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ReportProgress, hnCPP, hnCPP.context.FormatOptions);
+				status = Module.ConvertToVmware(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ReportProgress, page, page.context.FormatOptions);
 			}
-			else if (hnCPP.context.TargetFormat == DiskFormat.VirtualPc)
+			else if (page.context.TargetFormat == DiskFormat.VirtualPc)
 			{
-				num = Module.ConvertToVirtualPc(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ReportProgress, hnCPP, hnCPP.context.FormatOptions, hnCPP.context.Option);
+				status = Module.ConvertToVirtualPc(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ReportProgress, page, page.context.FormatOptions, page.context.Option);
 			}
-			else if (hnCPP.context.TargetFormat == DiskFormat.VirtualServer)
+			else if (page.context.TargetFormat == DiskFormat.VirtualServer)
 			{
-				num = Module.ConvertToVirtualServer(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ReportProgress, hnCPP, hnCPP.context.FormatOptions, hnCPP.context.Option);
+				status = Module.ConvertToVirtualServer(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ReportProgress, page, page.context.FormatOptions, page.context.Option);
 			}
-			else if (hnCPP.context.TargetFormat == DiskFormat.Parallels)
+			else if (page.context.TargetFormat == DiskFormat.Parallels)
 			{
-				num = Module.ConvertToParallels(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ReportProgress, hnCPP, hnCPP.context.Option);
+				status = Module.ConvertToParallels(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ReportProgress, page, page.context.Option);
 			}
-			else if (hnCPP.context.TargetFormat == DiskFormat.Bochs)
+			else if (page.context.TargetFormat == DiskFormat.Bochs)
 			{
-				num = Module.ConvertToBochs(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ReportProgress, hnCPP, hnCPP.context.Option);
+				status = Module.ConvertToBochs(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ReportProgress, page, page.context.Option);
 			}
-			else if (hnCPP.context.TargetFormat == DiskFormat.RawImage)
+			else if (page.context.TargetFormat == DiskFormat.RawImage)
 			{
-				num = Module.ConvertToRawImage(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ReportProgress, hnCPP, hnCPP.context.Option);
+				status = Module.ConvertToRawImage(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ReportProgress, page, page.context.Option);
 			}
-			else if (hnCPP.context.TargetFormat == DiskFormat.QemuQcow)
+			else if (page.context.TargetFormat == DiskFormat.QemuQcow)
 			{
-				NativeString lpKey = BufferPointer.ToSlice(ref hnCPP.context.PasswordKey);
-				num = Module.ConvertToQemuQcow(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ReportProgress, hnCPP, hnCPP.context.Option, lpKey);
+				NativeString key = BufferPointer.ToSlice(ref page.context.PasswordKey);
+				status = Module.ConvertToQemuQcow(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ReportProgress, page, page.context.Option, key);
 			}
-			else if (hnCPP.context.TargetFormat == DiskFormat.VirtualBox)
+			else if (page.context.TargetFormat == DiskFormat.VirtualBox)
 			{
-				num = Module.ConvertToVirtualBox(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ReportProgress, hnCPP, hnCPP.context.FormatOptions);
+				status = Module.ConvertToVirtualBox(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ReportProgress, page, page.context.FormatOptions);
 			}
-			else if (hnCPP.context.TargetFormat == DiskFormat.PlainImage)
+			else if (page.context.TargetFormat == DiskFormat.PlainImage)
 			{
-				num = Module.ConvertToPlainImage(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ReportProgress, hnCPP);
+				status = Module.ConvertToPlainImage(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ReportProgress, page);
 			}
-			hnCPP.Invoke(new ResultCallback(hnCPP.OnConvertFinished), new object[]
+			page.Invoke(new ResultCallback(page.OnConvertFinished), new object[]
 			{
-				num
+				status
 			});
 			
 			return 0;
 		}
 
-		private static int RunRestore(ConvertProgressPage hnCPP)
+		private static int RunRestore(ConvertProgressPage page)
 		{
 			BufferPointer buffer = new BufferPointer(256U);
 			TextBuffer text = default(TextBuffer);
-			NativeString lpKey = BufferPointer.ToSlice(ref buffer);
-			text.Data = lpKey;
-			int num = -207;
+			NativeString key = BufferPointer.ToSlice(ref buffer);
+			text.Data = key;
+			int status = -207;
 			ref TextBuffer resultText = ref Module.GetResultText();
-			TextBuffer pathBuffer = new TextBuffer(hnCPP.context.SourcePath, TextBuffer.LegacyCodePage);
-			if (hnCPP.context.SourceDisk.ImageType == 0U)
+			TextBuffer pathBuffer = new TextBuffer(page.context.SourcePath, TextBuffer.LegacyCodePage);
+			if (page.context.SourceDisk.ImageType == 0U)
 			{
 				Type0RestoreState state = default(Type0RestoreState);
-				num = Module.RestoreType0(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ref state, ReportProgress, hnCPP);
-				CloseSource(hnCPP);
-				if (num == 0)
+				status = Module.RestoreType0(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ref state, ReportProgress, page);
+				CloseSource(page);
+				if (status == 0)
 				{
 					Module.CommitType0(ref state, ref resultText);
 				}
@@ -243,12 +243,12 @@ namespace App.About
 					Module.DiscardType0(ref state);
 				}
 			}
-			else if (hnCPP.context.SourceDisk.ImageType == 9U)
+			else if (page.context.SourceDisk.ImageType == 9U)
 			{
 				Type9RestoreState state = default(Type9RestoreState);
-				num = Module.RestoreType9(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ref state, ReportProgress, hnCPP);
-				CloseSource(hnCPP);
-				if (num == 0)
+				status = Module.RestoreType9(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ref state, ReportProgress, page);
+				CloseSource(page);
+				if (status == 0)
 				{
 					Module.CommitType9(ref state, ref resultText);
 				}
@@ -257,12 +257,12 @@ namespace App.About
 					Module.DiscardType9(ref state);
 				}
 			}
-			else if (hnCPP.context.SourceDisk.ImageType == 18U)
+			else if (page.context.SourceDisk.ImageType == 18U)
 			{
 				Type18RestoreState state = default(Type18RestoreState);
-				num = Module.RestoreType18(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ref state, ReportProgress, hnCPP);
-				CloseSource(hnCPP);
-				if (num == 0)
+				status = Module.RestoreType18(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ref state, ReportProgress, page);
+				CloseSource(page);
+				if (status == 0)
 				{
 					Module.CommitType18(ref state, ref resultText);
 				}
@@ -271,12 +271,12 @@ namespace App.About
 					Module.DiscardType18(ref state);
 				}
 			}
-			else if (hnCPP.context.SourceDisk.ImageType == 14U)
+			else if (page.context.SourceDisk.ImageType == 14U)
 			{
 				Type14RestoreState state = default(Type14RestoreState);
-				num = Module.RestoreType14(pathBuffer.Data, hnCPP.context.SourceDisk, hnCPP.context.SourceReader, ref state, ReportProgress, hnCPP);
-				CloseSource(hnCPP);
-				if (num == 0)
+				status = Module.RestoreType14(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ref state, ReportProgress, page);
+				CloseSource(page);
+				if (status == 0)
 				{
 					Module.CommitType14(ref state, ref resultText);
 				}
@@ -285,26 +285,26 @@ namespace App.About
 					Module.DiscardType14(ref state);
 				}
 			}
-			hnCPP.Invoke(new ResultCallback(hnCPP.OnConvertFinished), new object[]
+			page.Invoke(new ResultCallback(page.OnConvertFinished), new object[]
 			{
-				num
+				status
 			});
 			
 			return 0;
 		}
 
-		private static void CloseSource(ConvertProgressPage hnCPP)
+		private static void CloseSource(ConvertProgressPage page)
 		{
-			Module.CloseReader(hnCPP.context.SourceReader);
-			Module.Release(hnCPP.context.SourceReader);
-			hnCPP.context.SourceReader = null;
-			Module.CloseImage(hnCPP.context.SourceDisk);
-			Module.Release(hnCPP.context.SourceDisk);
-			hnCPP.context.SourceDisk = null;
+			Module.CloseReader(page.context.SourceReader);
+			Module.Release(page.context.SourceReader);
+			page.context.SourceReader = null;
+			Module.CloseImage(page.context.SourceDisk);
+			Module.Release(page.context.SourceDisk);
+			page.context.SourceDisk = null;
 			// The unused-space segment belongs to the image: it goes with it.
-			Module.ReleaseSegment(hnCPP.context.TrimSegment);
-			Module.Release(hnCPP.context.TrimSegment);
-			hnCPP.context.TrimSegment = null;
+			Module.ReleaseSegment(page.context.TrimSegment);
+			Module.Release(page.context.TrimSegment);
+			page.context.TrimSegment = null;
 		}
 
 		private static int Units(int i)
@@ -334,10 +334,10 @@ namespace App.About
 
 		private ConvertProgressPage.ConvertAction convertAction;
 
-		private delegate int ConvertAction(ConvertProgressPage hnCPP);
+		private delegate int ConvertAction(ConvertProgressPage page);
 
-		private delegate bool ProgressCallback(uint uiSectorNum, uint uiAllSectorNum);
+		private delegate bool ProgressCallback(uint sector, uint sectorCount);
 
-		private delegate void ResultCallback(int iRet);
+		private delegate void ResultCallback(int status);
 	}
 }

@@ -51,13 +51,13 @@ namespace App.About
 
             fileSystemCheckBox = ControlFactory.CreateCheckBox( 1, 7, 37, 4, "SdtppFileSystemCheckBox", 2 );
 
-            Panel jPanel1 = new Panel() ;
-            jPanel1.Location = new Point( 0, 64 );
-            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
-            jPanel1.Controls.Add( destTypeLabel );
-            jPanel1.Controls.Add( destTypeBox );
-            jPanel1.Controls.Add( fileSystemCheckBox );
-            this.Controls.Add( jPanel1 );
+            Panel panel = new Panel() ;
+            panel.Location = new Point( 0, 64 );
+            panel.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            panel.Controls.Add( destTypeLabel );
+            panel.Controls.Add( destTypeBox );
+            panel.Controls.Add( fileSystemCheckBox );
+            this.Controls.Add( panel );
 
             success = true;
             }

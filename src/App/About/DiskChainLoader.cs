@@ -9,25 +9,25 @@ namespace App.About
 {
 	internal class DiskChainLoader
 	{
-		const uint uRegisterLinearLength = 1048576;
+		const uint MaximumSettingsLength = 1048576;
 		
-		public static bool TryLoadDisks(NativeString pDImage, List<DiskEntry> lpVDIQueue) {
+		public static bool TryLoadDisks(NativeString fileName, List<DiskEntry> disks) {
 			try {
-				long i64Length = 0;
-				if (Module.GetFileLength(pDImage, ref i64Length) == 0) return false;
-				if (i64Length > uRegisterLinearLength) return false;
+				long length = 0;
+				if (Module.GetFileLength(fileName, ref length) == 0) return false;
+				if (length > MaximumSettingsLength) return false;
 				TextBuffer path = default(TextBuffer);
-				Module.LoadText(ref path, pDImage);
-				string pszRegisterPath = path.GetString();
+				Module.LoadText(ref path, fileName);
+				string settingsPath = path.GetString();
 				XmlDocument doc = new XmlDocument();
 				doc.XmlResolver = null;
-				doc.Load(pszRegisterPath);
+				doc.Load(settingsPath);
 				XmlElement root = doc.DocumentElement;
 				XmlNamespaceManager ns = new XmlNamespaceManager(doc.NameTable);
 				ns.AddNamespace("vb", "http://www.innotek.de/VirtualBox-settings");
-				XmlNodeList l = root.SelectNodes("/vb:VirtualBox/vb:Global/vb:DiskRegistry/vb:HardDisks/vb:HardDisk", ns);
-				foreach (XmlNode node in l) {
-					if (!CollectInformation(node as XmlElement, ns, ref path, lpVDIQueue, uint.MaxValue)) return false;
+				XmlNodeList nodes = root.SelectNodes("/vb:VirtualBox/vb:Global/vb:DiskRegistry/vb:HardDisks/vb:HardDisk", ns);
+				foreach (XmlNode node in nodes) {
+					if (!CollectInformation(node as XmlElement, ns, ref path, disks, uint.MaxValue)) return false;
 				}
 				return true;
 			}
@@ -36,31 +36,31 @@ namespace App.About
 			}
 		}
 		
-		static bool CollectInformation(XmlElement n, XmlNamespaceManager ns, ref TextBuffer path, List<DiskEntry> lpVDIQueue, uint Parent) {
+		static bool CollectInformation(XmlElement element, XmlNamespaceManager ns, ref TextBuffer path, List<DiskEntry> disks, uint parentIndex) {
 			try {
-				XmlElement vdi = n.SelectSingleNode("vb:VirtualDiskImage", ns) as XmlElement;
-				if (vdi == null) return false;
-				string pszVDIPath = vdi.Attributes["filePath"].InnerText;
+				XmlElement image = element.SelectSingleNode("vb:VirtualDiskImage", ns) as XmlElement;
+				if (image == null) return false;
+				string diskPath = image.Attributes["filePath"].InnerText;
 				if (TextBuffer.PathSeparator == 0) {
-					pszVDIPath = pszVDIPath.Replace("/", "\\");
+					diskPath = diskPath.Replace("/", "\\");
 				}
 				
-				uint iEntryIndex = (uint)lpVDIQueue.Count;
-				DiskEntry vm = new DiskEntry();
-				vm.medium = new BufferPointer(260u);
-				lpVDIQueue.Add(vm);
+				uint entryIndex = (uint)disks.Count;
+				DiskEntry entry = new DiskEntry();
+				entry.medium = new BufferPointer(260u);
+				disks.Add(entry);
 				
-				TextBuffer ccp_path = new TextBuffer(pszVDIPath, TextBuffer.LegacyCodePage);
-				StringBuffer strBuf = new StringBuffer(260u);
-				StringBuffer vStrBuf = default(StringBuffer);
-				Module.InitStringBuffer(ref vStrBuf, vm.medium, 0u, 260u);
-				if (Module.ResolvePath(ref ccp_path, ref path, ref strBuf, ref vStrBuf) == 0) return false;
-				if (Module.CheckPath(ref vStrBuf) == 0) return false;
-				vm.parentIndex = Parent;
+				TextBuffer diskPathBuffer = new TextBuffer(diskPath, TextBuffer.LegacyCodePage);
+				StringBuffer resolvedBuffer = new StringBuffer(260u);
+				StringBuffer mediumBuffer = default(StringBuffer);
+				Module.InitStringBuffer(ref mediumBuffer, entry.medium, 0u, 260u);
+				if (Module.ResolvePath(ref diskPathBuffer, ref path, ref resolvedBuffer, ref mediumBuffer) == 0) return false;
+				if (Module.CheckPath(ref mediumBuffer) == 0) return false;
+				entry.parentIndex = parentIndex;
 				
-				XmlElement ddi = n.SelectSingleNode("vb:DiffHardDisk", ns) as XmlElement;
-				if (ddi == null) return true;
-				return CollectInformation(ddi, ns, ref path, lpVDIQueue, iEntryIndex);
+				XmlElement child = element.SelectSingleNode("vb:DiffHardDisk", ns) as XmlElement;
+				if (child == null) return true;
+				return CollectInformation(child, ns, ref path, disks, entryIndex);
 			}
 			catch (Exception ex) {
 				return false;

@@ -7,9 +7,9 @@ namespace App.About
 {
 	internal class DiskToolDialog : Form
 	{
-		public FaultInfo session;
-		public NativeString disk;
-		public Segment tempFile;
+		public FaultInfo image;
+		public NativeString path;
+		public Segment trimSegment;
 		public byte selectedMode;
 		
 		public Label infoLabel;
@@ -18,10 +18,10 @@ namespace App.About
 		public CheckBox trimCheckBox;
 		public Button createDifferenceButton;
 		
-		public DiskToolDialog(FaultInfo session, NativeString disk) {
-			this.session = session;
-			this.disk = disk;
-			tempFile = null;
+		public DiskToolDialog(FaultInfo image, NativeString path) {
+			this.image = image;
+			this.path = path;
+			trimSegment = null;
 			selectedMode = 0;
 			
 			try {
@@ -32,37 +32,37 @@ namespace App.About
 				ShowInTaskbar = false;
 				
 				infoLabel = ControlFactory.CreateLabel(1, 1, 39, 2, null, 0);
-				Label c1 = ControlFactory.CreateLabel(1, 4, 14, 2, "VvudCommandLabel", 1);
-				Label c2 = ControlFactory.CreateLabel(16, 4, 14, 2, "VvudOptionLabel", 2);
-				Label l1 = ControlFactory.CreateSeparator(ScaleUnits(1), ScaleUnits(6), ScaleUnits(39));
+				Label commandLabel = ControlFactory.CreateLabel(1, 4, 14, 2, "VvudCommandLabel", 1);
+				Label optionLabel = ControlFactory.CreateLabel(16, 4, 14, 2, "VvudOptionLabel", 2);
+				Label commandSeparator = ControlFactory.CreateSeparator(ScaleUnits(1), ScaleUnits(6), ScaleUnits(39));
 				compressButton = ControlFactory.CreateButton(1, 7, 14, 2, "VvudCompressButton", 3);
 				compressButton.Click += HandleButtonClick;
 				decompressButton = ControlFactory.CreateButton(1, 10, 14, 2, "VvudDecompressButton", 4);
 				decompressButton.Click += HandleButtonClick;
 				trimCheckBox = ControlFactory.CreateCheckBox(16, 8, 11, 2, "VvudTrimCheckBox", 5);
-				Label l2 = ControlFactory.CreateSeparator(ScaleUnits(1), ScaleUnits(13), ScaleUnits(39));
+				Label differenceSeparator = ControlFactory.CreateSeparator(ScaleUnits(1), ScaleUnits(13), ScaleUnits(39));
 				createDifferenceButton = ControlFactory.CreateButton(1, 14, 14, 2, "VvudCreateDifferenceButton", 6);
-				createDifferenceButton.Click += HandleCppdButtonClick;
-				Label l3 = ControlFactory.CreateSeparator(ScaleUnits(1), ScaleUnits(17), ScaleUnits(39));
-				Button CloseButton = ControlFactory.CreateButton(33, 18, 7, 2, "VvudCloseButton", 7);
-				CloseButton.Click += HandleCloseButtonClick;
+				createDifferenceButton.Click += HandleCreateDifferenceButtonClick;
+				Label closeSeparator = ControlFactory.CreateSeparator(ScaleUnits(1), ScaleUnits(17), ScaleUnits(39));
+				Button closeButton = ControlFactory.CreateButton(33, 18, 7, 2, "VvudCloseButton", 7);
+				closeButton.Click += HandleCloseButtonClick;
 				
 				Controls.Add(infoLabel);
-				Controls.Add(c1);
-				Controls.Add(c2);
-				Controls.Add(l1);
+				Controls.Add(commandLabel);
+				Controls.Add(optionLabel);
+				Controls.Add(commandSeparator);
 				Controls.Add(compressButton);
 				Controls.Add(decompressButton);
 				Controls.Add(trimCheckBox);
-				Controls.Add(l2);
+				Controls.Add(differenceSeparator);
 				Controls.Add(createDifferenceButton);
-				Controls.Add(l3);
-				Controls.Add(CloseButton);
+				Controls.Add(closeSeparator);
+				Controls.Add(closeButton);
 				
-				AcceptButton = CloseButton;
+				AcceptButton = closeButton;
 				
 				TextBuffer diskName = default(TextBuffer);
-				Module.LoadText(ref diskName, disk);
+				Module.LoadText(ref diskName, path);
 				infoLabel.Text = diskName.GetString();
 				
 				ReviseButtons();
@@ -76,15 +76,15 @@ namespace App.About
 		void HandleButtonClick(object sender, EventArgs e) {
 			if (MessageBox.Show(ResourceText.GetText("ComBeginProcessMessage"), "", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != System.Windows.Forms.DialogResult.Yes) return;
 			if (trimCheckBox.Checked) {
-				tempFile = ImageValidator.Validate(session);
-				if (tempFile == null) return;
+				trimSegment = ImageValidator.Validate(image);
+				if (trimSegment == null) return;
 			}
 			if (sender == compressButton) selectedMode = 1;
 			else selectedMode = 0;
 			
-			using (ProgressDialog d = new ProgressDialog(new ProgressInvoker(PrepareProc), this)) {
-				d.Run(this);
-				switch (d.Result) {
+			using (ProgressDialog dialog = new ProgressDialog(new ProgressInvoker(RunCompaction), this)) {
+				dialog.Run(this);
+				switch (dialog.Result) {
 				case 0:
 					MessageBox.Show(ResourceText.GetText("ComProcessSuccessMessage"));
 					break;
@@ -97,34 +97,34 @@ namespace App.About
 				}
 			}
 			
-			if (tempFile != null) {
-				Module.ReleaseSegment(tempFile);
-				Module.Release(tempFile);
-				tempFile = null;
+			if (trimSegment != null) {
+				Module.ReleaseSegment(trimSegment);
+				Module.Release(trimSegment);
+				trimSegment = null;
 			}
 			
-			if (session == null) {
+			if (image == null) {
 				DialogResult = System.Windows.Forms.DialogResult.Abort;
 				return;
 			}
 		}
 		
-		void HandleCppdButtonClick(object sender, EventArgs e) {
-			SaveFileDialog d = new SaveFileDialog();
-			d.Filter = ResourceText.GetText("IdppFileFilterVMware");
-			if (d.ShowDialog() != System.Windows.Forms.DialogResult.OK) {
-				d.Dispose();
+		void HandleCreateDifferenceButtonClick(object sender, EventArgs e) {
+			SaveFileDialog dialog = new SaveFileDialog();
+			dialog.Filter = ResourceText.GetText("IdppFileFilterVMware");
+			if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) {
+				dialog.Dispose();
 				return;
 			}
 			
-			TextBuffer p = new TextBuffer(d.FileName, TextBuffer.LegacyCodePage);
-			d.Dispose();
-			int iRet = Module.CreateDifference((DecodeState)session.Context, disk, p.Data);
+			TextBuffer pathBuffer = new TextBuffer(dialog.FileName, TextBuffer.LegacyCodePage);
+			dialog.Dispose();
+			int result = Module.CreateDifference((DecodeState)image.Context, path, pathBuffer.Data);
 			
-			if (iRet == 0) {
+			if (result == 0) {
 				MessageBox.Show(ResourceText.GetText("ComProcessSuccessMessage"));
 			}
-			else if (iRet == 1) {
+			else if (result == 1) {
 				MessageBox.Show(ResourceText.GetText("ComProcessCancelMessage"));
 			}
 			else {
@@ -137,36 +137,36 @@ namespace App.About
 		}
 		
 		int ReviseButtons() {
-			DecodeState pImage = (DecodeState)session.Context;
-			uint uImageFlags = Module.GetImageFlags(pImage);
-			bool bQueryInformationEnabled = (uImageFlags == 0) ? true : false;
-			bool b = (Module.HasParentImage(pImage) != 0) ? true : false;
+			DecodeState state = (DecodeState)image.Context;
+			uint imageFlags = Module.GetImageFlags(state);
+			bool compactable = imageFlags == 0;
+			bool hasParent = Module.HasParentImage(state) != 0;
 			
-			compressButton.Enabled = bQueryInformationEnabled;
-			decompressButton.Enabled = bQueryInformationEnabled;
-			trimCheckBox.Enabled = (bQueryInformationEnabled && !b) ? true : false;
+			compressButton.Enabled = compactable;
+			decompressButton.Enabled = compactable;
+			trimCheckBox.Enabled = compactable && !hasParent;
 			
 			return 0;
 		}
 		
-		static int PrepareProc(object f, ReadCallback p, object p_param) {
-			DiskToolDialog m = (DiskToolDialog)f;
-			OperationStatus cb;
-			cb = default(OperationStatus);
-			Module.InitStatus(ref cb);
+		static int RunCompaction(object owner, ReadCallback progress, object progressParameter) {
+			DiskToolDialog dialog = (DiskToolDialog)owner;
+			OperationStatus operationStatus;
+			operationStatus = default(OperationStatus);
+			Module.InitStatus(ref operationStatus);
 			
-			int iRet = Module.CompactImage(m.disk, m.session, m.tempFile, ref cb, m.selectedMode, p, p_param);
-			if (iRet != 0) {
-				Module.FreeStatus(ref cb);
-				return iRet;
+			int result = Module.CompactImage(dialog.path, dialog.image, dialog.trimSegment, ref operationStatus, dialog.selectedMode, progress, progressParameter);
+			if (result != 0) {
+				Module.FreeStatus(ref operationStatus);
+				return result;
 			}
 			else {
-				Module.CloseImage(m.session);
-				Module.CommitStatus(ref cb, ref Module.DefaultStatus());
-				iRet = Module.OpenImage(m.session, m.disk, 1);
-				if (iRet != 0) {
-					m.session = null;
-					return iRet;
+				Module.CloseImage(dialog.image);
+				Module.CommitStatus(ref operationStatus, ref Module.DefaultStatus());
+				result = Module.OpenImage(dialog.image, dialog.path, 1);
+				if (result != 0) {
+					dialog.image = null;
+					return result;
 				}
 			}
 			

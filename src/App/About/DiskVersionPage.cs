@@ -75,16 +75,16 @@ namespace App.About
 		{
 			ImageOptions options = (ImageOptions)context.FormatOptions;
 			options.Version = (uint)versionComboBox.SelectedIndex;
-			uint num;
+			uint fixedSize;
 			if (fixedCheckBox.Checked)
 			{
-				num = 1U;
+				fixedSize = 1U;
 			}
 			else
 			{
-				num = 0U;
+				fixedSize = 0U;
 			}
-			options.FixedSize = (byte)num;
+			options.FixedSize = (byte)fixedSize;
 			return host.GetNextPage(pageIndex);
 		}
 

@@ -38,19 +38,19 @@ namespace App.About
             this.Size = new Size( GridToPixels(40), GridToPixels(15) );
             this.TabIndex = 0;
 
-            Label Label2 = ControlFactory.CreateLabel( 1, 5, 7, 2, "IsbippHeadNumLabel", 0 );
+            Label headsLabel = ControlFactory.CreateLabel( 1, 5, 7, 2, "IsbippHeadNumLabel", 0 );
             headsBox = ControlFactory.CreatePanelControl( 8, 5, 8, 2, 1 );
-            Label Label3 = ControlFactory.CreateLabel( 20, 5, 7, 2, "IsbippSectorLabel", 2 );
+            Label sectorsLabel = ControlFactory.CreateLabel( 20, 5, 7, 2, "IsbippSectorLabel", 2 );
             sectorsBox = ControlFactory.CreatePanelControl( 27, 5, 8, 2, 3 );
 
-            Panel jPanel1 = new Panel() ;
-            jPanel1.Location = new Point( 0, 64 );
-            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
-            jPanel1.Controls.Add( Label2 );
-            jPanel1.Controls.Add( headsBox );
-            jPanel1.Controls.Add( Label3 );
-            jPanel1.Controls.Add( sectorsBox );
-            this.Controls.Add( jPanel1 );
+            Panel panel = new Panel() ;
+            panel.Location = new Point( 0, 64 );
+            panel.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            panel.Controls.Add( headsLabel );
+            panel.Controls.Add( headsBox );
+            panel.Controls.Add( sectorsLabel );
+            panel.Controls.Add( sectorsBox );
+            this.Controls.Add( panel );
 
             success = true;
             }

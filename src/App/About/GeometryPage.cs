@@ -42,34 +42,34 @@ namespace App.About
             this.Size = new Size( GridToPixels(40), GridToPixels(15) );
             this.TabIndex = 0;
 
-            Label Label1 = ControlFactory.CreateLabel( 1, 2, 11, 2, "IsbippOffsetLabel", 0 );
+            Label offsetLabel = ControlFactory.CreateLabel( 1, 2, 11, 2, "IsbippOffsetLabel", 0 );
             offsetBox = ControlFactory.CreatePanelControl( 12, 2, 8, 2, 1 );
             offsetBox.TextChanged += new EventHandler( OnOffsetTextChanged );
 
-            Label Label2 = ControlFactory.CreateLabel( 1, 5, 7, 2, "IsbippSectorNumLabel", 2 );
+            Label sectorCountLabel = ControlFactory.CreateLabel( 1, 5, 7, 2, "IsbippSectorNumLabel", 2 );
             sectorCountBox = ControlFactory.CreatePanelControl( 8, 5, 8, 2, 3 );
-            Label Label3 = ControlFactory.CreateLabel( 20, 5, 7, 2, "IsbippHeadNumLabel", 4 );
+            Label headsLabel = ControlFactory.CreateLabel( 20, 5, 7, 2, "IsbippHeadNumLabel", 4 );
             headsBox = ControlFactory.CreatePanelControl( 27, 5, 8, 2, 5 );
 
-            Label Label4 = ControlFactory.CreateLabel( 1, 8, 7, 2, "IsbippSectorLabel", 6 );
+            Label sectorsLabel = ControlFactory.CreateLabel( 1, 8, 7, 2, "IsbippSectorLabel", 6 );
             sectorsBox = ControlFactory.CreatePanelControl( 8, 8, 8, 2, 7 );
-            Label Label5 = ControlFactory.CreateLabel( 20, 8, 7, 2, "IsbippBytesPerSectorLabel", 8 );
+            Label bytesPerSectorLabel = ControlFactory.CreateLabel( 20, 8, 7, 2, "IsbippBytesPerSectorLabel", 8 );
             bytesPerSectorBox = ControlFactory.CreatePanelControl( 27, 8, 8, 2, 9 );
 
-            Panel jPanel1 = new Panel() ;
-            jPanel1.Location = new Point( 0, 64 );
-            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
-            jPanel1.Controls.Add( Label1 );
-            jPanel1.Controls.Add( offsetBox );
-            jPanel1.Controls.Add( Label2 );
-            jPanel1.Controls.Add( sectorCountBox );
-            jPanel1.Controls.Add( Label3 );
-            jPanel1.Controls.Add( headsBox );
-            jPanel1.Controls.Add( Label4 );
-            jPanel1.Controls.Add( sectorsBox );
-            jPanel1.Controls.Add( Label5 );
-            jPanel1.Controls.Add( bytesPerSectorBox );
-            this.Controls.Add( jPanel1 );
+            Panel panel = new Panel() ;
+            panel.Location = new Point( 0, 64 );
+            panel.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            panel.Controls.Add( offsetLabel );
+            panel.Controls.Add( offsetBox );
+            panel.Controls.Add( sectorCountLabel );
+            panel.Controls.Add( sectorCountBox );
+            panel.Controls.Add( headsLabel );
+            panel.Controls.Add( headsBox );
+            panel.Controls.Add( sectorsLabel );
+            panel.Controls.Add( sectorsBox );
+            panel.Controls.Add( bytesPerSectorLabel );
+            panel.Controls.Add( bytesPerSectorBox );
+            this.Controls.Add( panel );
 
             offset = 0 ;
             geometry.SectorCount = 1 ;
@@ -157,8 +157,8 @@ namespace App.About
 
             context.SourceDisk = Module.CreateImage();
             Module.InitializeImage( context.SourceDisk );
-            TextBuffer fr2 = new TextBuffer( context.SourcePath, TextBuffer.LegacyCodePage );
-            int ret = Module.OpenRawImage( context.SourceDisk, fr2.Data, 1, offset, ref geometry );
+            TextBuffer pathBuffer = new TextBuffer( context.SourcePath, TextBuffer.LegacyCodePage );
+            int ret = Module.OpenRawImage( context.SourceDisk, pathBuffer.Data, 1, offset, ref geometry );
             if ( ret != 0 )
             {
                 Module.Release(context.SourceDisk);
@@ -175,13 +175,13 @@ namespace App.About
 
         private void OnOffsetTextChanged( object sender, EventArgs e )
         {
-            String s1 = offsetBox.Text ;
-            Regex r1 = new Regex( "[^0-9]+" );
-            String s2 = r1.Replace( s1, "" );
-            if ( s1 != s2 )
+            String text = offsetBox.Text ;
+            Regex nonDigits = new Regex( "[^0-9]+" );
+            String digits = nonDigits.Replace( text, "" );
+            if ( text != digits )
             {
-                int caret = offsetBox.SelectionStart - ( s1.Length - s2.Length ) ;
-                offsetBox.Text = s2 ;
+                int caret = offsetBox.SelectionStart - ( text.Length - digits.Length ) ;
+                offsetBox.Text = digits ;
                 offsetBox.SelectionStart = Math.Max( 0, caret ) ;
             }
         }

@@ -40,34 +40,34 @@ namespace App.About
             this.Size = new Size( GridToPixels(40), GridToPixels(15) );
             this.TabIndex = 0;
 
-            Label Label1 = ControlFactory.CreateLabel( 1, 2, 7, 2, "IsbippSectorNumLabel", 0 );
+            Label sectorCountLabel = ControlFactory.CreateLabel( 1, 2, 7, 2, "IsbippSectorNumLabel", 0 );
             sectorCountBox = ControlFactory.CreatePanelControl( 8, 2, 8, 2, 1 );
-            Label Label2 = ControlFactory.CreateLabel( 20, 2, 7, 2, "IsbippHeadNumLabel", 2 );
+            Label headsLabel = ControlFactory.CreateLabel( 20, 2, 7, 2, "IsbippHeadNumLabel", 2 );
             headsBox = ControlFactory.CreatePanelControl( 27, 2, 8, 2, 3 );
 
-            Label Label3 = ControlFactory.CreateLabel( 1, 5, 7, 2, "IsbippSectorLabel", 4 );
+            Label sectorsLabel = ControlFactory.CreateLabel( 1, 5, 7, 2, "IsbippSectorLabel", 4 );
             sectorsBox = ControlFactory.CreatePanelControl( 8, 5, 8, 2, 5 );
-            Label Label4 = ControlFactory.CreateLabel( 20, 5, 7, 2, "IsbippBytesPerSectorLabel", 6 );
+            Label bytesPerSectorLabel = ControlFactory.CreateLabel( 20, 5, 7, 2, "IsbippBytesPerSectorLabel", 6 );
             bytesPerSectorBox = ControlFactory.CreatePanelControl( 27, 5, 8, 2, 7 );
 
             messageLabel = ControlFactory.CreateLabel( 1, 8, 37, 3, "IsrdippMessageLabel", 8 );
             Color color1 = Color.Red;
             messageLabel.ForeColor = color1;
 
-            Panel jPanel1 = new Panel() ;
-            jPanel1.Location = new Point( 0, 64 );
-            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
-            jPanel1.Controls.Add( Label1 );
-            jPanel1.Controls.Add( sectorCountBox );
-            jPanel1.Controls.Add( Label2 );
-            jPanel1.Controls.Add( headsBox );
-            jPanel1.Controls.Add( Label3 );
-            jPanel1.Controls.Add( sectorsBox );
-            jPanel1.Controls.Add( Label4 );
-            jPanel1.Controls.Add( bytesPerSectorBox );
+            Panel panel = new Panel() ;
+            panel.Location = new Point( 0, 64 );
+            panel.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            panel.Controls.Add( sectorCountLabel );
+            panel.Controls.Add( sectorCountBox );
+            panel.Controls.Add( headsLabel );
+            panel.Controls.Add( headsBox );
+            panel.Controls.Add( sectorsLabel );
+            panel.Controls.Add( sectorsBox );
+            panel.Controls.Add( bytesPerSectorLabel );
+            panel.Controls.Add( bytesPerSectorBox );
 
-            jPanel1.Controls.Add( messageLabel );
-            this.Controls.Add( jPanel1 );
+            panel.Controls.Add( messageLabel );
+            this.Controls.Add( panel );
 
             geometry.SectorCount = 1 ;
             geometry.Heads = 16 ;

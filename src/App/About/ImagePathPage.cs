@@ -43,9 +43,9 @@ namespace App.About
             this.Size = new Size( GridToPixels(40), GridToPixels(15) );
             this.TabIndex = 0;
 
-            Label Label2 = ControlFactory.CreateLabel( 1, 3, 7, 2, "IsbippHeadNumLabel", 0 );
+            Label headsLabel = ControlFactory.CreateLabel( 1, 3, 7, 2, "IsbippHeadNumLabel", 0 );
             headsBox = ControlFactory.CreatePanelControl( 8, 3, 8, 2, 1 );
-            Label Label3 = ControlFactory.CreateLabel( 20, 3, 7, 2, "IsbippSectorLabel", 2 );
+            Label sectorsLabel = ControlFactory.CreateLabel( 20, 3, 7, 2, "IsbippSectorLabel", 2 );
             sectorsBox = ControlFactory.CreatePanelControl( 27, 3, 8, 2, 3 );
 
             fileNameLabel = ControlFactory.CreateLabel( 1, 6, 12, 2, "IsbgippFileNameLabel", 2 );
@@ -53,17 +53,17 @@ namespace App.About
             browseButton = ControlFactory.CreateButton( 32, 8, 5, 2, "IsppFileNameButton", 4 );
             browseButton.Click += new EventHandler( OnBrowseClick );
 
-            Panel jPanel1 = new Panel() ;
-            jPanel1.Location = new Point( 0, 64 );
-            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
-            jPanel1.Controls.Add( Label2 );
-            jPanel1.Controls.Add( headsBox );
-            jPanel1.Controls.Add( Label3 );
-            jPanel1.Controls.Add( sectorsBox );
-            jPanel1.Controls.Add( fileNameLabel );
-            jPanel1.Controls.Add( fileNameBox );
-            jPanel1.Controls.Add( browseButton );
-            this.Controls.Add( jPanel1 );
+            Panel panel = new Panel() ;
+            panel.Location = new Point( 0, 64 );
+            panel.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            panel.Controls.Add( headsLabel );
+            panel.Controls.Add( headsBox );
+            panel.Controls.Add( sectorsLabel );
+            panel.Controls.Add( sectorsBox );
+            panel.Controls.Add( fileNameLabel );
+            panel.Controls.Add( fileNameBox );
+            panel.Controls.Add( browseButton );
+            this.Controls.Add( panel );
 
             success = true;
             }
@@ -80,15 +80,15 @@ namespace App.About
             buttons.NextEnabled = true ;
             buttons.FinishEnabled = true ;
 
-            DecodeState adisk = (DecodeState)context.SourceDisk.Context ;
+            DecodeState state = (DecodeState)context.SourceDisk.Context ;
 
             DiskInfo sect = default(DiskInfo);
-            Module.GuessGeometry( adisk, ref sect );
+            Module.GuessGeometry( state, ref sect );
             this.heads = sect.Heads;
             this.sectors = sect.SectorsPerTrack;
 
             this.fileName = "";
-            if ( Module.NeedsBaseImage( adisk ) != 0 )
+            if ( Module.NeedsBaseImage( state ) != 0 )
             {
               fileNameLabel.Enabled = true;
               fileNameBox.Enabled = true;
@@ -133,9 +133,9 @@ namespace App.About
             }
             this.fileName = fileNameBox.Text;
 
-            DecodeState adisk = (DecodeState)context.SourceDisk.Context ;
-            Module.SetGeometry( adisk, this.heads, this.sectors );
-            if ( Module.NeedsBaseImage( adisk ) != 0 )
+            DecodeState state = (DecodeState)context.SourceDisk.Context ;
+            Module.SetGeometry( state, this.heads, this.sectors );
+            if ( Module.NeedsBaseImage( state ) != 0 )
             {
               string text = fileNameBox.Text ;
               if ( text == null || (text.Trim().Length == 0) )
@@ -143,18 +143,18 @@ namespace App.About
                 MessageBox.Show( ResourceText.GetText("IsppMessage1") );
                 return -1;
               }
-              string full_path = null;
+              string fullPath = null;
               try
               {
-                 full_path = Path.GetFullPath(text.Trim());
+                 fullPath = Path.GetFullPath(text.Trim());
               }
               catch
               {
                  MessageBox.Show( ResourceText.GetText("IsppMessage2") );
                  return -1;
               }
-              TextBuffer fr2 = new TextBuffer( full_path, TextBuffer.LegacyCodePage );
-              int ret = Module.OpenBaseImage( adisk, fr2.Data );
+              TextBuffer pathBuffer = new TextBuffer( fullPath, TextBuffer.LegacyCodePage );
+              int ret = Module.OpenBaseImage( state, pathBuffer.Data );
               if ( ret != 0 )
               {
                 MessageBox.Show( ResourceText.GetText("IsppMessage1") );

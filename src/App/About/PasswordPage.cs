@@ -36,17 +36,17 @@ namespace App.About
             this.Size = new Size( GridToPixels(40), GridToPixels(15) );
             this.TabIndex = 0;
 
-            Label Label1 = ControlFactory.CreateLabel( 1, 2, 16, 2, "IqpppPasswordLabel", 0 );
+            Label passwordLabel = ControlFactory.CreateLabel( 1, 2, 16, 2, "IqpppPasswordLabel", 0 );
             passwordBox = ControlFactory.CreateTextBox( 1, 4, 10, 2, 1 );
             passwordBox.MaxLength = 16;
             passwordBox.PasswordChar = '*';
 
-            Panel jPanel1 = new Panel() ;
-            jPanel1.Location = new Point( 0, 64 );
-            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
-            jPanel1.Controls.Add( Label1 );
-            jPanel1.Controls.Add( passwordBox );
-            this.Controls.Add( jPanel1 );
+            Panel panel = new Panel() ;
+            panel.Location = new Point( 0, 64 );
+            panel.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            panel.Controls.Add( passwordLabel );
+            panel.Controls.Add( passwordBox );
+            this.Controls.Add( panel );
 
             password = "";
 
@@ -77,8 +77,8 @@ namespace App.About
 
             context.SourceDisk = Module.CreateImage();
             Module.InitializeImage( context.SourceDisk );
-            TextBuffer image = new TextBuffer( password, TextBuffer.LegacyCodePage );
-            if ( image.ByteLength > 16 )
+            TextBuffer passwordBuffer = new TextBuffer( password, TextBuffer.LegacyCodePage );
+            if ( passwordBuffer.ByteLength > 16 )
             {
                 Module.Release(context.SourceDisk);
                 context.SourceDisk = null ;
@@ -86,14 +86,14 @@ namespace App.About
                 passwordBox.SelectAll() ;
                 return -1 ;
             }
-            BufferPointer passwd = new BufferPointer(16) ;
-            BufferPointer.CopyInto( ref image.Data, ref passwd, ((int) image.ByteLength) );
-            BufferPointer.Fill( BufferPointer.AddOffset( ref passwd, ((int) image.ByteLength) ), 0, ( 16 - ((int) image.ByteLength) ) );
-            TextBuffer anyfile = new TextBuffer( context.SourcePath, TextBuffer.LegacyCodePage );
+            BufferPointer keyBuffer = new BufferPointer(16) ;
+            BufferPointer.CopyInto( ref passwordBuffer.Data, ref keyBuffer, ((int) passwordBuffer.ByteLength) );
+            BufferPointer.Fill( BufferPointer.AddOffset( ref keyBuffer, ((int) passwordBuffer.ByteLength) ), 0, ( 16 - ((int) passwordBuffer.ByteLength) ) );
+            TextBuffer pathBuffer = new TextBuffer( context.SourcePath, TextBuffer.LegacyCodePage );
 
-            NativeString key = BufferPointer.ToSlice(ref passwd);
+            NativeString key = BufferPointer.ToSlice(ref keyBuffer);
 
-            int ret = Module.OpenEncryptedImage( context.SourceDisk, anyfile.Data, 1, key, 16 );
+            int ret = Module.OpenEncryptedImage( context.SourceDisk, pathBuffer.Data, 1, key, 16 );
             if ( ret != 0 )
             {
                 Module.Release(context.SourceDisk);

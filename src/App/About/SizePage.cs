@@ -36,17 +36,17 @@ namespace App.About
             this.Size = new Size( GridToPixels(40), GridToPixels(15) );
             this.TabIndex = 0;
 
-            Label Label1 = ControlFactory.CreateLabel( 1, 2, 7, 2, "IsnippSizeLabel", 0 );
+            Label sizeLabel = ControlFactory.CreateLabel( 1, 2, 7, 2, "IsnippSizeLabel", 0 );
             sizeBox = ControlFactory.CreatePanelControl( 8, 2, 8, 2, 1 );
-            Label Label2 = ControlFactory.CreateLabel( 17, 2, 4, 2, "IsnippMbLabel", 2 );
+            Label megabytesLabel = ControlFactory.CreateLabel( 17, 2, 4, 2, "IsnippMbLabel", 2 );
 
-            Panel jPanel1 = new Panel() ;
-            jPanel1.Location = new Point( 0, 64 );
-            jPanel1.Size = new Size( GridToPixels(40), GridToPixels(15) );
-            jPanel1.Controls.Add( Label1 );
-            jPanel1.Controls.Add( sizeBox );
-            jPanel1.Controls.Add( Label2 );
-            this.Controls.Add( jPanel1 );
+            Panel panel = new Panel() ;
+            panel.Location = new Point( 0, 64 );
+            panel.Size = new Size( GridToPixels(40), GridToPixels(15) );
+            panel.Controls.Add( sizeLabel );
+            panel.Controls.Add( sizeBox );
+            panel.Controls.Add( megabytesLabel );
+            this.Controls.Add( panel );
 
             success = true;
             }

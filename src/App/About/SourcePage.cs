@@ -98,23 +98,23 @@ namespace App.About
                 newImageRadioButton.CheckedChanged += new EventHandler(this.SourceRadioButton_CheckedChanged);
 
 
-                Panel p = new Panel();
+                Panel panel = new Panel();
                 // 64 is in raw pixels, not ToPixels units.
-                p.Location = new Point(0, 4 * 16);
-                p.Size = new Size(SourcePage.ToPixels(40), SourcePage.ToPixels(15));
-                p.Controls.Add(fileRadioButton);
-                p.Controls.Add(deviceRadioButton);
-                p.Controls.Add(fileNameLabel);
-                p.Controls.Add(fileNameTextBox);
-                p.Controls.Add(browseButton);
-                p.Controls.Add(trimCheckBox);
-                p.Controls.Add(commandButton);
-                p.Controls.Add(deviceLabel);
-                p.Controls.Add(deviceTextBox);
-                p.Controls.Add(deviceInfoLabel);
-                p.Controls.Add(newImageRadioButton);
+                panel.Location = new Point(0, 4 * 16);
+                panel.Size = new Size(SourcePage.ToPixels(40), SourcePage.ToPixels(15));
+                panel.Controls.Add(fileRadioButton);
+                panel.Controls.Add(deviceRadioButton);
+                panel.Controls.Add(fileNameLabel);
+                panel.Controls.Add(fileNameTextBox);
+                panel.Controls.Add(browseButton);
+                panel.Controls.Add(trimCheckBox);
+                panel.Controls.Add(commandButton);
+                panel.Controls.Add(deviceLabel);
+                panel.Controls.Add(deviceTextBox);
+                panel.Controls.Add(deviceInfoLabel);
+                panel.Controls.Add(newImageRadioButton);
 
-                this.Controls.Add(p);
+                this.Controls.Add(panel);
 
                 // Set after the handlers are attached so that CheckedChanged applies the initial
                 // enabled state of the file and device controls.
