@@ -102,7 +102,7 @@ namespace App.About
 				statusLabel.Text = ResourceText.GetText("TppCanConvert");
 				noCompressRadioButton.Enabled = true;
 				compressRadioButton.Enabled = true;
-				if (context.SourceDisk.ImageType == 4294967292U)
+				if (context.SourceDisk.ImageType == 0xFFFFFFFCu)
 				{
 					compressLevel2RadioButton.Enabled = false;
 				}

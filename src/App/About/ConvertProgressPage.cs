@@ -229,7 +229,7 @@ namespace App.About
 			int status = -207;
 			ref TextBuffer resultText = ref Module.GetResultText();
 			TextBuffer pathBuffer = new TextBuffer(page.context.SourcePath, TextBuffer.LegacyCodePage);
-			if (page.context.SourceDisk.ImageType == 0U)
+			if (page.context.SourceDisk.ImageType == Module.TypeVmdkSparse)
 			{
 				Type0RestoreState state = default(Type0RestoreState);
 				status = Module.RestoreType0(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ref state, ReportProgress, page);
@@ -243,7 +243,7 @@ namespace App.About
 					Module.DiscardType0(ref state);
 				}
 			}
-			else if (page.context.SourceDisk.ImageType == 9U)
+			else if (page.context.SourceDisk.ImageType == Module.TypeVhdDynamic)
 			{
 				Type9RestoreState state = default(Type9RestoreState);
 				status = Module.RestoreType9(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ref state, ReportProgress, page);
@@ -257,7 +257,7 @@ namespace App.About
 					Module.DiscardType9(ref state);
 				}
 			}
-			else if (page.context.SourceDisk.ImageType == 18U)
+			else if (page.context.SourceDisk.ImageType == Module.TypeQcow)
 			{
 				Type18RestoreState state = default(Type18RestoreState);
 				status = Module.RestoreType18(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ref state, ReportProgress, page);
@@ -271,7 +271,7 @@ namespace App.About
 					Module.DiscardType18(ref state);
 				}
 			}
-			else if (page.context.SourceDisk.ImageType == 14U)
+			else if (page.context.SourceDisk.ImageType == Module.TypeVdiDynamic)
 			{
 				Type14RestoreState state = default(Type14RestoreState);
 				status = Module.RestoreType14(pathBuffer.Data, page.context.SourceDisk, page.context.SourceReader, ref state, ReportProgress, page);

@@ -215,9 +215,9 @@ namespace App.About
                     // Status -210 does not stop the wizard. Mode becomes UnsupportedImage when
                     // ErrorCode is 17 and RawFile otherwise, and the handle is released, so the
                     // page continues with a null Image.
-                    if (status == -210)
+                    if (status == Module.StatusNotImage)
                     {
-                        if (context.SourceDisk.ErrorCode == 17)
+                        if (context.SourceDisk.ErrorCode == Module.UnreadableKind)
                         {
                             context.Mode = ConversionMode.UnsupportedImage;
                         }
@@ -228,7 +228,7 @@ namespace App.About
                         Module.Release(context.SourceDisk);
                         context.SourceDisk = null;
                     }
-                    else if (status == -201)
+                    else if (status == Module.StatusCannotOpen)
                     {
                         System.Windows.Forms.MessageBox.Show(ResourceText.GetText("IsppMessage3"));
                         Module.Release(context.SourceDisk);
