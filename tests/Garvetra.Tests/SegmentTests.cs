@@ -25,7 +25,7 @@ namespace Garvetra.Tests
 				string image = Disks.Make(wizard, File.ReadAllBytes(wizard.File("fat.raw")), "fat.vdi", "vdi");
 				RawAndBlankTests.OpenSource(wizard, image);
 				wizard.Next();
-				wizard.Field<CheckBox>("inheritCheckBox").Checked = true;
+				wizard.Field<CheckBox>("fileSystemCheckBox").Checked = true;
 				wizard.Field<ComboBox>("destTypeBox").SelectedIndex = (int)DiskFormat.VirtualBox;
 				wizard.Next();
 				Assert.Equal(string.Format(WizardDriver.Text("SdtppMessage3"), 3), wizard.Messages.Last());
@@ -41,8 +41,8 @@ namespace Garvetra.Tests
 					wizard.Back();
 				}
 				Assert.Equal(WizardForm.DestinationTypePageIndex, wizard.PageIndex);
-				Assert.True(wizard.Field<CheckBox>("inheritCheckBox").Checked);
-				wizard.Field<CheckBox>("inheritCheckBox").Checked = false;
+				Assert.True(wizard.Field<CheckBox>("fileSystemCheckBox").Checked);
+				wizard.Field<CheckBox>("fileSystemCheckBox").Checked = false;
 				wizard.Next();
 				Assert.Null(WizardDriver.Field<ConversionContext>(wizard.Form, "context").TrimSegment);
 			}
@@ -54,7 +54,7 @@ namespace Garvetra.Tests
 			using (WizardDriver wizard = new WizardDriver())
 			{
 				RawAndBlankTests.OpenNewImage(wizard, 1);
-				wizard.Field<CheckBox>("inheritCheckBox").Checked = true;
+				wizard.Field<CheckBox>("fileSystemCheckBox").Checked = true;
 				wizard.Next();
 				Assert.Equal(WizardDriver.Text("SdtppMessage2"), wizard.Messages.Last());
 				Assert.NotNull(WizardDriver.Field<ConversionContext>(wizard.Form, "context").TrimSegment);
@@ -151,7 +151,7 @@ namespace Garvetra.Tests
 				wizard.Field<CheckBox>("trimCheckBox").Checked = false;
 				RawAndBlankTests.OpenSource(wizard, fixedImage);
 				Assert.Equal(WizardForm.DestinationTypePageIndex, wizard.PageIndex);
-				Assert.False(wizard.Field<CheckBox>("inheritCheckBox").Checked);
+				Assert.False(wizard.Field<CheckBox>("fileSystemCheckBox").Checked);
 			}
 		}
 	}
