@@ -297,7 +297,7 @@ namespace App.About
 			return this.host.GetPreviousPage(this.pageNumber);
 		}
 
-		private void OnTwoGbClick(object pSendObj, EventArgs e)
+		private void OnTwoGbClick(object sender, EventArgs e)
 		{
 			this.splitSizeTextBox.Text = "4192256";
 		}

@@ -8,56 +8,56 @@ namespace App.About
 {
 	internal partial class DiskTreeDialog : Form
 	{
-		TreeView VdiTree;
+		TreeView diskTree;
 		
 		public uint SelectedDisk;
 		
-		public DiskTreeDialog(List<DiskChainLoader.DiskEntry> lpVDIQueue) {
+		public DiskTreeDialog(List<DiskChainLoader.DiskEntry> disks) {
 			try {
 				Text = ResourceText.GetText("VbsfdOkTitle");
 				Size = new Size(ScaleUnits(31), ScaleUnits(25));
 				FormBorderStyle = FormBorderStyle.Sizable;
 				StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 				
-				VdiTree = new TreeView();
-				VdiTree.Location = new System.Drawing.Point(ScaleUnits(1), ScaleUnits(1));
-				VdiTree.Size = new System.Drawing.Size(ScaleUnits(28), ScaleUnits(18));
-				VdiTree.TabIndex = 0;
-				VdiTree.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+				diskTree = new TreeView();
+				diskTree.Location = new System.Drawing.Point(ScaleUnits(1), ScaleUnits(1));
+				diskTree.Size = new System.Drawing.Size(ScaleUnits(28), ScaleUnits(18));
+				diskTree.TabIndex = 0;
+				diskTree.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
 				
-				Button OkButton = ControlFactory.CreateButton(14, 20, 7, 2, "VbsfdOkButton", 1);
-				OkButton.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
-				OkButton.Click += HandleOkButtonClick;
-				Button CloseButton = ControlFactory.CreateButton(22, 20, 7, 2, "VbsfdCancelButton", 2);
-				CloseButton.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
-				CloseButton.Click += HandleCloseButtonClick;
+				Button okButton = ControlFactory.CreateButton(14, 20, 7, 2, "VbsfdOkButton", 1);
+				okButton.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
+				okButton.Click += HandleOkButtonClick;
+				Button closeButton = ControlFactory.CreateButton(22, 20, 7, 2, "VbsfdCancelButton", 2);
+				closeButton.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
+				closeButton.Click += HandleCloseButtonClick;
 				
-				Controls.Add(VdiTree);
-				Controls.Add(OkButton);
-				Controls.Add(CloseButton);
+				Controls.Add(diskTree);
+				Controls.Add(okButton);
+				Controls.Add(closeButton);
 				
-				AcceptButton = OkButton;
-				CancelButton = CloseButton;
+				AcceptButton = okButton;
+				CancelButton = closeButton;
 				
-				TreeNode[] nodes = new TreeNode[lpVDIQueue.Count];
-				for (int i = 0; i < lpVDIQueue.Count; i++) {
-					DiskChainLoader.DiskEntry n = lpVDIQueue[i];
-					TextBuffer pszVDIPathString = default(TextBuffer);
-					NativeString pszVDIPath = BufferPointer.ToSlice(ref n.medium);
-					Module.LoadText(ref pszVDIPathString, pszVDIPath);
-					TreeNode tn = new TreeNode();
-					tn.Text = pszVDIPathString.GetString();
-					tn.Tag = (uint)i;
-					if (n.parentIndex == uint.MaxValue) {
-						VdiTree.Nodes.Add(tn);
+				TreeNode[] nodes = new TreeNode[disks.Count];
+				for (int i = 0; i < disks.Count; i++) {
+					DiskChainLoader.DiskEntry disk = disks[i];
+					TextBuffer pathText = default(TextBuffer);
+					NativeString path = BufferPointer.ToSlice(ref disk.medium);
+					Module.LoadText(ref pathText, path);
+					TreeNode node = new TreeNode();
+					node.Text = pathText.GetString();
+					node.Tag = (uint)i;
+					if (disk.parentIndex == uint.MaxValue) {
+						diskTree.Nodes.Add(node);
 					}
 					else {
-						nodes[n.parentIndex].Nodes.Add(tn);
+						nodes[disk.parentIndex].Nodes.Add(node);
 					}
-					nodes[i] = tn;
+					nodes[i] = node;
 				}
 				
-				VdiTree.ExpandAll();
+				diskTree.ExpandAll();
 			}
 			catch {
 				Dispose();
@@ -66,7 +66,7 @@ namespace App.About
 		}
 		
 		void HandleOkButtonClick(object sender, EventArgs e) {
-			SelectedDisk = VdiTree.SelectedNode == null ? 0u : (uint)VdiTree.SelectedNode.Tag;
+			SelectedDisk = diskTree.SelectedNode == null ? 0u : (uint)diskTree.SelectedNode.Tag;
 			DialogResult = System.Windows.Forms.DialogResult.OK;
 		}
 		

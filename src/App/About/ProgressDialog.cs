@@ -8,18 +8,18 @@ namespace App.About
 	internal class ProgressDialog : Form
 	{
 		public int Result;
-		Label PathLabel;
-		ProgressBar ProgressBar;
-		ConfirmDialog cancelform;
+		Label progressLabel;
+		ProgressBar progressBar;
+		ConfirmDialog confirmDialog;
 		ProgressInvoker proc;
-		object lpParam;
-		volatile bool bContinue;
-		volatile bool bCancelForm;
-		WorkDelegate invokeProc;
+		object parameter;
+		volatile bool isRunning;
+		volatile bool isConfirming;
+		WorkDelegate work;
 		
-		public ProgressDialog(ProgressInvoker proc, object lpParam) {
+		public ProgressDialog(ProgressInvoker proc, object parameter) {
 			this.proc = proc;
-			this.lpParam = lpParam;
+			this.parameter = parameter;
 			
 			try {
 				Text = ResourceText.GetText("PdCaption");
@@ -28,18 +28,18 @@ namespace App.About
 				StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 				ShowInTaskbar = false;
 				
-				Button CancelButton = ControlFactory.CreateButton(18, 6, 7, 2, "PdCancelButton", 1);
-				CancelButton.Click += HandleCancelButtonClick;
-				PathLabel = ControlFactory.CreateLabel(2, 5, 11, 2, "", 2);
-				ProgressBar = ControlFactory.CreateProgressBar(1, 2, 24, 2, 3);
+				Button cancelButton = ControlFactory.CreateButton(18, 6, 7, 2, "PdCancelButton", 1);
+				cancelButton.Click += HandleCancelButtonClick;
+				progressLabel = ControlFactory.CreateLabel(2, 5, 11, 2, "", 2);
+				progressBar = ControlFactory.CreateProgressBar(1, 2, 24, 2, 3);
 				
-				Controls.Add(CancelButton);
-				Controls.Add(PathLabel);
-				Controls.Add(ProgressBar);
+				Controls.Add(cancelButton);
+				Controls.Add(progressLabel);
+				Controls.Add(progressBar);
 				
-				AcceptButton = CancelButton;
+				AcceptButton = cancelButton;
 				
-				cancelform = new ConfirmDialog();
+				confirmDialog = new ConfirmDialog();
 			}
 			catch {
 				Dispose();
@@ -48,66 +48,66 @@ namespace App.About
 		}
 		
 		public void Run(Form owner) {
-			bContinue = true;
-			bCancelForm = false;
-			invokeProc = new WorkDelegate(Proc);
+			isRunning = true;
+			isConfirming = false;
+			work = new WorkDelegate(RunWork);
 			// The run reports through Invoke, which needs the window's handle before it shows.
 			CreateHandle();
-			invokeProc.BeginInvoke(this, HandleEndInvoke, invokeProc);
+			work.BeginInvoke(this, HandleEndInvoke, work);
 			ShowDialog(owner);
-			cancelform.Dispose();
+			confirmDialog.Dispose();
 		}
 		
 		void HandleCancelButtonClick(object sender, EventArgs e) {
-			if (bContinue) {
-				bCancelForm = true;
-				DialogResult r = cancelform.ShowDialog(this);
-				if (r == DialogResult.Yes) bContinue = false;
-				bCancelForm = false;
+			if (isRunning) {
+				isConfirming = true;
+				DialogResult r = confirmDialog.ShowDialog(this);
+				if (r == DialogResult.Yes) isRunning = false;
+				isConfirming = false;
 			}
 		}
 		
-		delegate bool ProgressDelegate(uint uiSectorNum, uint uiAllSectorNum);
+		delegate bool ProgressDelegate(uint sector, uint sectorCount);
 		
-		bool HandleProcess(uint uiSectorNum, uint uiAllSectorNum) {
-			PathLabel.Text = string.Format("{0} / {1}", uiSectorNum, uiAllSectorNum);
-			ProgressBar.Minimum = 0;
-			ProgressBar.Maximum = (int)(uiAllSectorNum / 128);
-			ProgressBar.Value = (int)(uiSectorNum / 128);
-			return bContinue;
+		bool UpdateProgress(uint sector, uint sectorCount) {
+			progressLabel.Text = string.Format("{0} / {1}", sector, sectorCount);
+			progressBar.Minimum = 0;
+			progressBar.Maximum = (int)(sectorCount / 128);
+			progressBar.Value = (int)(sector / 128);
+			return isRunning;
 		}
 		
 		void HandleEndInvoke(IAsyncResult r) {
-			invokeProc.EndInvoke(r);
+			work.EndInvoke(r);
 		}
 		
-		static byte ReportProgress(uint uiSectorNum, uint uiAllSectorNum, object param) {
-			ProgressDialog d = param as ProgressDialog;
-			bool bContinueProcess = (bool)d.Invoke(new ProgressDelegate(d.HandleProcess), uiSectorNum, uiAllSectorNum);
-			return bContinueProcess ? (byte)1 : (byte)0;
+		static byte ReportProgress(uint sector, uint sectorCount, object param) {
+			ProgressDialog dialog = param as ProgressDialog;
+			bool running = (bool)dialog.Invoke(new ProgressDelegate(dialog.UpdateProgress), sector, sectorCount);
+			return running ? (byte)1 : (byte)0;
 		}
 		
-		delegate int WorkDelegate(ProgressDialog d);
+		delegate int WorkDelegate(ProgressDialog dialog);
 		
-		static int Proc(ProgressDialog d) {
-			int ret = d.proc(d.lpParam, new ReadCallback(ReportProgress), d);
-			d.Invoke(new FinishDelegate(d.EndInvoke), ret);
+		static int RunWork(ProgressDialog dialog) {
+			int result = dialog.proc(dialog.parameter, new ReadCallback(ReportProgress), dialog);
+			dialog.Invoke(new FinishDelegate(dialog.OnFinished), result);
 			return 0;
 		}
 		
-		delegate void FinishDelegate(int iRet);
+		delegate void FinishDelegate(int result);
 		
-		void EndInvoke(int iRet) {
-			if (iRet == 0) {
-				if (bCancelForm) cancelform.DialogResult = DialogResult.No;
-				bContinue = false;
+		void OnFinished(int result) {
+			if (result == 0) {
+				if (isConfirming) confirmDialog.DialogResult = DialogResult.No;
+				isRunning = false;
 			}
-			else if (iRet != 1) {
-				if (bCancelForm) cancelform.DialogResult = DialogResult.No;
-				bCancelForm = false;
-				bContinue = false;
+			else if (result != 1) {
+				if (isConfirming) confirmDialog.DialogResult = DialogResult.No;
+				isConfirming = false;
+				isRunning = false;
 			}
-			this.Result = iRet;
+			this.Result = result;
 			DialogResult = DialogResult.No;
 		}
 		
