@@ -172,7 +172,7 @@ namespace App.About
 			return host.GetPreviousPage(pageIndex);
 		}
 
-		private void OnOptionChanged(object obj, EventArgs e)
+		private void OnOptionChanged(object sender, EventArgs e)
 		{
 			if (noCompressRadioButton.Checked || compressRadioButton.Checked || compressLevel2RadioButton.Checked)
 			{

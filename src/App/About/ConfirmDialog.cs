@@ -9,40 +9,39 @@ namespace App.About {
 		//初期化
 		public ConfirmDialog()
 		{
-			bool init_end = false;
+			bool success = false;
 			try {
 				this.Text = "GARVETRA";
-				System.Drawing.Size size = new System.Drawing.Size(Grid(18), Grid(9));
-				this.Size = size;
+				this.Size = new System.Drawing.Size(Grid(18), Grid(9));
 				FormBorderStyle = FormBorderStyle.FixedDialog;
 				StartPosition = FormStartPosition.CenterParent;
 				ShowInTaskbar = false;
 
 				//部品の追加
-				Label yna_Message_Label = ControlFactory.CreateLabel(
+				Label messageLabel = ControlFactory.CreateLabel(
 					1,	1,	16, 2,
 					"YndMessageLabel",
 					0);
-				Button yna_Yes_Button = ControlFactory.CreateButton(1, 4, 7, 2,
+				Button yesButton = ControlFactory.CreateButton(1, 4, 7, 2,
 					"YndYesButton",
 					1);
-				yna_Yes_Button.Click += new EventHandler(OnYesClick);
-				Button yna_No_Button = ControlFactory.CreateButton(9, 4, 7, 2,
+				yesButton.Click += new EventHandler(OnYesClick);
+				Button noButton = ControlFactory.CreateButton(9, 4, 7, 2,
 					"YndNoButton",
 					2);
-				yna_No_Button.Click += new EventHandler(OnNoClick);
+				noButton.Click += new EventHandler(OnNoClick);
 
-				this.Controls.Add(yna_Message_Label);
-				this.Controls.Add(yna_Yes_Button);
-				this.Controls.Add(yna_No_Button);
+				this.Controls.Add(messageLabel);
+				this.Controls.Add(yesButton);
+				this.Controls.Add(noButton);
 				// Enter chooses Yes.
-				AcceptButton = yna_Yes_Button;
+				AcceptButton = yesButton;
 
-				init_end = true; // 初期化成功
+				success = true; // 初期化成功
 			} finally {
 				// If any step throws, the half-built form is disposed and the exception still
 				// propagates.
-				if (init_end == false)
+				if (success == false)
 					Dispose(true);
 			}
 		}

@@ -63,12 +63,12 @@ namespace App.About
 
         public override bool OnSetActive()
         {
-            DecodeState geom = (DecodeState)context.SourceDisk.Context ;
+            DecodeState state = (DecodeState)context.SourceDisk.Context ;
 
-            DiskInfo sect = default(DiskInfo) ;
-            Module.GuessGeometry( geom, ref sect );
-            heads = sect.Heads ;
-            sectors = sect.SectorsPerTrack ;
+            DiskInfo guessed = default(DiskInfo) ;
+            Module.GuessGeometry( state, ref guessed );
+            heads = guessed.Heads ;
+            sectors = guessed.SectorsPerTrack ;
 
             headsBox.Text = heads.ToString() ;
             sectorsBox.Text = sectors.ToString() ;
@@ -104,8 +104,8 @@ namespace App.About
                 return -1 ;
             }
 
-            DecodeState geom = (DecodeState)context.SourceDisk.Context ;
-            Module.SetGeometry( geom, heads, sectors );
+            DecodeState state = (DecodeState)context.SourceDisk.Context ;
+            Module.SetGeometry( state, heads, sectors );
 
             return wizard.GetNextPage( pageIndex );
         }

@@ -81,7 +81,7 @@ namespace App.About
 			return host.GetPreviousPage(pageIndex);
 		}
 
-		private void OnBrowseClick(object obj, EventArgs e)
+		private void OnBrowseClick(object sender, EventArgs e)
 		{
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
 			if (context.TargetFormat == DiskFormat.Vmware)

@@ -51,8 +51,7 @@ namespace App.About
             bytesPerSectorBox = ControlFactory.CreatePanelControl( 27, 5, 8, 2, 7 );
 
             messageLabel = ControlFactory.CreateLabel( 1, 8, 37, 3, "IsrdippMessageLabel", 8 );
-            Color color1 = Color.Red;
-            messageLabel.ForeColor = color1;
+            messageLabel.ForeColor = Color.Red;
 
             Panel panel = new Panel() ;
             panel.Location = new Point( 0, 64 );
@@ -146,8 +145,8 @@ namespace App.About
                 return -1 ;
             }
 
-            DecodeState geom = (DecodeState)context.SourceDisk.Context ;
-            Module.WriteDiskInfo( geom, ref geometry );
+            DecodeState state = (DecodeState)context.SourceDisk.Context ;
+            Module.WriteDiskInfo( state, ref geometry );
 
             return wizard.GetNextPage( pageIndex );
         }

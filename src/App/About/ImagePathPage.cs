@@ -82,10 +82,10 @@ namespace App.About
 
             DecodeState state = (DecodeState)context.SourceDisk.Context ;
 
-            DiskInfo sect = default(DiskInfo);
-            Module.GuessGeometry( state, ref sect );
-            this.heads = sect.Heads;
-            this.sectors = sect.SectorsPerTrack;
+            DiskInfo guessed = default(DiskInfo);
+            Module.GuessGeometry( state, ref guessed );
+            this.heads = guessed.Heads;
+            this.sectors = guessed.SectorsPerTrack;
 
             this.fileName = "";
             if ( Module.NeedsBaseImage( state ) != 0 )

@@ -8,23 +8,17 @@ namespace App.About
 	{
 		public static string GetText(string name)
 		{
-			string @string = resourceManager.GetString(name, culture);
-			
-			return @string;
+			return resourceManager.GetString(name, culture);
 		}
 
 		public static Icon GetIcon(string name)
 		{
-			Icon result = resourceManager.GetObject(name, culture) as Icon;
-			
-			return result;
+			return resourceManager.GetObject(name, culture) as Icon;
 		}
 
 		public static Bitmap GetBitmap(string name)
 		{
-			Bitmap result = resourceManager.GetObject(name, culture) as Bitmap;
-			
-			return result;
+			return resourceManager.GetObject(name, culture) as Bitmap;
 		}
 
 		private static ResourceManager resourceManager = GarvetraRes.Resources;
