@@ -12,7 +12,7 @@ namespace App.About
 
 		private ConversionContext context;
 
-		private int pageNumber;
+		private int pageIndex;
 
 		private PageFlags flags;
 
@@ -50,7 +50,7 @@ namespace App.About
 		{
 			this.host = wizardHost;
 			this.context = conversionContext;
-			this.pageNumber = index;
+			this.pageIndex = index;
 			this.flags = pageFlags;
 			bool initialized = false;
 			try
@@ -289,12 +289,12 @@ namespace App.About
 				DecodeState holder = (DecodeState)this.context.SourceDisk.Context;
 				Module.WriteDiskInfo(holder, ref diskInfo);
 			}
-			return this.host.GetNextPage(this.pageNumber);
+			return this.host.GetNextPage(this.pageIndex);
 		}
 
 		public override int OnWizardBack()
 		{
-			return this.host.GetPreviousPage(this.pageNumber);
+			return this.host.GetPreviousPage(this.pageIndex);
 		}
 
 		private void OnTwoGbClick(object sender, EventArgs e)

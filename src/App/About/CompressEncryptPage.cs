@@ -159,7 +159,7 @@ namespace App.About
 			Module.ReadDiskInfo(context.SourceDisk, ref diskInfo);
 			if (context.Mode == ConversionMode.NewImage && diskInfo.Heads == 0U && diskInfo.SectorsPerTrack == 0U)
 			{
-				long size = (long)diskInfo.SectorCount * (long)diskInfo.SectorSize;
+				long size = (long)diskInfo.SectorCount * diskInfo.SectorSize;
 				Module.InitDiskGeometry(size, ref diskInfo);
 				DecodeState holder = (DecodeState)context.SourceDisk.Context;
 				Module.WriteDiskInfo(holder, ref diskInfo);

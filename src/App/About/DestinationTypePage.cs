@@ -8,10 +8,10 @@ namespace App.About
 {
     partial class DestinationTypePage : CaptionPanel
     {
-        private IWizardHost wizard ;
+        private IWizardHost host ;
         private ConversionContext context ;
         private int pageIndex ;
-        private PageFlags buttons ;
+        private PageFlags flags ;
 
         private Label destTypeLabel ;
         private ComboBox destTypeBox ;
@@ -19,10 +19,10 @@ namespace App.About
 
         public DestinationTypePage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = wizardHost ;
+            host = wizardHost ;
             context = conversionContext ;
             pageIndex = index ;
-            buttons = pageFlags ;
+            flags = pageFlags ;
 
             bool success = false;
             try
@@ -70,9 +70,9 @@ namespace App.About
 
         public override bool OnSetActive()
         {
-            buttons.BackEnabled = true ;
-            buttons.NextEnabled = true ;
-            buttons.FinishEnabled = true ;
+            flags.BackEnabled = true ;
+            flags.NextEnabled = true ;
+            flags.FinishEnabled = true ;
 
             destTypeBox.SelectedIndex = 0 ;
 
@@ -165,7 +165,7 @@ namespace App.About
             }
 
             context.TargetFormat = (DiskFormat) destTypeBox.SelectedIndex ;
-            return wizard.GetNextPage( pageIndex );
+            return host.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
@@ -175,7 +175,7 @@ namespace App.About
               Module.Release( context.TrimSegment );
               context.TrimSegment = null;
            }
-           return wizard.GetPreviousPage( pageIndex );
+           return host.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )

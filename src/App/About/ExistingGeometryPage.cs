@@ -8,10 +8,10 @@ namespace App.About
 {
     class ExistingGeometryPage : CaptionPanel
     {
-        private IWizardHost wizard ;
+        private IWizardHost host ;
         private ConversionContext context ;
         private int pageIndex ;
-        private PageFlags buttons ;
+        private PageFlags flags ;
 
         private TextBox headsBox ;
         private TextBox sectorsBox ;
@@ -21,10 +21,10 @@ namespace App.About
 
         public ExistingGeometryPage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = wizardHost ;
+            host = wizardHost ;
             context = conversionContext ;
             pageIndex = index ;
-            buttons = pageFlags ;
+            flags = pageFlags ;
 
             bool success = false;
             try
@@ -73,9 +73,9 @@ namespace App.About
             headsBox.Text = heads.ToString() ;
             sectorsBox.Text = sectors.ToString() ;
 
-            buttons.BackEnabled = true ;
-            buttons.NextEnabled = true ;
-            buttons.FinishEnabled = true ;
+            flags.BackEnabled = true ;
+            flags.NextEnabled = true ;
+            flags.FinishEnabled = true ;
 
             headsBox.Focus() ;
 
@@ -107,11 +107,11 @@ namespace App.About
             DecodeState state = (DecodeState)context.SourceDisk.Context ;
             Module.SetGeometry( state, heads, sectors );
 
-            return wizard.GetNextPage( pageIndex );
+            return host.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( pageIndex );
+            return host.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )

@@ -9,10 +9,10 @@ namespace App.About
 {
     class GeometryPage : CaptionPanel
     {
-        private IWizardHost wizard ;
+        private IWizardHost host ;
         private ConversionContext context ;
         private int pageIndex ;
-        private PageFlags buttons ;
+        private PageFlags flags ;
 
         private TextBox offsetBox ;
         private TextBox sectorCountBox ;
@@ -25,10 +25,10 @@ namespace App.About
 
         public GeometryPage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = wizardHost ;
+            host = wizardHost ;
             context = conversionContext ;
             pageIndex = index ;
-            buttons = pageFlags ;
+            flags = pageFlags ;
 
             bool success = false;
             try
@@ -94,9 +94,9 @@ namespace App.About
             sectorsBox.Text = geometry.SectorsPerTrack.ToString() ;
             bytesPerSectorBox.Text = geometry.SectorSize.ToString() ;
 
-            buttons.BackEnabled = true ;
-            buttons.NextEnabled = true ;
-            buttons.FinishEnabled = true ;
+            flags.BackEnabled = true ;
+            flags.NextEnabled = true ;
+            flags.FinishEnabled = true ;
 
             offsetBox.Focus() ;
 
@@ -166,11 +166,11 @@ namespace App.About
                 MessageBox.Show( ResourceText.GetText("IsbippMessage1" ) );
                 return -1 ;
             }
-            return wizard.GetNextPage( pageIndex );
+            return host.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( pageIndex );
+            return host.GetPreviousPage( pageIndex );
         }
 
         private void OnOffsetTextChanged( object sender, EventArgs e )

@@ -8,10 +8,10 @@ namespace App.About
 {
     class GeometryReviewPage : CaptionPanel
     {
-        private IWizardHost wizard ;
+        private IWizardHost host ;
         private ConversionContext context ;
         private int pageIndex ;
-        private PageFlags buttons ;
+        private PageFlags flags ;
 
         private TextBox sectorCountBox ;
         private TextBox headsBox ;
@@ -23,10 +23,10 @@ namespace App.About
 
         public GeometryReviewPage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = wizardHost ;
+            host = wizardHost ;
             context = conversionContext ;
             pageIndex = index ;
-            buttons = pageFlags ;
+            flags = pageFlags ;
 
             bool success = false;
             try
@@ -94,9 +94,9 @@ namespace App.About
             sectorsBox.Text = geometry.SectorsPerTrack.ToString() ;
             bytesPerSectorBox.Text = geometry.SectorSize.ToString() ;
 
-            buttons.BackEnabled = true ;
-            buttons.NextEnabled = true ;
-            buttons.FinishEnabled = true ;
+            flags.BackEnabled = true ;
+            flags.NextEnabled = true ;
+            flags.FinishEnabled = true ;
 
             sectorCountBox.Focus() ;
 
@@ -148,11 +148,11 @@ namespace App.About
             DecodeState state = (DecodeState)context.SourceDisk.Context ;
             Module.WriteDiskInfo( state, ref geometry );
 
-            return wizard.GetNextPage( pageIndex );
+            return host.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( pageIndex );
+            return host.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )

@@ -9,10 +9,10 @@ namespace App.About
 {
     class ImagePathPage : CaptionPanel
     {
-        private IWizardHost wizard ;
+        private IWizardHost host ;
         private ConversionContext context ;
         private int pageIndex ;
-        private PageFlags buttons ;
+        private PageFlags flags ;
 
         private TextBox headsBox ;
         private TextBox sectorsBox ;
@@ -26,10 +26,10 @@ namespace App.About
 
         public ImagePathPage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = wizardHost ;
+            host = wizardHost ;
             context = conversionContext ;
             pageIndex = index ;
-            buttons = pageFlags ;
+            flags = pageFlags ;
 
             bool success = false;
             try
@@ -76,9 +76,9 @@ namespace App.About
 
         public override bool OnSetActive()
         {
-            buttons.BackEnabled = true ;
-            buttons.NextEnabled = true ;
-            buttons.FinishEnabled = true ;
+            flags.BackEnabled = true ;
+            flags.NextEnabled = true ;
+            flags.FinishEnabled = true ;
 
             DecodeState state = (DecodeState)context.SourceDisk.Context ;
 
@@ -162,11 +162,11 @@ namespace App.About
               }
             }
 
-            return wizard.GetNextPage( pageIndex );
+            return host.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( pageIndex );
+            return host.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )

@@ -11,7 +11,7 @@ namespace App.About
 
 		private ConversionContext context;
 
-		private int pageNumber;
+		private int pageIndex;
 
 		private PageFlags flags;
 
@@ -27,7 +27,7 @@ namespace App.About
 		{
 			this.host = wizardHost;
 			this.context = conversionContext;
-			this.pageNumber = index;
+			this.pageIndex = index;
 			this.flags = pageFlags;
 			bool initialized = false;
 			try
@@ -112,12 +112,12 @@ namespace App.About
 			{
 				this.context.Option = 1;
 			}
-			return this.host.GetNextPage(this.pageNumber);
+			return this.host.GetNextPage(this.pageIndex);
 		}
 
 		public override int OnWizardBack()
 		{
-			return this.host.GetPreviousPage(this.pageNumber);
+			return this.host.GetPreviousPage(this.pageIndex);
 		}
 
 		private static int Units(int number)

@@ -8,10 +8,10 @@ namespace App.About
 {
     class PasswordPage : CaptionPanel
     {
-        private IWizardHost wizard ;
+        private IWizardHost host ;
         private ConversionContext context ;
         private int pageIndex ;
-        private PageFlags buttons ;
+        private PageFlags flags ;
 
         private TextBox passwordBox ;
 
@@ -19,10 +19,10 @@ namespace App.About
 
         public PasswordPage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = wizardHost ;
+            host = wizardHost ;
             context = conversionContext ;
             pageIndex = index ;
-            buttons = pageFlags ;
+            flags = pageFlags ;
 
             bool success = false;
             try
@@ -61,9 +61,9 @@ namespace App.About
 
         public override bool OnSetActive()
         {
-            buttons.BackEnabled = false ;
-            buttons.NextEnabled = true ;
-            buttons.FinishEnabled = true ;
+            flags.BackEnabled = false ;
+            flags.NextEnabled = true ;
+            flags.FinishEnabled = true ;
 
             passwordBox.Text = password ;
 
@@ -102,11 +102,11 @@ namespace App.About
                 return -1 ;
             }
 
-            return  wizard.GetNextPage( pageIndex );
+            return  host.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( pageIndex );
+            return host.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )

@@ -8,10 +8,10 @@ namespace App.About
 {
     class SizePage : CaptionPanel
     {
-        private IWizardHost wizard ;
+        private IWizardHost host ;
         private ConversionContext context ;
         private int pageIndex ;
-        private PageFlags buttons ;
+        private PageFlags flags ;
 
         private TextBox sizeBox ;
 
@@ -19,10 +19,10 @@ namespace App.About
 
         public SizePage( IWizardHost wizardHost, ConversionContext conversionContext, int index, PageFlags pageFlags )
         {
-            wizard = wizardHost ;
+            host = wizardHost ;
             context = conversionContext ;
             pageIndex = index ;
-            buttons = pageFlags ;
+            flags = pageFlags ;
 
             bool success = false;
             try
@@ -59,9 +59,9 @@ namespace App.About
 
         public override bool OnSetActive()
         {
-            buttons.BackEnabled = true ;
-            buttons.NextEnabled = true ;
-            buttons.FinishEnabled = true ;
+            flags.BackEnabled = true ;
+            flags.NextEnabled = true ;
+            flags.FinishEnabled = true ;
 
             sizeBox.Focus() ;
 
@@ -90,11 +90,11 @@ namespace App.About
             sect.SectorSize = 512;
             Module.CreateBlankImage( context.SourceDisk, ref sect );
 
-            return wizard.GetNextPage( pageIndex );
+            return host.GetNextPage( pageIndex );
         }
         public override int OnWizardBack()
         {
-            return wizard.GetPreviousPage( pageIndex );
+            return host.GetPreviousPage( pageIndex );
         }
 
         private static int GridToPixels( int n )

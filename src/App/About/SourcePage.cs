@@ -19,10 +19,10 @@ namespace App.About
         private ConversionContext context;
 
         // the page number of this page
-        private int pageNumber;
+        private int pageIndex;
 
         // the Wizard dialog on which this page is placed
-        private PageFlags wizard;
+        private PageFlags flags;
 
 
         private RadioButton fileRadioButton;
@@ -43,13 +43,13 @@ namespace App.About
         // The constructor must be public since another class
         // will be creating instances of this dialog box.
 
-        public SourcePage(IWizardHost host, ConversionContext context, int pageNumber, PageFlags wizard)
+        public SourcePage(IWizardHost host, ConversionContext context, int pageIndex, PageFlags flags)
             : base()
         {
             this.host = host;
             this.context = context;
-            this.pageNumber = pageNumber;
-            this.wizard = wizard;
+            this.pageIndex = pageIndex;
+            this.flags = flags;
 
             bool success = false;
 
@@ -154,9 +154,9 @@ namespace App.About
             this.deviceLabel.Enabled = this.deviceRadioButton.Checked;
             this.deviceTextBox.Enabled = this.deviceRadioButton.Checked;
 
-            this.wizard.BackEnabled = false;
-            this.wizard.NextEnabled = true;
-            this.wizard.FinishEnabled = true;
+            this.flags.BackEnabled = false;
+            this.flags.NextEnabled = true;
+            this.flags.FinishEnabled = true;
 
             this.fileRadioButton.Focus();
 
@@ -373,7 +373,7 @@ namespace App.About
             }
 
             // Reached only after every check for the chosen source has passed.
-            result = host.GetNextPage(pageNumber);
+            result = host.GetNextPage(pageIndex);
             return result;
         }
 
@@ -381,7 +381,7 @@ namespace App.About
 
         public override int OnWizardBack()
         {
-            return host.GetPreviousPage(pageNumber);
+            return host.GetPreviousPage(pageIndex);
         }
 
         //----------------------------------------------------------

@@ -12,7 +12,7 @@ namespace App.About
 
 		private ConversionContext context;
 
-		private int pageNumber;
+		private int pageIndex;
 
 		private PageFlags flags;
 
@@ -32,7 +32,7 @@ namespace App.About
 		{
 			this.host = wizardHost;
 			this.context = conversionContext;
-			this.pageNumber = index;
+			this.pageIndex = index;
 			this.flags = pageFlags;
 			bool initialized = false;
 			try
@@ -165,12 +165,12 @@ namespace App.About
 			}
 			Counter counter = (Counter)this.context.FormatOptions;
 			counter.Count = (uint)this.versionComboBox.SelectedIndex;
-			return this.host.GetNextPage(this.pageNumber);
+			return this.host.GetNextPage(this.pageIndex);
 		}
 
 		public override int OnWizardBack()
 		{
-			return this.host.GetPreviousPage(this.pageNumber);
+			return this.host.GetPreviousPage(this.pageIndex);
 		}
 
 		private void LoadSettings()
